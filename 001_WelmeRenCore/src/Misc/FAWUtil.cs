@@ -1,0 +1,38 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using WelmeRen.Core.Main;
+using WelmeRen.PublicAPI.Logger;
+using MessageBox = WelmeRen.Core.Wpf.MessageWindows.Windows.MessageBox;
+using MessageBoxButton = WelmeRen.Core.Wpf.MessageWindows.Windows.MessageBoxButton;
+using MessageBoxImage = WelmeRen.Core.Wpf.MessageWindows.Windows.MessageBoxImage;
+using MessageBoxResult = WelmeRen.Core.Wpf.MessageWindows.Windows.MessageBoxResult;
+
+namespace WelmeRen.Core.Misc
+{
+    /// <summary>
+    /// FAW utilities.
+    /// </summary>
+    public static class FAWUtil
+    {
+        /// <summary>
+        /// Builds the asset manager url from the configured host.
+        /// </summary>
+        public static Uri WebManagerUri
+        {
+            get
+            {
+                return new Uri(string.Format(CultureInfo.InvariantCulture, "http://{0}/",
+                                             Web.Storage.CaaS.NitrogenService.AssetManagerHost));
+            }
+        }
+
+        /// <summary>
+        /// Opens the manager with the system's default handler for the URL.
+        /// </summary>
+        public static void Execute()
+        {
+            System.Diagnostics.Process.Start(WebManagerUri.ToString());
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace WelmeRen.Core.Utilities
+{
+    /// <summary>
+    /// Unknown is last, so appending a new unit before it shifts its numeric value.
+    /// </summary>
+    public enum AngularityUnit
+    {
+        Radians,
+        Degree,
+        Grad,
+        Steradian,
+        Unknown
+    }
+}

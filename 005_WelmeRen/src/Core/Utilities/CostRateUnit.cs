@@ -1,0 +1,16 @@
+using System.Reflection;
+
+namespace WelmeRen.Core.Utilities
+{
+    /// <summary>
+    /// The attribute keeps member names stable, since they may be matched as text.
+    /// </summary>
+    [Obfuscation]
+    public enum CostRateUnit
+    {
+        PerDay,
+        PerHour,
+        PerMinute,
+        PerSecond
+    }
+}

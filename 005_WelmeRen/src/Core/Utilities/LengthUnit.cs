@@ -1,0 +1,20 @@
+namespace WelmeRen.Core.Utilities
+{
+    /// <summary>
+    /// Micron and Decimeters follow Miles, so the order is not by size and must not be relied on.
+    /// </summary>
+    public enum LengthUnit
+    {
+        Millimeters,
+        Centimeters,
+        Meters,
+        Kilometers,
+        Inches,
+        Feet,
+        Yards,
+        Miles,
+        Micron,
+        Decimeters,
+        Unknown
+    }
+}

@@ -1,0 +1,13 @@
+namespace WelmeRen.Core.Utilities
+{
+    /// <summary>
+    /// Second is last rather than first, so the order is not by duration.
+    /// </summary>
+    public enum TimeUnit
+    {
+        Minute,
+        Hour,
+        Day,
+        Second
+    }
+}

@@ -1,0 +1,12 @@
+namespace WelmeRen.Core.Utilities
+{
+    /// <summary>
+    /// Measurement system of a unit, with Unknown for values that fit neither.
+    /// </summary>
+    public enum UnitType
+    {
+        Imperial,
+        Metric,
+        Unknown
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using System.Reflection;
+
+namespace WelmeRen.Web.Storage.CaaS
+{
+    /// <summary>
+    /// Bit flags that can be combined; None is zero, so it carries no bit of its own.
+    /// </summary>
+    [Flags]
+    [Obfuscation]
+    public enum CaasAvailabilityType
+    {
+        None = 0,
+        Default = 1 << 0,
+        System = 1 << 1,
+        Shared = 1 << 2,
+        Private = 1 << 3,
+        Trash = 1 << 4,
+        Processing = 1 << 5,
+    }
+}
