@@ -111,6 +111,15 @@ namespace WelmeRen.Utils.Properties
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to https://help.welmeren.example/.
+        /// </summary>
+        public static string OnlineHelpPageURL {
+            get {
+                return ResourceManager.GetString("OnlineHelpPageURL", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to The wait for the product to be loaded up has timed out. Please try again..
         /// </summary>
         public static string ProductTimeoutMessage {
