@@ -407,7 +407,7 @@ namespace WelmeRen.Core.AssetChaining.Util
         /// </summary>
         /// <param name="inputStyle">The input style.</param>
         /// <returns></returns>
-        public static ChainingStyle ConvertToLightWeightModel(this global::ChainingStyle inputStyle)
+        public static ChainingStyle ConvertToLightWeightModel(this global::WelmeRen.Core.AssetChaining.ChainingStyle inputStyle)
         {
             var result = new ChainingStyle();
             // Only Name and the recognised segment types are copied; other properties of the
@@ -522,16 +522,16 @@ namespace WelmeRen.Core.AssetChaining.Util
             return null;
         }
 
-        private static void CopySegmentsForStyle(global::ChainingStyle inputStyle, ChainingStyle lwStyle)
+        private static void CopySegmentsForStyle(global::WelmeRen.Core.AssetChaining.ChainingStyle inputStyle, ChainingStyle lwStyle)
         {
             foreach (var item in inputStyle.ChainSegments)
             {
                 ChainSegment newSeg = null;
                 // The checks are independent ifs: a type matching none leaves newSeg null and is
                 // dropped from the copy.
-                if (item is global::StraightSegment)
+                if (item is global::WelmeRen.Core.AssetChaining.StraightSegment)
                 {
-                    var orgSeg = item as global::StraightSegment;
+                    var orgSeg = item as global::WelmeRen.Core.AssetChaining.StraightSegment;
                     newSeg = new StraightSegment()
                     {
                         Length = orgSeg.Length,
@@ -540,13 +540,13 @@ namespace WelmeRen.Core.AssetChaining.Util
                     };
                 }
 
-                if (item is global::ArcTurnSegment)
+                if (item is global::WelmeRen.Core.AssetChaining.ArcTurnSegment)
                 {
                     // The subclass is tested first so extended arcs keep Extend1 and Extend2 and
                     // are not copied as plain arcs.
-                    if (item is global::ExtendedArcTurnSegment)
+                    if (item is global::WelmeRen.Core.AssetChaining.ExtendedArcTurnSegment)
                     {
-                        var orgSeg = item as global::ExtendedArcTurnSegment;
+                        var orgSeg = item as global::WelmeRen.Core.AssetChaining.ExtendedArcTurnSegment;
                         newSeg = new ExtendedArcTurnSegment()
                         {
                             ClockWiseText = orgSeg.ClockWiseText,
@@ -560,7 +560,7 @@ namespace WelmeRen.Core.AssetChaining.Util
                     }
                     else
                     {
-                        var orgSeg = item as global::ArcTurnSegment;
+                        var orgSeg = item as global::WelmeRen.Core.AssetChaining.ArcTurnSegment;
                         newSeg = new ArcTurnSegment()
                         {
                             ClockWiseText = orgSeg.ClockWiseText,
@@ -572,9 +572,9 @@ namespace WelmeRen.Core.AssetChaining.Util
                     }
                 }
 
-                if (item is global::StraightTurnSegment)
+                if (item is global::WelmeRen.Core.AssetChaining.StraightTurnSegment)
                 {
-                    var orgSeg = item as global::StraightTurnSegment;
+                    var orgSeg = item as global::WelmeRen.Core.AssetChaining.StraightTurnSegment;
                     newSeg = new StraightTurnSegment()
                     {
                         ClockWiseText = orgSeg.ClockWiseText,
@@ -598,7 +598,7 @@ namespace WelmeRen.Core.AssetChaining.Util
             }
         }
 
-        private static void CopyConnectorsForSegment(this ChainSegment lwSegment, global::ChainSegment segment)
+        private static void CopyConnectorsForSegment(this ChainSegment lwSegment, global::WelmeRen.Core.AssetChaining.ChainSegment segment)
         {
             // Exactly one start and one end connector are created from the source's StartConnector
             // and EndConnector, which must not be null.
@@ -612,7 +612,7 @@ namespace WelmeRen.Core.AssetChaining.Util
             });
         }
 
-        private static void CopyParametersForSegment(this ChainSegment lwSegment, global::ChainSegment segment)
+        private static void CopyParametersForSegment(this ChainSegment lwSegment, global::WelmeRen.Core.AssetChaining.ChainSegment segment)
         {
             foreach (var item in segment.SegmentParameters)
             {

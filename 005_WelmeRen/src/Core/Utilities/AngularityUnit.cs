@@ -6,7 +6,8 @@ namespace WelmeRen.Core.Utilities
     public enum AngularityUnit
     {
         Radians,
-        Degree,
+        DecimalDegree,
+        Degree = DecimalDegree,
         Grad,
         Steradian,
         Unknown

@@ -9,8 +9,15 @@ namespace WelmeRen.Core.Utilities
     public enum CostRateUnit
     {
         PerDay,
+        IpmPerDay = PerDay,
         PerHour,
+        EuroPerHour = PerHour,
+        IpmPerHour = PerHour,
         PerMinute,
-        PerSecond
+        Minute = PerMinute,
+        IpmPerMinute = PerMinute,
+        PerSecond,
+        DollarPerSecond = PerSecond,
+        IpmPerSecond = PerSecond
     }
 }

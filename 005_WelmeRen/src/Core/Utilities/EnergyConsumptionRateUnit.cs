@@ -6,6 +6,7 @@ namespace WelmeRen.Core.Utilities
     public enum EnergyConsumptionRateUnit
     {
         kW,
+        KiloWatt = kW,
         JoulePerHour,
         JoulePerMin,
         JoulePerSecond

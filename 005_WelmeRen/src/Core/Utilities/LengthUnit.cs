@@ -6,10 +6,12 @@ namespace WelmeRen.Core.Utilities
     public enum LengthUnit
     {
         Millimeters,
+        Millimeter = Millimeters,
         Centimeters,
         Meters,
         Kilometers,
-        Inches,
+        Inch,
+        Inches = Inch,
         Feet,
         Yards,
         Miles,

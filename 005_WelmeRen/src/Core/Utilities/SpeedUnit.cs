@@ -20,6 +20,8 @@ namespace WelmeRen.Core.Utilities
 
         MeterPerHour,
         MeterPerMin,
-        MeterPerSecond
+        MeterPerSecond,
+
+        MillimeterPerSecond
     }
 }

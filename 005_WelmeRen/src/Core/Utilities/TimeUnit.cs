@@ -6,6 +6,7 @@ namespace WelmeRen.Core.Utilities
     public enum TimeUnit
     {
         Minute,
+        Minutes = Minute,
         Hour,
         Day,
         Second

@@ -6,7 +6,9 @@ namespace WelmeRen.Core.Utilities
     public enum UnitType
     {
         Imperial,
+        English = Imperial,
         Metric,
+        MilliMeter = Metric,
         Unknown
     }
 }

@@ -8,14 +8,26 @@ namespace WelmeRen.Core.Utilities
     [Obfuscation]
     public enum UnitsType
     {
-        Unknown,
+        Other,
+        Unknown = Other,
+        String = Other,
+        NIL = Other,
         CostRate,
         EnergyConsumptionRate,
         Time,
         Speed,
-        Length,
-        Angularity,
-        Unitless,
-        Volume
+        Distance,
+        Cm = Distance,
+        Length = Distance,
+        LENGTH = Distance,
+        Angluar,
+        Angle = Angluar,
+        Deg = Angluar,
+        Angularity = Angluar,
+        ANGLE = Angluar,
+        NUMBER,
+        Unitless = NUMBER,
+        Volume,
+        VOLUME = Volume
     }
 }

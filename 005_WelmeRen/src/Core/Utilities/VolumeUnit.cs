@@ -9,6 +9,7 @@ namespace WelmeRen.Core.Utilities
         CubicFeet,
         CubicYards,
         CubicMeters,
+        CubicMeter = CubicMeters,
         CubicDecimeters,
         CubicCentimeters,
         CubicMillimeters

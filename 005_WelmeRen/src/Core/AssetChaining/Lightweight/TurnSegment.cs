@@ -4,10 +4,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Xml.Serialization;
 using WelmeRen.Core.AssetChaining.Lightweight;
-using WelmeRen.Core.AssetChaining.Logic.Configuration;
-using WelmeRen.Core.AssetChaining.Logic.ViewModel;
-using WelmeRen.Core.Models.Detail;
-using WelmeRen.Core.Models.Geometry;
 using WelmeRen.Core.Utilities;
 
 namespace WelmeRen.Core.AssetChaining.Lightweight
