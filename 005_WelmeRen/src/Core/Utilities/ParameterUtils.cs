@@ -34,7 +34,7 @@ namespace WelmeRen.Core.Utilities
             var number = match.Groups[1].Value;
             // Double.MaxValue written with 15 digits (the default maximum) reads back just above
             // the range: it stands for the largest value.
-            if (!double.TryParse(number, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+            if (!double.TryParse(number, NumberStyles.Float, CultureInfo.InvariantCulture, out value) || double.IsInfinity(value))
                 value = number.StartsWith("-", StringComparison.Ordinal) ? double.MinValue : double.MaxValue;
             unit = match.Groups[2].Value;
         }
