@@ -142,7 +142,9 @@ namespace WelmeRen.Core.AssetChaining.Lightweight
 		{
 			var serializer = new XmlSerializer(typeof(ChainingStyle));
 			var sw = new StringWriter();
-			serializer.Serialize(sw, chainingStyle);
+			// The template holds the file's own declaration, so the style is written without one.
+			using (var writer = XmlWriter.Create(sw, new XmlWriterSettings { OmitXmlDeclaration = true, Indent = true }))
+				serializer.Serialize(writer, chainingStyle);
 
 			XmlDocument xmlDoc = new XmlDocument();
 			// The serialized style is inserted into a resource template with String.Format, so
