@@ -18,7 +18,17 @@ namespace WelmeRen.Server.Storage
         /// <summary>
         /// Requests are signed when possible and otherwise sent unsigned.
         /// </summary>
-        SignIfPossible = 2
+        SignIfPossible = 2,
+
+        /// <summary>
+        /// Requests for private preview materials; they must be signed.
+        /// </summary>
+        Materials = MustSign,
+
+        /// <summary>
+        /// The same as None.
+        /// </summary>
+        NoAuthentication = None
     }
 
 }

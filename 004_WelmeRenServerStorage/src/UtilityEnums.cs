@@ -30,7 +30,12 @@ namespace WelmeRen.Server.Storage
         V_2017,
         V_2018,
         V_2019,
-        V_2020
+        V_2020,
+        /// <summary>
+        /// The product this build is (set by the core at start); the same value as V_2020, so its
+        /// property string is "2020".
+        /// </summary>
+        InventorFactory2020 = V_2020
     }
 
     [System.Reflection.Obfuscation]
@@ -43,5 +48,9 @@ namespace WelmeRen.Server.Storage
         /// All is the bitwise union of 0x01 and 0x02, 0x03, so this enum is used as flags.
         /// </summary>
         All = Imperial | Metric,
+        /// <summary>
+        /// Files that belong to no unit system; the same value as None, so no unit is asked for.
+        /// </summary>
+        NotApplicable = None,
     }
 }
