@@ -12,6 +12,7 @@ using DotNetOpenAuth.OAuth;
 using DotNetOpenAuth.OAuth.Messages;
 using DotNetOpenAuth.OAuth.ChannelElements;
 using WelmeRen.Web.Storage.Utils;
+using ITokenManager = ConsumerHelpers.TokenManagers.ITokenManager;
 
 namespace ConsumerHelpers.Storage
 {
@@ -107,7 +108,7 @@ namespace ConsumerHelpers.Storage
                 throw new InvalidOperationException("ConsumerType must be set.");
             }
 
-            return this._consumer.ProcessUserAuthorization(requestToken, null);
+            return this._consumer.ProcessUserAuthorization(requestToken, verifier);
         }
 
         /// <summary>

@@ -1,10 +1,6 @@
 using ConsumerHelpers.Identity;
 using ConsumerHelpers.Storage.Response;
 using ConsumerHelpers.Storage.Response.XML;
-using ConsumerHelpers.Storage.Response.JSON;
-using DotNetOpenAuth.Messaging;
-using DotNetOpenAuth.OAuth;
-using ConsumerHelpers.Statistics;
 using Newtonsoft.Json;
 
 namespace ConsumerHelpers.Storage

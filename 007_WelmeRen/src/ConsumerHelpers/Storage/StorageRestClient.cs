@@ -388,7 +388,7 @@ namespace ConsumerHelpers.Storage
                 using (WebResponse resp = req.GetResponse())
                 {
                     var gradeXResponse = RestClientHelper.ExtractStorageResponse(resp);
-                    Response response = gradeXResponse.Response;
+                    Response.XML.Response response = gradeXResponse.Response;
                     // The next page starts where this one ends: startIndex 0 with itemsPerPage 50
                     // and totalResults 120 requests 50, then 100, then stops because 150 is not
                     // below 120.
@@ -397,9 +397,9 @@ namespace ConsumerHelpers.Storage
                     {
                         //make next call and combine result
                         StorageResponse nextPageResponse = List(requestCreator, storageLocation, serviceId, userId, folderId, currentIndex);
-                        Response nextResponse = nextPageResponse.Response;
+                        Response.XML.Response nextResponse = nextPageResponse.Response;
                         var folders = new List<Folder>();
-                        var files = new List<File>();
+                        var files = new List<Response.XML.File>();
                         // This page's items come first and the later pages' items follow, so the
                         // merged order matches the server's paging order. List.AddRange throws on
                         // a null array, so every page must supply non-null Folders and Files.
@@ -535,7 +535,7 @@ namespace ConsumerHelpers.Storage
 
             // XML is parsed into a StorageResponse and Json is parsed separately. Any other format
             // is still requested, but this method returns null for it.
-            if (format == ResponseFormat.XML)
+            if (format == ResponseFormat.Xml)
             {
                 return RestClientHelper.ExtractStorageResponse(response);
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using WelmeRen.Web.Storage.Data;
 using ConsumerHelpers.Identity;
-using ConsumerHelpers.Services;
 using ConsumerHelpers.Storage.Response;
 using ConsumerHelpers.TokenManagers;
 using ConsumerHelpers.Utils;
@@ -12,6 +11,7 @@ using DotNetOpenAuth.OAuth;
 using DotNetOpenAuth.OAuth.ChannelElements;
 using DotNetOpenAuth.OAuth.Messages;
 using DotNetOpenAuth.OpenId.RelyingParty;
+using ITokenManager = ConsumerHelpers.TokenManagers.ITokenManager;
 
 namespace ConsumerHelpers.Storage
 {

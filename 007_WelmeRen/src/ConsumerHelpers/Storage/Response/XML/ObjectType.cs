@@ -3,12 +3,8 @@ using System.CodeDom.Compiler;
 
 using System.Xml.Serialization;
 using WelmeRen.Utils;
-using WelmeRen.Web.Model;
-using WelmeRen.Web.Model.Nitrogen.Responses;
 using WelmeRen.Web.Storage.Data;
 
-using ConsumerHelpers.Storage.EntityProvider;
-using WelmeRen.Web.Storage.Data.Nitrogen;
 
 namespace ConsumerHelpers.Storage.Response.XML
 {

@@ -1,4 +1,4 @@
-using WelmeRen.Web.Storage.Data.StorageEnums;
+using static WelmeRen.Web.Storage.Data.StorageEnums;
 
 
 namespace WelmeRen.Web.Storage.AWS

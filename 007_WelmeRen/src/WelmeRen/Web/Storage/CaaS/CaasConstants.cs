@@ -160,20 +160,20 @@ namespace WelmeRen.Web.Storage.CaaS {
 
         // FDS uses RTM service based on ret setting config
         public static string FdsServiceId {
-            get { return CaasSettings.CaasServiceId == CaasEnv.Production ? EastmanRTMServiceId : EastmanBetaServiceId; }
+            get { return CaasSettings.CaasServiceId == CaasServiceId.RTM ? EastmanRTMServiceId : EastmanBetaServiceId; }
         }
 
         public static string CaasHost {
-            get { return (CaasSettings.CaasHostEnv == CaasEnv.Production ? CaasProductionHost : CaasDevelopmentHost);  }
+            get { return (CaasSettings.CaasHostEnv == CaasHostEnv.Production ? CaasProductionHost : CaasDevelopmentHost);  }
         }
 
         public static string SearchAPIHost {
-            get { return (CaasSettings.SearchServiceHostEnv == CaasEnv.Production ? SearchAPIProductionHost : SearchAPIDevelopmentHost); }
+            get { return (CaasSettings.SearchServiceHostEnv == SearchServiceHostEnv.Production ? SearchAPIProductionHost : SearchAPIDevelopmentHost); }
         }
 
         public static string FactorApiHost
         {
-            get { return (CaasSettings.SearchServiceHostEnv == CaasEnv.Production ? FactoryAPIProductionHost : FactoryAPIStagingHost); }
+            get { return (CaasSettings.SearchServiceHostEnv == SearchServiceHostEnv.Production ? FactoryAPIProductionHost : FactoryAPIStagingHost); }
         }
         public static string SearchURL {
             get { return SearchAPIHost + "/qs/" + SearchAPIVersion + "/search/"; }

@@ -12,5 +12,7 @@ namespace WelmeRen.Web.Storage.CaaS
         Imperial = 1,
         Metric = 2,
         All = 3,
+        Model3D = 4,
+        Model2D = 8,
     }
 }

@@ -599,7 +599,7 @@ namespace WelmeRen.Web.Storage.CaaS
 
         private static Tuple<SearchParam, string> CreateVersionSearchTerm(CaasProductVersion desireVersion)
         {
-            if (desireVersion == CaasProductVersion.Undefined)
+            if (desireVersion == CaasProductVersion.None)
             {
                 return Tuple.Create(SearchParam.ProductVersion, string.Empty);
             }

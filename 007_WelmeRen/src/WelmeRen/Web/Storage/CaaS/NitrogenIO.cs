@@ -715,7 +715,7 @@ namespace WelmeRen.Web.Storage.CaaS
                 storageChangeRecorder.OnBeforeAddFolder(folderName, parentFolderId);
 
                 // Add folder in Nitrogen.
-                folderId = _io.NewFolder(parentFolderId, folderName, out newFolder);
+                folderId = _io.NewFolder(parentFolderId, folderName, ref newFolder);
                 // A null id from the server counts as a failed add, so the recorder can drop its
                 // pending entry instead of expecting a folder.
                 if (!folderId.IsNull)

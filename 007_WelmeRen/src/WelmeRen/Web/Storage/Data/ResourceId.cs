@@ -3,36 +3,75 @@ using WelmeRen.Utils;
 namespace WelmeRen.Web.Storage.Data
 {
     /// <summary>
-    /// Pairs a cloud id with a path; both are set once, at construction.
+    /// The id of a stored folder or file, used as a value; Null holds no id.
     /// </summary>
     [ReviewedByUnitTest]
-    public class ResourceId
+    public struct ResourceId
     {
+        public static readonly ResourceId Null = new ResourceId(null);
+
         #region Properties
         /// <summary>
-        /// Gets the cloud id.
+        /// Gets the id.
         /// </summary>
-        public string CloudId { get; private set; }
+        public string Value { get; private set; }
 
         /// <summary>
-        /// Gets the path.
+        /// True when no id is held.
         /// </summary>
-        public string Path { get; private set; }
+        public bool IsNull
+        {
+            get { return string.IsNullOrEmpty(Value); }
+        }
 
         #endregion
 
         #region Void functions
         /// <summary>
-        /// Initializes a new instance of the <see cref="ResourceId" /> class.
+        /// Initializes a new instance of the <see cref="ResourceId" /> struct.
         /// </summary>
-        /// <param name="cloudId">The cloud id.</param>
-        /// <param name="path">The path.</param>
-        public ResourceId(string cloudId, string path)
+        /// <param name="value">The id.</param>
+        public ResourceId(string value)
+            : this()
         {
-            // Neither value is checked, so either can be null.
-            this.CloudId = cloudId;
-            this.Path = path;
+            // The value is not checked, so it can be null.
+            this.Value = value;
         }
         #endregion
+
+        public static implicit operator string(ResourceId id)
+        {
+            return id.Value;
+        }
+
+        public static implicit operator ResourceId(string value)
+        {
+            return new ResourceId(value);
+        }
+
+        public static bool operator ==(ResourceId left, ResourceId right)
+        {
+            return left.Value == right.Value;
+        }
+
+        public static bool operator !=(ResourceId left, ResourceId right)
+        {
+            return !(left == right);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is ResourceId && this == (ResourceId)obj;
+        }
+
+        public override int GetHashCode()
+        {
+            return Value == null ? 0 : Value.GetHashCode();
+        }
+
+        public override string ToString()
+        {
+            return Value;
+        }
     }
 }

@@ -1,7 +1,7 @@
-using Autodesk.ConsumerHelpers.Storage;
-using Autodesk.ConsumerHelpers.Storage.Exceptions;
-using Autodesk.ConsumerHelpers.Storage.Response;
-using Autodesk.ConsumerHelpers.Storage.Response.XML;
+using ConsumerHelpers.Storage;
+using ConsumerHelpers.Storage.Exceptions;
+using ConsumerHelpers.Storage.Response;
+using ConsumerHelpers.Storage.Response.XML;
 using WelmeRen.Core.Misc;
 using WelmeRen.Web.Storage.Utils;
 using System;
@@ -9,7 +9,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using File = Autodesk.ConsumerHelpers.Storage.Response.XML.File;
+using File = ConsumerHelpers.Storage.Response.XML.File;
+using WelmeRen.Web.Storage.Data;
 
 namespace WelmeRen.Web.Storage.IO
 {
@@ -554,7 +555,7 @@ namespace WelmeRen.Web.Storage.IO
 
 			ServerPath.EnsureDirectoryTerminated(ref serverFolderPath);
 
-			string folderId = PathIdConverter.GetId(serverFolderPath, true);
+			ResourceId folderId = PathIdConverter.GetId(serverFolderPath, true);
 
 			RenameFolder(folderId, newFolderName);
 		}

@@ -1,11 +1,7 @@
 using WelmeRen.Utils;
 using WelmeRen.Web.Storage.Data;
-using WelmeRen.Web.Storage.Data.Nitrogen;
-using WelmeRen.Web.Storage.Data.Nitrogen.Responses;
-using WelmeRen.Web.Storage.Data.StorageEnums;
+using static WelmeRen.Web.Storage.Data.StorageEnums;
 using ConsumerHelpers.Storage;
-using DotNetOpenAuth.OAuth;
-using WelmeRen.Web.Model.Nitrogen.Responses;
 using ConsumerHelpers.Storage.Response.XML;
 
 using StoredItem = ConsumerHelpers.Storage.Response.XML.StoredItem;

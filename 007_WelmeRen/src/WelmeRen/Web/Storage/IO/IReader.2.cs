@@ -5,16 +5,12 @@ using System.IO;
 using System.Net;
 using WelmeRen.Utils;
 using WelmeRen.Web.Storage.Data;
-using WelmeRen.Web.Storage.Data.StorageEnums;
-using WelmeRen.Web.Storage.DataUtils;
+using static WelmeRen.Web.Storage.Data.StorageEnums;
 using ConsumerHelpers.Storage;
-using WelmeRen.Web.Model.Nitrogen.Responses;
 using ConsumerHelpers.Storage.Response.XML;
 using File = ConsumerHelpers.Storage.Response.XML.File;
 using Folder = ConsumerHelpers.Storage.Response.XML.Folder;
 using StoredItem = ConsumerHelpers.Storage.Response.XML.StoredItem;
-using WelmeRen.Web.Storage.Data.Nitrogen;
-using WelmeRen.Web.Storage.Data.Nitrogen.Responses;
 
 namespace WelmeRen.Web.Storage.IO
 {

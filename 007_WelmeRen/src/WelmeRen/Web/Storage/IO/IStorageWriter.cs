@@ -46,7 +46,7 @@ namespace WelmeRen.Web.Storage.IO
         /// <returns>Whether the new family is added successfully.</returns>
         /// <exception cref="ArgumentNullException">Throws if an argument is null.</exception>
         /// <exception cref="ArgumentException">Throws if an argument is invalid.</exception>       
-        bool AddFamily(string familyName, string assetFolder, string parentCategoryPath, PublishProcessArgument arg);
+        bool AddFamily(string familyName, string assetFolder, string parentCategoryPath, PublishProcessArg arg);
 
         /// <summary>
         /// Update an existing family.
@@ -56,7 +56,7 @@ namespace WelmeRen.Web.Storage.IO
         /// <returns>Whether the existing family is successfully modified.</returns>
         /// <exception cref="ArgumentNullException">Throws if an argument is null.</exception>
         /// <exception cref="ArgumentException">Throws if an argument is invalid.</exception>       
-        bool UpdateFamily(string assetFolder, Guid familyId, PublishProcessArgument arg);
+        bool UpdateFamily(string assetFolder, Guid familyId, PublishProcessArg arg);
 
         /// <summary>
         /// Delete an existing family.

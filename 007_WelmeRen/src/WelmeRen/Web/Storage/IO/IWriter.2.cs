@@ -4,7 +4,6 @@ using System.Linq;
 using WelmeRen.Web.Storage.Data;
 using ConsumerHelpers.Storage;
 
-using WelmeRen.Web.Model.Nitrogen.Responses;
 using ConsumerHelpers.Storage.Response.XML;
 using File = ConsumerHelpers.Storage.Response.XML.File;
 using StoredItem = ConsumerHelpers.Storage.Response.XML.StoredItem;
@@ -14,7 +13,7 @@ namespace WelmeRen.Web.Storage.IO
     /// <summary>
     /// Uploads, updates, deletes and moves files and folders, by id or by path.
     /// </summary>
-    public interface IWriter
+    public partial interface IWriter
     {
         /// <summary>
         /// Uploads a file with the source file info and parent folder id.

@@ -1,4 +1,3 @@
-using WelmeRen.Core.Lib;
 using WelmeRen.Core.Misc;
 using WelmeRen.Core.Objects.CodeAnnotation.Markers;
 using Lucene.Net.Analysis;

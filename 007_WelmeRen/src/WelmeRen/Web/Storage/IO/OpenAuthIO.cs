@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Collections.Generic;
 using System.Linq;
+using WelmeRen.Web.Storage.Data;
 
 namespace WelmeRen.Web.Storage.IO
 {

@@ -13,7 +13,7 @@ namespace WelmeRen.Web.Storage.IO
                 // The converter cannot be passed in yet because the impl that acts as converter
                 // needs this object first; it is set just after.
                 var ioObj = new OpenAuthIO(_targetEnvironment, null);
-                var retVal = new StorageIOComnImpl(ioObj, ioObj, hostInfo);
+                var retVal = new StorageIOComnImpl(ioObj, ioObj, hostInfo, false);
                 // Until this assignment the IO object has no path converter, so it must not
                 // resolve paths before CreateStorageIOImpl returns.
                 ioObj.PathIdConverter = retVal;

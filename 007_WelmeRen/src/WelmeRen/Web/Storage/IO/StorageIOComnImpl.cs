@@ -17,7 +17,6 @@ using WelmeRen.Web.Storage.Log;
 using WelmeRen.Web.Storage.Data;
 using WelmeRen.Web.Storage.Utils;
 using WelmeRen.Collections;
-using WelmeRen.Core.Exceptions;
 using WelmeRen.Core.Misc;
 using WelmeRen.Utils;
 
@@ -279,6 +278,55 @@ namespace WelmeRen.Web.Storage.IO
             string parentFolderPath = GetPath(parentFolderId);
             string fileServerPath = ServerPath.Combine(parentFolderPath, fileName);
             return GetId(fileServerPath, throwNotFound);
+        }
+
+        public ResourceId GetId(string path, out ConsumerHelpers.Storage.Response.XML.StoredItem storedItem,
+                                bool throwNotFound = true)
+        {
+            SimpleStoredItem simpleItem;
+            ResourceId id = GetId(path, out simpleItem, throwNotFound);
+            storedItem = (simpleItem == null) ? null : CreateStoredItem(simpleItem);
+            return id;
+        }
+
+        public ResourceId GetFolderId(ResourceId parentFolderId, string folderName,
+                                      out ConsumerHelpers.Storage.Response.XML.Folder folderItem,
+                                      bool throwNotFound = true)
+        {
+            string folderServerPath = ServerPath.Combine(GetPath(parentFolderId), folderName);
+            ServerPath.EnsureDirectoryTerminated(ref folderServerPath);
+            ConsumerHelpers.Storage.Response.XML.StoredItem storedItem;
+            ResourceId id = GetId(folderServerPath, out storedItem, throwNotFound);
+            folderItem = storedItem as ConsumerHelpers.Storage.Response.XML.Folder;
+            return id;
+        }
+
+        public ResourceId GetFileId(ResourceId parentFolderId, string fileName,
+                                    out ConsumerHelpers.Storage.Response.XML.File fileItem,
+                                    bool throwNotFound = true)
+        {
+            string fileServerPath = ServerPath.Combine(GetPath(parentFolderId), fileName);
+            ConsumerHelpers.Storage.Response.XML.StoredItem storedItem;
+            ResourceId id = GetId(fileServerPath, out storedItem, throwNotFound);
+            fileItem = storedItem as ConsumerHelpers.Storage.Response.XML.File;
+            return id;
+        }
+
+        /// <summary>
+        /// The stored item that a list entry stands for.
+        /// </summary>
+        private static ConsumerHelpers.Storage.Response.XML.StoredItem CreateStoredItem(SimpleStoredItem item)
+        {
+            ConsumerHelpers.Storage.Response.XML.StoredItem storedItem = item.IsFile
+                ? (ConsumerHelpers.Storage.Response.XML.StoredItem)new ConsumerHelpers.Storage.Response.XML.File()
+                : new ConsumerHelpers.Storage.Response.XML.Folder();
+            storedItem.id = item.ResourceId;
+            storedItem.parentId = item.ParentId;
+            storedItem.name = (item.Path == null) ? null : ServerPath.GetFileName(item.Path.TrimEnd('/'));
+            storedItem.modified = item.ModifiedTime;
+            storedItem.modifiedSpecified = true;
+            storedItem.hash = item.Hash;
+            return storedItem;
         }
 
         public string GetCachePath(string serverPath)
@@ -784,11 +832,233 @@ namespace WelmeRen.Web.Storage.IO
         }
 
         /// <summary>
+        /// Renames a category: its server folder, the list entries under that folder, and its TOC entry
+        /// with the paths of its sub-categories and families; then uploads list.xml and toc.xml.
+        /// </summary>
+        public bool UpdateCategory(string categoryPath, string newCategoryName,
+                                   IStorageChangeRecorder storageChangeRecorder)
+        {
+            if (string.IsNullOrEmpty(categoryPath))
+            {
+                throw new System.ArgumentNullException(@"categoryPath");
+            }
+
+            if (this.CurrentTOC.GetCategoryByPath(categoryPath) == null)
+            {
+                return false;
+            }
+
+            string parentPath = categoryPath.Substring(0, categoryPath.LastIndexOf('/'));
+            string newCategoryPath = ServerPath.Combine(this.IsRootCategoryPath(parentPath) ? "/" : parentPath,
+                                                        newCategoryName);
+            string categoryFolderPath = GetCategoryFolderPath(categoryPath);
+            string newCategoryFolderPath = GetCategoryFolderPath(newCategoryPath);
+            try
+            {
+                _writer.RenameFolder(this.GetId(categoryFolderPath), newCategoryName);
+            }
+            catch (WebException )
+            {
+                return false;
+            }
+
+            lock (g_monitorObj)
+            {
+                this._RefreshCurrentTOC();
+                this._RefreshPathToStoredItemMap();
+
+                foreach (KeyValuePair<string, SimpleStoredItem> kvp in this._GetAllItemsOfFolder(categoryFolderPath))
+                {
+                    this.PathToStoredItemMap.Remove(kvp.Key);
+                    kvp.Value.Path = ReplacePathStart(kvp.Key, categoryFolderPath, newCategoryFolderPath);
+                    this.PathToStoredItemMap[kvp.Value.Path] = kvp.Value;
+                }
+
+                TOCCategory category = this.CurrentTOC.GetCategoryByPath(categoryPath);
+                if (category != null)
+                {
+                    category.Name = newCategoryName;
+                    category.DisplayName = newCategoryName;
+                    this._RenameCategoryPaths(category, categoryPath, newCategoryPath,
+                                              categoryFolderPath, newCategoryFolderPath);
+                }
+
+                foreach (TOCFamily family in this.CurrentTOC.Families)
+                {
+                    family.CategoryPath = ReplacePathStart(family.CategoryPath, categoryPath, newCategoryPath);
+                    family.FullPath = ReplacePathStart(family.FullPath, categoryFolderPath, newCategoryFolderPath);
+                    foreach (TOCFile file in family.Files)
+                    {
+                        file.FullPath = ReplacePathStart(file.FullPath, categoryFolderPath, newCategoryFolderPath);
+                    }
+                }
+
+                return UpdateListFile(storageChangeRecorder) && UpdateTOCFile(storageChangeRecorder);
+            }
+        }
+
+        private void _RenameCategoryPaths(TOCCategory category, string oldPath, string newPath,
+                                          string oldFolderPath, string newFolderPath)
+        {
+            category.Path = ReplacePathStart(category.Path, oldPath, newPath);
+            category.FullPath = ReplacePathStart(category.FullPath, oldFolderPath, newFolderPath);
+            foreach (TOCCategory child in category.Children)
+            {
+                this._RenameCategoryPaths(child, oldPath, newPath, oldFolderPath, newFolderPath);
+            }
+        }
+
+        /// <summary>
+        /// Replaces the leading folder oldStart of path by newStart ("/A/B" with "/A" -> "/C" gives "/C/B");
+        /// a path outside oldStart is returned unchanged.
+        /// </summary>
+        private static string ReplacePathStart(string path, string oldStart, string newStart)
+        {
+            if (path == null || !path.StartsWith(oldStart, StringComparison.OrdinalIgnoreCase))
+            {
+                return path;
+            }
+
+            string rest = path.Substring(oldStart.Length);
+            if (rest.Length > 0 && !oldStart.EndsWith("/") && rest[0] != '/')
+            {
+                return path;
+            }
+
+            return newStart.TrimEnd('/') + (oldStart.EndsWith("/") ? "/" : string.Empty) + rest;
+        }
+
+        /// <summary>
+        /// Uploads a connector class file into the ConnectorClasses folder (made when missing) and adds it
+        /// to list.xml and the TOC.
+        /// </summary>
+        public bool AddConnectorClass(string localFilePath, IStorageChangeRecorder storageChangeRecorder)
+        {
+            string folderPath = GetConnectorClassFolderPath();
+            ServerPath.EnsureDirectoryTerminated(ref folderPath);
+            Dictionary<string, SimpleStoredItem> setItems = new Dictionary<string, SimpleStoredItem>();
+
+            ResourceId folderId = this.GetId(folderPath, false);
+            if (folderId.IsNull)
+            {
+                ConsumerHelpers.Storage.Response.XML.StoredItem folderItem = null;
+                folderId = this._CreateServerFolder(new ResourceId(this.CurrentPublicLabel.FolderId),
+                                                    StorageConstants.CONNECTOR_CLASSES_FOLDER_NAME,
+                                                    ref folderItem, storageChangeRecorder);
+                if (folderId.IsNull || folderItem == null)
+                {
+                    return false;
+                }
+                setItems.Add(folderPath, StoredItemMethods.CreateSimpleStoredItem(folderItem, folderPath));
+            }
+
+            ConsumerHelpers.Storage.Response.XML.File fileItem
+                    = this._UploadFileToServer(localFilePath, folderId, folderPath,
+                                               true /*replaceIfExist*/, true /*makePublic*/, storageChangeRecorder);
+            if (fileItem == null)
+            {
+                return false;
+            }
+
+            string serverFilePath = ServerPath.Combine(folderPath, fileItem.name);
+            setItems[serverFilePath] = StoredItemMethods.CreateSimpleStoredItem(fileItem, serverFilePath);
+            return this._UpdateConnectorClassFiles(setItems, serverFilePath, fileItem, serverFilePath,
+                                                   storageChangeRecorder);
+        }
+
+        /// <summary>
+        /// Replaces the content of a connector class file and its list and TOC entries.
+        /// </summary>
+        public bool UpdateConnectorClass(string localFilePath, string serverFileName,
+                                         IStorageChangeRecorder storageChangeRecorder)
+        {
+            string folderPath = GetConnectorClassFolderPath();
+            string serverFilePath = ServerPath.Combine(folderPath, serverFileName);
+            SimpleStoredItem storedItem;
+            ResourceId fileId = this.GetId(serverFilePath, out storedItem, false);
+            if (fileId.IsNull)
+            {
+                return false;
+            }
+
+            ConsumerHelpers.Storage.Response.XML.File fileItem
+                    = this._UpdateServerFile(localFilePath, new ResourceId(storedItem.ParentId), fileId,
+                                             serverFilePath, null, null, true /*makePublic*/, storageChangeRecorder);
+            if (fileItem == null)
+            {
+                return false;
+            }
+
+            string newFilePath = ServerPath.Combine(folderPath, fileItem.name);
+            Dictionary<string, SimpleStoredItem> setItems = new Dictionary<string, SimpleStoredItem>();
+            setItems.Add(newFilePath, StoredItemMethods.CreateSimpleStoredItem(fileItem, newFilePath));
+            return this._UpdateConnectorClassFiles(setItems, serverFilePath, fileItem, newFilePath,
+                                                   storageChangeRecorder);
+        }
+
+        /// <summary>
+        /// Deletes a connector class file and its list and TOC entries.
+        /// </summary>
+        public bool DeleteConnectorClass(string serverFileName, IStorageChangeRecorder storageChangeRecorder)
+        {
+            string serverFilePath = ServerPath.Combine(GetConnectorClassFolderPath(), serverFileName);
+            SimpleStoredItem storedItem;
+            ResourceId fileId = this.GetId(serverFilePath, out storedItem, false);
+            if (fileId.IsNull)
+            {
+                return false;
+            }
+
+            if (!this._DeleteServerFile(new ResourceId(storedItem.ParentId), fileId, storageChangeRecorder))
+            {
+                return false;
+            }
+
+            return this._UpdateConnectorClassFiles(null, serverFilePath, null, null, storageChangeRecorder);
+        }
+
+        /// <summary>
+        /// On the newest list and TOC: removes the entries of removedFilePath, sets setItems, adds fileItem
+        /// as a connector class file at filePath; then uploads list.xml and toc.xml.
+        /// </summary>
+        private bool _UpdateConnectorClassFiles(IDictionary<string, SimpleStoredItem> setItems, string removedFilePath,
+                                                ConsumerHelpers.Storage.Response.XML.File fileItem, string filePath,
+                                                IStorageChangeRecorder storageChangeRecorder)
+        {
+            lock (g_monitorObj)
+            {
+                this._RefreshCurrentTOC();
+                this._RefreshPathToStoredItemMap();
+
+                this.PathToStoredItemMap.Remove(removedFilePath);
+                this.CurrentTOC.ConnectorClassFiles.RemoveAll(it =>
+                    string.Equals(it.FullPath, removedFilePath, StringComparison.OrdinalIgnoreCase));
+
+                if (setItems != null)
+                {
+                    foreach (KeyValuePair<string, SimpleStoredItem> kvp in setItems)
+                    {
+                        this.PathToStoredItemMap[kvp.Key] = kvp.Value;
+                    }
+                }
+
+                if (fileItem != null)
+                {
+                    TOCFile tocFile = new TOCFile(fileItem.name);
+                    this.FeedTOCFileInfo(ref tocFile, filePath, fileItem);
+                    this.CurrentTOC.ConnectorClassFiles.Add(tocFile);
+                }
+
+                return UpdateListFile(storageChangeRecorder) && UpdateTOCFile(storageChangeRecorder);
+            }
+        }
+
+        /// <summary>
         /// 1. Add family to index
         /// 2. Update list.xml and toc.xml
         /// </summary>
         public bool AddFamily(string familyName, string assetLocalFolder,
-                              string categoryPath, PublishProcessArgument arg)
+                              string categoryPath, PublishProcessArg arg)
         {
             if (string.IsNullOrEmpty(categoryPath))
             {
@@ -1013,7 +1283,7 @@ namespace WelmeRen.Web.Storage.IO
                                          ResourceId parentFolderId, string parentFolderPath,
                                          ref int total, ref int uploadFinished,
                                          ref Dictionary<string, ConsumerHelpers.Storage.Response.XML.StoredItem> uploadItems,
-                                         PublishProcessArgument arg)
+                                         PublishProcessArg arg)
         {
             DirectoryInfo srcFolderInfo = new DirectoryInfo(localFolder);
             FileInfo[] fileInfoes = srcFolderInfo.GetFiles();
@@ -1151,7 +1421,7 @@ namespace WelmeRen.Web.Storage.IO
         /// 2. Update list.xml and toc.xml
         /// </summary>
         public bool UpdateFamily(string assetFolder, Guid familyId,
-                                 PublishProcessArgument arg)
+                                 PublishProcessArg arg)
         {
             TOCFamily family;
             if (!this.CurrentTOC.TryGetFamily(familyId, out family))
@@ -1670,11 +1940,11 @@ namespace WelmeRen.Web.Storage.IO
                                 // Each segment is looked up under the category found for the
                                 // previous segment. Categories that already exist are reused, and
                                 // only the missing tail of the path is created.
-                                category = this.CurrentTOC.GetCategoryByName(categories[i], createNew: false);
+                                category = this.CurrentTOC.GetCategoryByName(categories[i], recursively: false);
                             }
                             else
                             {
-                                category = parentCategory.GetCategoryByName(categories[i], createNew: false);
+                                category = parentCategory.GetCategoryByName(categories[i], recursively: false);
                             }
 
                             if (category == null)
@@ -1786,7 +2056,7 @@ namespace WelmeRen.Web.Storage.IO
                         // through a parent's Children.
                         if (this.IsRootCategoryPath(parentPath))
                         {
-                            TOCCategory category = this.CurrentTOC.GetCategoryByName(delCatName, createNew: false);
+                            TOCCategory category = this.CurrentTOC.GetCategoryByName(delCatName, recursively: false);
                             this.CurrentTOC.Categories.Remove(category);
                             updateTocFile = true;
                         }
@@ -1795,7 +2065,7 @@ namespace WelmeRen.Web.Storage.IO
                             TOCCategory parent = this.CurrentTOC.GetCategoryByPath(parentPath);
                             if (parent != null)
                             {
-                                TOCCategory category = parent.GetCategoryByName(delCatName, createNew: false);
+                                TOCCategory category = parent.GetCategoryByName(delCatName, recursively: false);
                                 parent.Children.Remove(category);
                                 updateTocFile = true;
                             }

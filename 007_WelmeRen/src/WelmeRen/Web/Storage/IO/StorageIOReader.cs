@@ -51,6 +51,13 @@ namespace WelmeRen.Web.Storage.IO
         /// Whether this call is a refresh task.
         /// </summary>
         public bool IsRefresh { get; set; }
+
+        /// <summary>
+        /// Receives the share of the upload done so far (the storage writer's progress).
+        /// </summary>
+        public UploadRatioDelegate PublishRatioHandler { get; set; }
+
+        public double Ratio { get; set; }
         #endregion
     }
 
@@ -59,7 +66,7 @@ namespace WelmeRen.Web.Storage.IO
     /// </summary>
     public static class PublishProcessArgExtensions
     {
-        #region Extension methods of PublishProcessArgument
+        #region Extension methods of PublishProcessArg
         
         /// <summary>
         /// Set the new fraction value to current fraction.
@@ -257,12 +264,12 @@ namespace WelmeRen.Web.Storage.IO
             return StorageIOImpl.DeleteCategory(categoryPath, storageChangeRecorder);
         }
 
-        public bool AddFamily(string familyName, string assetFolder, string parentCategoryPath, PublishProcessArgument arg)
+        public bool AddFamily(string familyName, string assetFolder, string parentCategoryPath, PublishProcessArg arg)
         {
             return StorageIOImpl.AddFamily(familyName, assetFolder, parentCategoryPath, arg);
         }
 
-        public bool UpdateFamily(string assetFolder, Guid familyId, PublishProcessArgument arg)
+        public bool UpdateFamily(string assetFolder, Guid familyId, PublishProcessArg arg)
         {
             return StorageIOImpl.UpdateFamily(assetFolder, familyId, arg);
         }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Diagnostics;
 using ConsumerHelpers.Storage.Response.XML;
 using WelmeRen.Core.Misc;
+using WelmeRen.Web.Storage.Data;
 
 namespace WelmeRen.Web.Storage.IO
 {

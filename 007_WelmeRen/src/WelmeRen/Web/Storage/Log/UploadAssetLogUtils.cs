@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using WelmeRen.Utils;
 using WelmeRen.Web.Storage.IO;
+using WelmeRen.Web.Storage.Data;
 
 namespace WelmeRen.Web.Storage.Log
 {
