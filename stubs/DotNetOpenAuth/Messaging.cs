@@ -9,6 +9,7 @@ namespace DotNetOpenAuth.Messaging
     [Flags]
     public enum HttpDeliveryMethods
     {
+        None = 0,
         AuthorizationHeaderRequest = 0x1,
         GetRequest = 0x2,
         PostRequest = 0x4,
