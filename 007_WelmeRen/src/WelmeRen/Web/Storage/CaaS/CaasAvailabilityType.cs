@@ -17,5 +17,11 @@ namespace WelmeRen.Web.Storage.CaaS
         Private = 1 << 3,
         Trash = 1 << 4,
         Processing = 1 << 5,
+        // Availabilities of the factory server's assets (004, 001).
+        Public = 1 << 6,
+        PrivatePreview = 1 << 7,
+        Plant = 1 << 8,
+        Company = 1 << 9,
+        All = 1 << 10,
     }
 }
