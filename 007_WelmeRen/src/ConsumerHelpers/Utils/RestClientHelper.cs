@@ -21,7 +21,8 @@ namespace ConsumerHelpers.Utils
         private static readonly XmlSerializer s_responseSerializer = new XmlSerializer(typeof(Storage.Response.XML.Response));
 
         /// <summary>
-        /// {storageLocation}/files/v1/user/{userId}/service/{serviceId}/folder/{folderId}[/file/{fileId}][?format=xml|json]
+        /// {storageLocation}/files/v1/user/{userId}/service/{serviceId}/folder/{folderId}[/file[/{fileId}]][?format=xml|json];
+        /// a file URL without an id is where new files are posted.
         /// </summary>
         public static string GetStoredItemUrl(string storageLocation, StoredItemType itemType, string userId, string serviceId,
                                               string folderId, string fileId = null, ResponseFormat? format = null)
@@ -30,9 +31,13 @@ namespace ConsumerHelpers.Utils
             url.Append("/files/v1/user/").Append(Uri.EscapeDataString(userId));
             url.Append("/service/").Append(Uri.EscapeDataString(serviceId));
             url.Append("/folder/").Append(Uri.EscapeDataString(folderId));
-            if (itemType == StoredItemType.File && !string.IsNullOrEmpty(fileId))
+            if (itemType == StoredItemType.File)
             {
-                url.Append("/file/").Append(Uri.EscapeDataString(fileId));
+                url.Append("/file");
+                if (!string.IsNullOrEmpty(fileId))
+                {
+                    url.Append("/").Append(Uri.EscapeDataString(fileId));
+                }
             }
             if (format.HasValue)
             {
