@@ -51,7 +51,7 @@ namespace WelmeRen.Core.Misc
             get
             {
                 // The key is the serialized license info, not a separate code.
-                return m_licenseInfo.ToString();
+                return m_licenseInfo.ToXml();
             }
         }
         /// <summary>
