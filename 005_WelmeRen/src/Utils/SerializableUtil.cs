@@ -189,7 +189,14 @@ namespace WelmeRen.Utils
                 return xml;
             }
             var doc = XDocument.Parse(xml, LoadOptions.PreserveWhitespace);
-            doc.Descendants().Where(e => (string)e.Attribute(xsi + "nil") == "true").ToList().ForEach(e => e.Remove());
+            foreach (var element in doc.Descendants().Where(e => (string)e.Attribute(xsi + "nil") == "true").ToList())
+            {
+                if (element.PreviousNode is XText space && string.IsNullOrWhiteSpace(space.Value))
+                {
+                    space.Remove();
+                }
+                element.Remove();
+            }
             return writerSettings.OmitXmlDeclaration || doc.Declaration == null
                 ? doc.Root.ToString(writerSettings.Indent ? SaveOptions.None : SaveOptions.DisableFormatting)
                 : doc.Declaration + Environment.NewLine + doc.Root.ToString(writerSettings.Indent ? SaveOptions.None : SaveOptions.DisableFormatting);

@@ -21,6 +21,15 @@ namespace WelmeRen.Utils.Wpf.Controls
         }
 
         /// <summary>
+        /// A click opens the online help page.
+        /// </summary>
+        protected override void OnClick()
+        {
+            base.OnClick();
+            Misc.OnlineHelp.Execute();
+        }
+
+        /// <summary>
         /// Get the help image source.
         /// </summary>
         private static ImageSource HelpImageSource
