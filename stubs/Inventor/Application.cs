@@ -147,10 +147,6 @@ namespace Inventor
 
         public void Add(object Item) => m_items.Add(Item);
 
-        public void Remove(int Index) => m_items.RemoveAt(Index - 1);
-
-        public void Clear() => m_items.Clear();
-
         public IEnumerator GetEnumerator() => m_items.GetEnumerator();
     }
 

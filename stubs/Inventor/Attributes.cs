@@ -24,8 +24,6 @@ namespace Inventor
         {
             return AddItem(new AttributeSet(AttributeSetName));
         }
-
-        public bool NameIsUsed(string AttributeSetName) => Find(AttributeSetName) != null;
     }
 
     /// <summary>A named set of attributes; enumerating it gives its attributes.</summary>
@@ -44,8 +42,6 @@ namespace Inventor
         {
             return AddItem(new Attribute(AttributeName, ValueType, Value));
         }
-
-        public bool NameIsUsed(string AttributeName) => Find(AttributeName) != null;
     }
 
     public class Attribute

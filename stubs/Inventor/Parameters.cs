@@ -172,8 +172,6 @@ namespace Inventor
             if (Expressions != null)
                 m_expressions.AddRange(Expressions);
         }
-
-        public void ClearAll() => m_expressions.Clear();
     }
 
     /// <summary>A read-only list of parameters, e.g. those an expression refers to.</summary>
