@@ -28,8 +28,7 @@ namespace WelmeRen.VaultExplorer.Addin
         // Internal Debug Use Only
         private const string InitFactoryVaultCommand = "InitFactoryVaultCommand";
         /// <summary>
-        /// Built by CreateInitFactoryVaultCommand, which CommandSites does not call, so this
-        /// command is not placed in any menu.
+        /// Built by CreateInitFactoryVaultCommand, which CommandSites adds in debug builds only.
         /// </summary>
         private const string InitFactoryVaultCommandSiteName = "InitFactoryVaultCommandSiteName";
 	    private const string InitFactoryVaultCommandLabel    = "Initalize Factory Vault";
@@ -38,14 +37,16 @@ namespace WelmeRen.VaultExplorer.Addin
         #region IExplorerExtension Implementation
 
         /// <summary>
-        /// Only the configuration command is returned here, so the init command never reaches the
-        /// client through this list.
+        /// The configuration command, and in debug builds the init command.
         /// </summary>
         public IEnumerable<CommandSite> CommandSites()
         {
             return new List<CommandSite>() 
             {
                 this.CreateConfigCommand(),
+#if DEBUG
+                this.CreateInitFactoryVaultCommand(),
+#endif
             };
         }
         

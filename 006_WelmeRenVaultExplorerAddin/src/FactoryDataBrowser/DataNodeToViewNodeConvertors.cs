@@ -45,7 +45,7 @@ namespace WelmeRen.VaultExplorer.Addin.FactoryDataBrowser
             foreach (var childDataNode in layoutDataNode.Children)
             {
                 // 子Layout递归调用形成树形结构
-                if (childDataNode.NodeType == ViewNodeType.Layout)
+                if (childDataNode.NodeType == DataNodeType.Layout)
                 {
                     var childViewNode = ConvertUses(childDataNode);
                     // The recursive call returns a root with Parent null; it must be re-parented
@@ -169,7 +169,7 @@ namespace WelmeRen.VaultExplorer.Addin.FactoryDataBrowser
 
             foreach (var childDataNode in layoutDataNode.Children)
             {
-                if (childDataNode.NodeType == ViewNodeType.Layout)
+                if (childDataNode.NodeType == DataNodeType.Layout)
                 {
                     var childViewNode = ConvertUses(childDataNode);
                     childViewNode.Parent = viewNode;
@@ -343,7 +343,7 @@ namespace WelmeRen.VaultExplorer.Addin.FactoryDataBrowser
 
             foreach (var childDataNode in layoutDataNode.Children)
             {
-                if (childDataNode.NodeType == ViewNodeType.Layout)
+                if (childDataNode.NodeType == DataNodeType.Layout)
                 {
                     var childViewNode = ConvertUses(childDataNode);
                     childViewNode.Parent = viewNode;

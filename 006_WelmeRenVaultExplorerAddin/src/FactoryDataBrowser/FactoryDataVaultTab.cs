@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using DevExpress.XtraTreeList.Columns;
 using Autodesk.Connectivity.WebServices;
 using Autodesk.Connectivity.Explorer.Extensibility;
-using Autodesk.DataManagement.Client.Framework.Forms.Library;
+using Autodesk.DataManagement.Client.Framework.Forms;
 using WelmeRen.VaultExplorer.Addin;
 using WelmeRen.VaultExplorer.Addin.Properties;
 

@@ -76,14 +76,14 @@ namespace WelmeRen.VaultExplorer.Addin.ViewModel {
                 // stored type. The internal category name only travels with each editor as its
                 // group.
                 ExpandablePropertyControlPropertyViewModel propertyEditor = new ExpandablePropertyControlPropertyViewModel(
-                                                                                    propertyName: property.PropertyName,
-                                                                                    propertyDisplayName: property.PropertyDisplayName,
+                                                                                    name: property.PropertyName,
+                                                                                    displayName: property.PropertyDisplayName,
                                                                                     groupName: property.Category.CategoryName,
-                                                                                    groupDisplayName: property.Category.CategoryDisplayName,
-                                                                                    propertyValue: property.PropertyValue,
-                                                                                    dataType: PropertyDataType.STRING,
-                                                                                    isReadOnly: false,
-                                                                                    enumValues: null
+                                                                                    categoryName: property.Category.CategoryDisplayName,
+                                                                                    value: property.PropertyValue,
+                                                                                    dataType: PropertyDataType.String,
+                                                                                    valueEditable: true,
+                                                                                    valueCollection: null
                                                                                 ) {
                     DisplayInCADSupported = false
                 };
