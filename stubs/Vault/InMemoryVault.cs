@@ -24,13 +24,13 @@ namespace VaultStandIn
     public class InMemoryVault
     {
         private long _nextId = 1;
-        internal readonly List<Folder> Folders = new List<Folder>();
-        internal readonly Dictionary<long, string> Files = new Dictionary<long, string>();
-        internal readonly List<CustEntDef> CustomEntityDefinitions = new List<CustEntDef>();
-        internal readonly List<CustEnt> CustomEntities = new List<CustEnt>();
-        internal readonly List<Lnk> Links = new List<Lnk>();
-        internal readonly Dictionary<long, string> LinkMeta = new Dictionary<long, string>();
-        internal readonly List<PropertyDef> PropertyDefinitions = new List<PropertyDef>();
+        public readonly List<Folder> Folders = new List<Folder>();
+        public readonly Dictionary<long, string> Files = new Dictionary<long, string>();
+        public readonly List<CustEntDef> CustomEntityDefinitions = new List<CustEntDef>();
+        public readonly List<CustEnt> CustomEntities = new List<CustEnt>();
+        public readonly List<Lnk> Links = new List<Lnk>();
+        public readonly Dictionary<long, string> LinkMeta = new Dictionary<long, string>();
+        public readonly List<PropertyDef> PropertyDefinitions = new List<PropertyDef>();
         private readonly Dictionary<Tuple<long, long>, object> _values = new Dictionary<Tuple<long, long>, object>();
 
         /// <summary>A new vault holds the root folder "$" and the system Thumbnail property of files.</summary>
