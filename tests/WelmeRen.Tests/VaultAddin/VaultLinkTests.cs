@@ -32,6 +32,5 @@ namespace WelmeRen.Tests.VaultAddin
             Assert.Equal(string.Empty, VaultLinkMgr.GetAssetDataForAssetObject(hallA));
             Assert.Equal(string.Empty, VaultLinkMgr.GetAssetDataForAssetObject(vault.CustomEntities.Find(e => e.Name == "Robot")));
         }
-
     }
 }
