@@ -111,7 +111,17 @@ namespace VaultExplorerHost
             foreach (var tab in tabs.Where(t => t.SelectionType == typeId))
             {
                 Console.WriteLine("selecting {0} on {1}", entity.Name, tab.Id);
-                var control = (Control)Activator.CreateInstance(tab.ControlType);
+                Control control;
+                try
+                {
+                    control = (Control)Activator.CreateInstance(tab.ControlType);
+                }
+                catch (Exception ex)
+                {
+                    // A tab whose control can't be built (e.g. it needs WPF, which Mono lacks) stays empty.
+                    Console.WriteLine("tab {0} not shown: {1}", tab.Id, (ex.InnerException ?? ex).Message);
+                    continue;
+                }
                 tab.RaiseSelectionChanged(new SelectionChangedEventArgs(new SelectionContext(new Selection(entityId, typeId), control)));
                 PrintTrees(control);
             }
