@@ -48,10 +48,19 @@ namespace VaultExplorerHost
 
                 extension.OnStartup(application);
                 var sites = extension.CommandSites()?.ToList() ?? new List<CommandSite>();
-                var tabs = extension.DetailTabs()?.ToList() ?? new List<DetailPaneTab>();
                 foreach (var site in sites)
                     foreach (var command in site.Commands)
                         Console.WriteLine("command {0} \"{1}\" in {2} ({3})", command.Id, command.Label, site.Id, site.Location);
+                var tabs = new List<DetailPaneTab>();
+                try
+                {
+                    tabs.AddRange(extension.DetailTabs() ?? tabs);
+                }
+                catch (Exception ex)
+                {
+                    // Tab types that can't be loaded (e.g. they hold WPF parts, which Mono lacks) leave the pane empty.
+                    Console.WriteLine("detail tabs not loaded: " + ex.Message);
+                }
                 foreach (var tab in tabs)
                     Console.WriteLine("tab {0} \"{1}\" for {2}: {3}", tab.Id, tab.Label, tab.SelectionType, tab.ControlType.FullName);
 
