@@ -12,12 +12,12 @@ using DevExpress.XtraTreeList.Nodes;
 
 namespace DevExpress.XtraEditors.Controls
 {
-    public enum BorderStyles { Default, NoBorder, Simple, Flat }
+    public enum BorderStyles { Default, NoBorder }
 }
 
 namespace DevExpress.XtraTreeList.Columns
 {
-    public enum FixedStyle { None, Left, Right }
+    public enum FixedStyle { None, Left }
 
     public class TreeListColumn
     {
@@ -86,7 +86,6 @@ namespace DevExpress.XtraTreeList
         public TreeListOptionsNavigation OptionsNavigation { get; } = new TreeListOptionsNavigation();
         public TreeListOptionsBehavior OptionsBehavior { get; } = new TreeListOptionsBehavior();
         public TreeListColumnCollection Columns { get; } = new TreeListColumnCollection();
-        public IList<TreeListNode> Nodes { get { return _nodes; } }
 
         /// <summary>An ImageList of node images, picked by each node's ImageIndex.</summary>
         public object SelectImageList

@@ -45,7 +45,7 @@ namespace Autodesk.DataManagement.Client.Framework.Vault.Services.Connection
         public PropertyDefinition GetPropertyDefinitionBySystemName(string systemName)
         {
             var def = _vault.FindPropertyDefinition(systemName);
-            return def == null ? null : new PropertyDefinition(def.Id, def.SystemName, def.DisplayName);
+            return def == null ? null : new PropertyDefinition(def.Id, def.DisplayName);
         }
     }
 }
@@ -54,9 +54,8 @@ namespace Autodesk.DataManagement.Client.Framework.Vault.Currency.Properties
 {
     public class PropertyDefinition
     {
-        public PropertyDefinition(long id, string systemName, string displayName) { Id = id; SystemName = systemName; DisplayName = displayName; }
+        public PropertyDefinition(long id, string displayName) { Id = id; DisplayName = displayName; }
         public long Id { get; private set; }
-        public string SystemName { get; private set; }
         public string DisplayName { get; private set; }
     }
 }

@@ -62,7 +62,7 @@ namespace Autodesk.Connectivity.WebServices
             return folder;
         }
 
-        /// <summary>Folders matching every condition, a page at a time; the bookmark is the offset of the next page.</summary>
+        /// <summary>Folders whose property equals the searched text (operator 3) for every condition, a page at a time; the bookmark is the offset of the next page.</summary>
         public Folder[] FindFoldersBySearchConditions(SrchCond[] conditions, SrchSort[] sortConditions, long[] folderIds, bool recurse,
                                                       ref string bookmark, out SrchStatus searchstatus)
         {
@@ -77,21 +77,11 @@ namespace Autodesk.Connectivity.WebServices
 
         private static bool Matches(SrchCond condition, object value)
         {
+            if (condition.SrchOper != 3)
+                throw new NotSupportedException("Search operator " + condition.SrchOper);
             // Booleans are searched as "1" and "0".
             string text = value is bool ? ((bool)value ? "1" : "0") : value?.ToString() ?? string.Empty;
-            string wanted = condition.SrchTxt ?? string.Empty;
-            bool match;
-            switch (condition.SrchOper)
-            {
-                case 1: match = text.IndexOf(wanted, StringComparison.OrdinalIgnoreCase) >= 0; break;
-                case 2: match = text.IndexOf(wanted, StringComparison.OrdinalIgnoreCase) < 0; break;
-                case 3: match = string.Equals(text, wanted, StringComparison.OrdinalIgnoreCase); break;
-                case 4: match = text.Length == 0; break;
-                case 5: match = text.Length > 0; break;
-                case 10: match = !string.Equals(text, wanted, StringComparison.OrdinalIgnoreCase); break;
-                default: throw new NotSupportedException("Search operator " + condition.SrchOper);
-            }
-            return condition.SrchRule == SearchRuleType.MustNot ? !match : match;
+            return string.Equals(text, condition.SrchTxt ?? string.Empty, StringComparison.OrdinalIgnoreCase);
         }
 
         public Lnk[] GetLinksByParentIds(long[] parentIds, string[] entClassIds)
@@ -149,7 +139,7 @@ namespace Autodesk.Connectivity.WebServices
                 {
                     object value = _vault.GetValue(entityId, defId);
                     if (value != null)
-                        result.Add(new PropInst { EntityId = entityId, PropDefId = defId, Val = value, ValTyp = _vault.GetPropertyDefinition(defId).Typ });
+                        result.Add(new PropInst { PropDefId = defId, Val = value, ValTyp = _vault.GetPropertyDefinition(defId).Typ });
                 }
             return result.ToArray();
         }
@@ -166,7 +156,7 @@ namespace Autodesk.Connectivity.WebServices
         {
             return _vault.PropertyDefinitions
                 .Where(d => d.EntClassIds.Contains(entityClassId) && (propertyDefIds == null || propertyDefIds.Contains(d.Id)))
-                .Select(d => new PropDefInfo { PropDefId = d.Id, EntClassCtntSrcPropCfgArray = d.Mappings.Where(m => m.EntClassId == entityClassId).ToArray() })
+                .Select(d => new PropDefInfo { EntClassCtntSrcPropCfgArray = d.Mappings.Where(m => m.EntClassId == entityClassId).ToArray() })
                 .ToArray();
         }
 

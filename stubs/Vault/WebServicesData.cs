@@ -2,14 +2,14 @@
 // entities, links, property and search objects the services take and return.
 namespace Autodesk.Connectivity.WebServices
 {
-    public enum DataType { String, Numeric, Bool, DateTime, Image }
-    public enum PropertySearchType { SingleProperty, AllProperties }
-    public enum SearchRuleType { May, Must, MustNot }
-    public enum Classification { None, Standard, Custom }
-    public enum CSPDefTypes { Factory, Custom }
-    public enum AllowedMappingDirection { None, Read, Write, ReadAndWrite }
-    public enum MappingDirection { None, Read, Write }
-    public enum MappingType { SingleValue, Constant }
+    public enum DataType { String, Bool, Image }
+    public enum PropertySearchType { SingleProperty }
+    public enum SearchRuleType { Must }
+    public enum Classification { None }
+    public enum CSPDefTypes { Factory }
+    public enum AllowedMappingDirection { Read }
+    public enum MappingDirection { Read }
+    public enum MappingType { SingleValue }
 
     public class Folder
     {
@@ -44,7 +44,6 @@ namespace Autodesk.Connectivity.WebServices
 
     public class PropInst
     {
-        public long EntityId { get; set; }
         public long PropDefId { get; set; }
         public object Val { get; set; }
         public DataType ValTyp { get; set; }
@@ -72,8 +71,6 @@ namespace Autodesk.Connectivity.WebServices
 
     public class SrchSort
     {
-        public long PropDefId { get; set; }
-        public bool SortAsc { get; set; }
     }
 
     public class SrchStatus
@@ -110,7 +107,6 @@ namespace Autodesk.Connectivity.WebServices
 
     public class PropDefInfo
     {
-        public long PropDefId { get; set; }
         public EntClassCtntSrcPropCfg[] EntClassCtntSrcPropCfgArray { get; set; }
     }
 }
