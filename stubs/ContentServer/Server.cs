@@ -1,7 +1,8 @@
-// Stands in for the content servers the web storage clients call: one HttpListener on 127.0.0.1 that serves
+// Stands in for the content servers the web storage clients call: one small HTTP server on 127.0.0.1 that serves
 // storage v1 (and the content library kept on it), the content service and the drawing service from a data folder.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -16,10 +17,12 @@ namespace ContentServer
     /// <summary>
     /// The server. Requests signed with OAuth 1.0a (HMAC-SHA1) are checked against the consumer secret it is
     /// given (and the token secrets in TokenSecrets); storage and drawing requests must be signed.
+    /// HTTP is read on a TcpListener: Mono's HttpListener answers 411 to the bodyless PUT and POST that
+    /// HttpWebRequest sends without Content-Length under Mono.
     /// </summary>
     public class Server : IDisposable
     {
-        private readonly HttpListener _listener = new HttpListener();
+        private readonly TcpListener _listener;
         private readonly Thread _thread;
         private readonly string _consumerSecret;
         private readonly StorageService _storage;
@@ -35,7 +38,7 @@ namespace ContentServer
             _storage = new StorageService(this);
             _content = new ContentService(this);
             _drawing = new DrawingService(this);
-            _listener.Prefixes.Add(BaseUrl + "/");
+            _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
             _thread = new Thread(Listen) { IsBackground = true, Name = "ContentServer" };
             _thread.Start();
@@ -95,12 +98,11 @@ namespace ContentServer
 
         public void Stop()
         {
-            if (_listener.IsListening)
-            {
-                _listener.Stop();
-                _listener.Close();
-            }
+            _stopped = true;
+            _listener.Stop();
         }
+
+        private volatile bool _stopped;
 
         public void Dispose()
         {
@@ -109,24 +111,43 @@ namespace ContentServer
 
         private void Listen()
         {
-            while (_listener.IsListening)
+            while (!_stopped)
             {
-                HttpListenerContext context;
+                TcpClient client;
                 try
                 {
-                    context = _listener.GetContext();
+                    client = _listener.AcceptTcpClient();
                 }
                 catch (Exception)
                 {
                     return;
                 }
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
+                ThreadPool.QueueUserWorkItem(_ => Serve(client));
             }
         }
 
-        private void Handle(HttpListenerContext context)
+        private void Serve(TcpClient client)
         {
-            var request = new Request(context);
+            using (client)
+            using (var stream = client.GetStream())
+            {
+                try
+                {
+                    var request = Request.Read(stream);
+                    if (request != null)
+                    {
+                        Handle(request);
+                    }
+                }
+                catch (Exception)
+                {
+                    // A broken connection ends its request.
+                }
+            }
+        }
+
+        private void Handle(Request request)
+        {
             try
             {
                 bool signed = request.Headers["Authorization"] != null;
@@ -236,20 +257,101 @@ namespace ContentServer
         public HttpStatusCode Status { get; }
     }
 
-    /// <summary>One request and its answer.</summary>
+    /// <summary>
+    /// One HTTP/1.1 request, read whole (Content-Length or chunked body), and its answer, sent on Connection: close.
+    /// A POST or PUT may come without Content-Length and without body.
+    /// </summary>
     internal class Request
     {
-        private readonly HttpListenerContext _context;
+        private readonly Stream _stream;
+        private readonly byte[] _body;
+        private bool _sent;
 
-        public Request(HttpListenerContext context)
+        private Request(Stream stream, string method, string rawUrl, NameValueCollection headers, byte[] body)
         {
-            _context = context;
-            RawUrl = context.Request.RawUrl;
+            _stream = stream;
+            Method = method;
+            RawUrl = rawUrl;
+            Headers = headers;
+            _body = body;
             int q = RawUrl.IndexOf('?');
             Path = q < 0 ? RawUrl : RawUrl.Substring(0, q);
             Segments = Path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToArray();
             Query = OAuthSignature.ParseForm(q < 0 ? string.Empty : RawUrl.Substring(q + 1))
                 .GroupBy(p => p.Key).ToDictionary(g => g.Key, g => g.Last().Value);
+        }
+
+        /// <summary>Reads the request from the connection; null when it closed first.</summary>
+        public static Request Read(Stream stream)
+        {
+            string requestLine = ReadLine(stream);
+            if (string.IsNullOrEmpty(requestLine))
+            {
+                return null;
+            }
+            string[] parts = requestLine.Split(' ');
+            var headers = new NameValueCollection(StringComparer.OrdinalIgnoreCase);
+            for (string line = ReadLine(stream); !string.IsNullOrEmpty(line); line = ReadLine(stream))
+            {
+                int colon = line.IndexOf(':');
+                if (colon > 0)
+                {
+                    headers.Add(line.Substring(0, colon).Trim(), line.Substring(colon + 1).Trim());
+                }
+            }
+            if (string.Equals(headers["Expect"], "100-continue", StringComparison.OrdinalIgnoreCase))
+            {
+                byte[] proceed = Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n");
+                stream.Write(proceed, 0, proceed.Length);
+            }
+            byte[] body = null;
+            if (string.Equals(headers["Transfer-Encoding"], "chunked", StringComparison.OrdinalIgnoreCase))
+            {
+                var memory = new MemoryStream();
+                for (int size = Convert.ToInt32(ReadLine(stream).Split(';')[0].Trim(), 16); size > 0; size = Convert.ToInt32(ReadLine(stream).Split(';')[0].Trim(), 16))
+                {
+                    memory.Write(ReadExactly(stream, size), 0, size);
+                    ReadLine(stream);
+                }
+                while (!string.IsNullOrEmpty(ReadLine(stream)))
+                {
+                }
+                body = memory.ToArray();
+            }
+            else if (long.TryParse(headers["Content-Length"], out long length) && length > 0)
+            {
+                body = ReadExactly(stream, (int)length);
+            }
+            return new Request(stream, parts[0], parts.Length > 1 ? parts[1] : "/", headers, body);
+        }
+
+        private static string ReadLine(Stream stream)
+        {
+            var line = new StringBuilder();
+            for (int b = stream.ReadByte(); b >= 0; b = stream.ReadByte())
+            {
+                if (b == '\n')
+                {
+                    return line.ToString().TrimEnd('\r');
+                }
+                line.Append((char)b);
+            }
+            return line.Length > 0 ? line.ToString() : null;
+        }
+
+        private static byte[] ReadExactly(Stream stream, int count)
+        {
+            var data = new byte[count];
+            for (int read = 0; read < count;)
+            {
+                int n = stream.Read(data, read, count - read);
+                if (n <= 0)
+                {
+                    throw new EndOfStreamException();
+                }
+                read += n;
+            }
+            return data;
         }
 
         public string RawUrl { get; }
@@ -260,50 +362,37 @@ namespace ContentServer
 
         public Dictionary<string, string> Query { get; }
 
-        public string Method
-        {
-            get { return _context.Request.HttpMethod; }
-        }
+        public string Method { get; }
 
-        public System.Collections.Specialized.NameValueCollection Headers
-        {
-            get { return _context.Request.Headers; }
-        }
+        public NameValueCollection Headers { get; }
 
-        public HttpListenerResponse Response
-        {
-            get { return _context.Response; }
-        }
+        /// <summary>The headers of the answer.</summary>
+        public ResponseHeaders Response { get; } = new ResponseHeaders();
 
         public string QueryValue(string name)
         {
             return Query.TryGetValue(name, out var value) ? value : null;
         }
 
+        /// <summary>True when the request sends content (a body, chunked, or a content type).</summary>
+        public bool HasContent
+        {
+            get { return _body != null || Headers["Transfer-Encoding"] != null || !string.IsNullOrEmpty(Headers["Content-Type"]); }
+        }
+
         public byte[] ReadBody()
         {
-            if (!_context.Request.HasEntityBody)
-            {
-                return null;
-            }
-            using (var memory = new MemoryStream())
-            {
-                _context.Request.InputStream.CopyTo(memory);
-                return memory.ToArray();
-            }
+            return _body;
         }
 
         public XElement ReadXml()
         {
-            byte[] body = ReadBody();
-            return body == null || body.Length == 0 ? null : XElement.Load(new MemoryStream(body));
+            return _body == null || _body.Length == 0 ? null : XElement.Load(new MemoryStream(_body));
         }
 
         public void Reply(HttpStatusCode status)
         {
-            Response.StatusCode = (int)status;
-            Response.ContentLength64 = 0;
-            Response.Close();
+            Send((int)status, new byte[0], 0, 0);
         }
 
         public void ReplyXml(XElement xml)
@@ -323,38 +412,55 @@ namespace ContentServer
         /// <summary>Sends the bytes from offset on (206 when offset > 0); HEAD sends the length only.</summary>
         public void ReplyBytes(byte[] data, long offset)
         {
+            int status = 200;
             if (offset > 0)
             {
-                Response.StatusCode = (int)HttpStatusCode.PartialContent;
+                status = (int)HttpStatusCode.PartialContent;
                 Response.AddHeader("Content-Range", "bytes " + offset + "-" + (data.Length - 1) + "/" + data.Length);
             }
-            long count = Math.Max(0, data.Length - offset);
-            Response.ContentLength64 = count;
-            if (Method != "HEAD" && count > 0)
-            {
-                Response.OutputStream.Write(data, (int)offset, (int)count);
-            }
-            Response.Close();
+            Send(status, data, (int)Math.Min(offset, data.Length), (int)Math.Max(0, data.Length - offset));
         }
 
         public void Fail(HttpStatusCode status, string message)
         {
             try
             {
-                Response.StatusCode = (int)status;
                 byte[] body = Encoding.UTF8.GetBytes(message ?? string.Empty);
                 Response.ContentType = "text/plain";
-                Response.ContentLength64 = Method == "HEAD" ? 0 : body.Length;
-                if (Method != "HEAD")
-                {
-                    Response.OutputStream.Write(body, 0, body.Length);
-                }
-                Response.Close();
+                Send((int)status, body, 0, body.Length);
             }
             catch (Exception)
             {
                 // The client has gone.
             }
+        }
+
+        private void Send(int status, byte[] data, int offset, int count)
+        {
+            if (_sent)
+            {
+                return;
+            }
+            _sent = true;
+            var head = new StringBuilder();
+            head.Append("HTTP/1.1 ").Append(status).Append(' ').Append(((HttpStatusCode)status).ToString()).Append("\r\n");
+            if (Response.ContentType != null)
+            {
+                head.Append("Content-Type: ").Append(Response.ContentType).Append("\r\n");
+            }
+            foreach (string key in Response.Headers.AllKeys)
+            {
+                head.Append(key).Append(": ").Append(Response.Headers[key]).Append("\r\n");
+            }
+            head.Append("Content-Length: ").Append(count).Append("\r\n");
+            head.Append("Connection: close\r\n\r\n");
+            byte[] headBytes = Encoding.UTF8.GetBytes(head.ToString());
+            _stream.Write(headBytes, 0, headBytes.Length);
+            if (Method != "HEAD" && count > 0)
+            {
+                _stream.Write(data, offset, count);
+            }
+            _stream.Flush();
         }
 
         /// <summary>The start of a "Range: bytes=N-" header, else 0.</summary>
@@ -367,6 +473,18 @@ namespace ContentServer
             }
             string start = range.Substring(6).Split('-')[0];
             return long.TryParse(start, out var value) ? value : 0;
+        }
+    }
+
+    internal class ResponseHeaders
+    {
+        public string ContentType { get; set; }
+
+        public NameValueCollection Headers { get; } = new NameValueCollection();
+
+        public void AddHeader(string name, string value)
+        {
+            Headers[name] = value;
         }
     }
 }

@@ -78,7 +78,7 @@ namespace ContentServer
                     Name = name,
                     ParentId = parentId,
                     IsFolder = isFolder,
-                    Hash = isFolder ? null : (string)e?.Attribute("hash") ?? ContentHash(File.ReadAllBytes(entry)),
+                    Hash = isFolder ? null : (string)e?.Attribute("hash") ?? NewHash(),
                     Created = e?.Attribute("created") != null ? (DateTime)e.Attribute("created") : File.GetCreationTimeUtc(entry),
                     Modified = e?.Attribute("modified") != null ? (DateTime)e.Attribute("modified") : File.GetLastWriteTimeUtc(entry),
                     Public = (bool?)e?.Attribute("public") ?? false,
@@ -117,13 +117,16 @@ namespace ContentServer
             return Guid.NewGuid().ToString("N");
         }
 
-        /// <summary>A short hash of the content, used in /shared/{hash} links.</summary>
-        private static string ContentHash(byte[] data)
+        /// <summary>The short code of a file's /shared/{hash} link; it stays when the content changes.</summary>
+        private static string NewHash()
         {
-            using (var sha = SHA1.Create())
+            const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
+            var bytes = new byte[10];
+            using (var rng = RandomNumberGenerator.Create())
             {
-                return string.Concat(sha.ComputeHash(data).Take(10).Select(b => b.ToString("x2")));
+                rng.GetBytes(bytes);
             }
+            return new string(bytes.Select(b => chars[b % chars.Length]).ToArray());
         }
 
         private string RelativePath(Item item)
@@ -171,7 +174,10 @@ namespace ContentServer
 
         #region Requests
 
-        /// <summary>.../folder/{folderId}[/file[/{fileId}[/details]]]</summary>
+        /// <summary>
+        /// .../folder/{folderId}[/file[/{fileId}[/details]]]. A POST to a folder that carries content uploads a file
+        /// into it; one without content makes a child folder.
+        /// </summary>
         public void Handle(Request request)
         {
             string[] s = request.Segments;
@@ -213,6 +219,9 @@ namespace ContentServer
                     var all = Children(folder.Id).OrderBy(i => i.IsFolder ? 0 : 1).ThenBy(i => i.Name, StringComparer.Ordinal).ToList();
                     var page = all.Skip((int)start).Take(count).ToList();
                     request.ReplyXml(ResponseXml(page, count, start, all.Count));
+                    return;
+                case "POST" when request.HasContent:
+                    PostFile(request, folder);
                     return;
                 case "POST":
                     request.ReplyXml(ResponseXml(new[] { CreateFolder(request, folder) }));
@@ -322,7 +331,7 @@ namespace ContentServer
             Item file = Children(folder.Id).FirstOrDefault(i => !i.IsFolder && i.Name == name);
             if (file == null)
             {
-                file = new Item { Id = NewId(), Name = name, ParentId = folder.Id, Created = DateTime.UtcNow };
+                file = new Item { Id = NewId(), Name = name, ParentId = folder.Id, Hash = NewHash(), Created = DateTime.UtcNow };
                 _items[file.Id] = file;
             }
             WriteContent(file, request.ReadBody() ?? new byte[0]);
@@ -334,7 +343,6 @@ namespace ContentServer
         private void WriteContent(Item file, byte[] data)
         {
             File.WriteAllBytes(PhysicalPath(file), data);
-            file.Hash = ContentHash(data);
             file.Modified = DateTime.UtcNow;
         }
 
