@@ -78,7 +78,8 @@ namespace ContentServer
                     return;
                 case "PUT":
                     var target = Find(request.QueryValue("id"));
-                    var partial = Body(request).Element(Ns + "CaaSObject") ?? throw new HttpError(HttpStatusCode.BadRequest, "CaaSObject missing");
+                    var body = Body(request);
+                    var partial = body.Element(Ns + "CaaSObject") ?? body.Element(Ns + "Comment") ?? throw new HttpError(HttpStatusCode.BadRequest, "CaaSObject missing");
                     foreach (var element in partial.Elements().Where(e => e.Name.LocalName != "id"))
                     {
                         Set(target, element);
@@ -88,8 +89,7 @@ namespace ContentServer
                     return;
                 case "DELETE":
                     var obj = Find(request.QueryValue("id"));
-                    string id = Text(obj, "id");
-                    _objects.RemoveAll(o => o == obj || Values(o, "parentIds").Contains(id) && Text(o, "contentType") == "caas:comment");
+                    _objects.RemoveAll(o => o == obj || IsCommentOf(o, obj));
                     Save();
                     request.ReplyXml(ResponseXml());
                     return;
@@ -103,13 +103,17 @@ namespace ContentServer
             return request.ReadXml() ?? throw new HttpError(HttpStatusCode.BadRequest, "Request body missing");
         }
 
-        /// <summary>Keeps a new object under a new id, created and updated now.</summary>
+        /// <summary>Keeps a new object (a new id and caas identity where it has none), created and updated now.</summary>
         private XElement Add(XElement posted)
         {
             var obj = new XElement(Ns + "CaaSObject", posted.Attributes().Where(a => a.IsNamespaceDeclaration), posted.Elements());
             if (string.IsNullOrEmpty(Text(obj, "id")))
             {
                 Set(obj, new XElement(Ns + "id", Guid.NewGuid().ToString("N")));
+            }
+            if (string.IsNullOrEmpty(Text(obj, "caasIdentity")))
+            {
+                Set(obj, new XElement(Ns + "caasIdentity", Text(obj, "id")));
             }
             Set(obj, new XElement(Ns + "dateCreated", DateTime.UtcNow));
             _objects.Add(obj);
@@ -163,7 +167,10 @@ namespace ContentServer
             var comment = Body(request).Element(Ns + "Comment") ?? throw new HttpError(HttpStatusCode.BadRequest, "Comment missing");
             var obj = Add(comment);
             Set(obj, new XElement(Ns + "contentType", "caas:comment"));
-            Set(obj, new XElement(Ns + "parentIds", new XElement(Ns + "parentId", Text(parent, "id"))));
+            if (Values(obj, "parentIds").Count == 0)
+            {
+                Set(obj, new XElement(Ns + "parentIds", new XElement(Ns + "parentId", Text(parent, "caasIdentity"))));
+            }
             Save();
             return obj;
         }
@@ -190,7 +197,7 @@ namespace ContentServer
             }
             else
             {
-                string targetId = Text(target, "id");
+                string targetId = Text(target, "caasIdentity");
                 foreach (var doc in body.Descendants(Ns + "referringDoc"))
                 {
                     var linked = Find(Text(doc, "caasIdentity"));
@@ -298,14 +305,19 @@ namespace ContentServer
         /// <summary>The object with its comments as Comment elements.</summary>
         private XElement WithComments(XElement obj)
         {
-            string id = Text(obj, "id");
             var copy = new XElement(obj);
             copy.Elements(Ns + "Comment").Remove();
-            foreach (var comment in _objects.Where(o => Text(o, "contentType") == "caas:comment" && Values(o, "parentIds").Contains(id)))
+            foreach (var comment in _objects.Where(o => IsCommentOf(o, obj)))
             {
                 copy.Add(new XElement(Ns + "Comment", comment.Elements()));
             }
             return copy;
+        }
+
+        private static bool IsCommentOf(XElement comment, XElement obj)
+        {
+            var parents = Values(comment, "parentIds");
+            return Text(comment, "contentType") == "caas:comment" && (parents.Contains(Text(obj, "id")) || parents.Contains(Text(obj, "caasIdentity")));
         }
 
         private XElement ResponseXml(params XElement[] objects)

@@ -240,7 +240,7 @@ namespace ContentServer
                     }
                 }
             }
-            var url = new Uri(BaseUrl + request.RawUrl);
+            var url = new Uri("http://" + (request.Headers["Host"] ?? "127.0.0.1:" + Port) + request.RawUrl);
             string baseString = OAuthSignature.BaseString(request.Method, url, parameters);
             return new HmacSha1SigningBindingElement().GetSignature(baseString, _consumerSecret, tokenSecret) == signature;
         }
@@ -271,7 +271,8 @@ namespace ContentServer
         {
             _stream = stream;
             Method = method;
-            RawUrl = rawUrl;
+            // A request sent through a proxy names the whole URL.
+            RawUrl = rawUrl.StartsWith("http://", StringComparison.OrdinalIgnoreCase) ? new Uri(rawUrl).PathAndQuery : rawUrl;
             Headers = headers;
             _body = body;
             int q = RawUrl.IndexOf('?');
