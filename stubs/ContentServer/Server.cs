@@ -31,15 +31,15 @@ namespace ContentServer
 
         private Server(int port, string dataFolder, string consumerSecret)
         {
-            Port = port;
+            _listener = new TcpListener(IPAddress.Loopback, port);
+            _listener.Start();
+            Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
             DataFolder = Path.GetFullPath(dataFolder);
             _consumerSecret = consumerSecret ?? string.Empty;
             Directory.CreateDirectory(DataFolder);
             _storage = new StorageService(this);
             _content = new ContentService(this);
             _drawing = new DrawingService(this);
-            _listener = new TcpListener(IPAddress.Loopback, port);
-            _listener.Start();
             _thread = new Thread(Listen) { IsBackground = true, Name = "ContentServer" };
             _thread.Start();
         }
@@ -47,13 +47,6 @@ namespace ContentServer
         /// <summary>Starts a server on 127.0.0.1; port 0 picks a free port.</summary>
         public static Server Start(int port, string dataFolder, string consumerSecret)
         {
-            if (port == 0)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
             return new Server(port, dataFolder, consumerSecret);
         }
 
