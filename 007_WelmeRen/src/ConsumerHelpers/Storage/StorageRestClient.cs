@@ -764,6 +764,10 @@ namespace ConsumerHelpers.Storage
                     writer.Write(data);
                 }
             }
+            else
+            {
+                req.ContentLength = 0; // no body: an empty one is stated
+            }
 
             using (WebResponse resp = req.GetResponse())
             {
@@ -1013,6 +1017,7 @@ namespace ConsumerHelpers.Storage
             AddMetadata(req, metadata);
 
 
+            req.ContentLength = 0; // no body: an empty one is stated
             using (WebResponse resp = req.GetResponse())
             {
                 return RestClientHelper.ExtractStorageResponse(resp);
@@ -1054,6 +1059,7 @@ namespace ConsumerHelpers.Storage
             AddMetadata(req, metadata);
 
 
+            req.ContentLength = 0; // no body: an empty one is stated
             using (WebResponse resp = req.GetResponse())
             {
                 return RestClientHelper.ExtractStorageResponse(resp);
@@ -1092,6 +1098,7 @@ namespace ConsumerHelpers.Storage
             AddMetadata(req, metadata);
 
 
+            req.ContentLength = 0; // no body: an empty one is stated
             using (WebResponse resp = req.GetResponse())
             {
                 return RestClientHelper.ExtractStorageResponse(resp);
@@ -1138,6 +1145,7 @@ namespace ConsumerHelpers.Storage
             }
             req.Headers.Add("x-ads-move-items", sb.ToString());
 
+            req.ContentLength = 0; // no body: an empty one is stated
             using (WebResponse resp = req.GetResponse())
             {
                 return RestClientHelper.ExtractStorageResponse(resp);
