@@ -139,6 +139,10 @@ namespace WelmeRen.Web.Storage.AWS
             {
                 request.Headers.Add(header.Key, header.Value);
             }
+            if (request.Method == "POST")
+            {
+                request.ContentLength = 0; // no body: an empty one is stated
+            }
             using (WebResponse resp = request.GetResponse())
             {
                 
