@@ -212,12 +212,12 @@ namespace WelmeRen.Utils
         }
 
         /// <summary>
-        /// Walks what the serializer filled: public read/write properties and fields that are
-        /// not [XmlIgnore], and the items of collections.
+        /// Walks the objects the serializer filled (values are not walked): public read/write
+        /// properties and fields that are not [XmlIgnore], and the items of collections.
         /// </summary>
         private static void Visit(object obj, HashSet<object> visited)
         {
-            if (obj == null || obj is string || obj.GetType().IsPrimitive || obj.GetType().IsEnum || !visited.Add(obj))
+            if (obj == null || obj is string || obj.GetType().IsValueType || !visited.Add(obj))
             {
                 return;
             }
@@ -247,7 +247,17 @@ namespace WelmeRen.Utils
                 if (property.CanRead && property.GetIndexParameters().Length == 0 && !property.IsDefined(typeof(XmlIgnoreAttribute), true)
                     && (property.CanWrite || typeof(IEnumerable).IsAssignableFrom(property.PropertyType)))
                 {
-                    Visit(property.GetValue(obj, null), visited);
+                    object value;
+                    try
+                    {
+                        value = property.GetValue(obj, null);
+                    }
+                    catch (TargetInvocationException)
+                    {
+                        // A getter that fails on loaded data holds nothing the serializer filled.
+                        continue;
+                    }
+                    Visit(value, visited);
                 }
             }
             foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
