@@ -7,28 +7,41 @@ using Xunit;
 
 namespace WelmeRen.Tests.Utils
 {
-    [LicenseProvider(typeof(AddinLicenseProvider))]
+    /// <summary>
+    /// The add-in's provider, keeping its data under a key of each test's own, so that test runs
+    /// side by side do not meet.
+    /// </summary>
+    public class TestLicenseProvider : AddinLicenseProvider
+    {
+        internal static string Key;
+
+        protected override string LicenseRootRegistryKey => Key;
+    }
+
+    [LicenseProvider(typeof(TestLicenseProvider))]
     public class LicensedComponent
     {
     }
 
     /// <summary>
-    /// The add-in licence as a new user meets it. Each test starts from a registry without the
-    /// add-in's key and removes the key again at the end.
+    /// The add-in licence as a new user meets it. Each test starts from a registry without its
+    /// key and removes the key again at the end.
     /// </summary>
     public class LicenseTests : IDisposable
     {
-        private const string AddinKey = @"SOFTWARE\Classes\CLSID\{63918427-67AD-4E54-BD81-24D5414D22F1}";
-        private const string HasExpiredKey = AddinKey + @"\Implemented Categories\{5F9C337C-BC88-4886-96F4-0A4C2CC23FAA}";
+        private readonly string _addinKey;
+        private readonly string _hasExpiredKey;
 
         public LicenseTests()
         {
-            Registry.CurrentUser.DeleteSubKeyTree(AddinKey, false);
+            TestLicenseProvider.Key = Guid.NewGuid().ToString("B").ToUpperInvariant();
+            _addinKey = @"SOFTWARE\Classes\CLSID\" + TestLicenseProvider.Key;
+            _hasExpiredKey = _addinKey + @"\Implemented Categories\{5F9C337C-BC88-4886-96F4-0A4C2CC23FAA}";
         }
 
         public void Dispose()
         {
-            Registry.CurrentUser.DeleteSubKeyTree(AddinKey, false);
+            Registry.CurrentUser.DeleteSubKeyTree(_addinKey, false);
         }
 
         private static AddinLicense Validate()
@@ -57,7 +70,7 @@ namespace WelmeRen.Tests.Utils
             Assert.Contains("<Product>WelmeRen Design Suite</Product>", first.LicenseKey);
 
             // The stored licence is encrypted, and a later run reads the same trial back.
-            using (var data = Registry.CurrentUser.OpenSubKey(AddinKey + @"\Implemented Categories\{7068DC61-4F36-409E-8507-41391BE5C15F}"))
+            using (var data = Registry.CurrentUser.OpenSubKey(_addinKey + @"\Implemented Categories\{7068DC61-4F36-409E-8507-41391BE5C15F}"))
             {
                 Assert.DoesNotContain("WelmeRen", (string)data.GetValue(null));
             }
@@ -90,7 +103,7 @@ namespace WelmeRen.Tests.Utils
         public void DamagedExpiryDataReadsAsExpired()
         {
             Assert.False(Validate().IsExpired());
-            using (var key = Registry.CurrentUser.OpenSubKey(HasExpiredKey, true))
+            using (var key = Registry.CurrentUser.OpenSubKey(_hasExpiredKey, true))
             {
                 key.SetValue(null, "not written by the add-in");
             }
