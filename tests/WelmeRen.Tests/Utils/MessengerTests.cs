@@ -34,6 +34,16 @@ namespace WelmeRen.Tests.Utils
         }
 
         [Fact]
+        public void AListenerWithoutSourceHearsOnlyNotificationsWithoutSource()
+        {
+            var messenger = new Messenger();
+            messenger.Register<string>("Renamed", OnText);
+            messenger.NotifyColleagues("Renamed", new object(), "sourced");
+            messenger.NotifyColleagues("Renamed", null, "plain");
+            Assert.Equal(new[] { "plain" }, _received);
+        }
+
+        [Fact]
         public void AWrongArgumentCountIsRefused()
         {
             var messenger = new Messenger();

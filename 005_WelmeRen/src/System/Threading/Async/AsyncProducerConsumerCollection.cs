@@ -11,7 +11,7 @@ namespace System.Threading.Async
     /// Each successful Add releases the semaphore once and each Take waits on it once, so a Take
     /// only completes once an item has been added for it.
     /// </summary>
-    [DebuggerDisplay("Count={CurrentCount}")]
+    [DebuggerDisplay("Count={Count}")]
     public sealed class AsyncProducerConsumerCollection<T> : IDisposable
     {
         private AsyncSemaphore _semaphore = new AsyncSemaphore();

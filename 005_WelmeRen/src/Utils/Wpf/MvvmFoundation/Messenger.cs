@@ -378,8 +378,9 @@ namespace WelmeRen.Utils.Wpf.MvvmFoundation
 						if(weakAction != null)
 						{
 							// A null notification source matches all entries; otherwise the
-							// registered source must be the same object by reference.
-							if(source == null || weakAction.Source.Target == source)
+							// registered source must be the same object by reference, and an
+							// entry registered without a source is skipped.
+							if(source == null || (weakAction.Source != null && weakAction.Source.Target == source))
 							{
 								// Compile a new MessageDelegate using the target we have stored as 
 								// a WeakReference and the MethodInfo object.
