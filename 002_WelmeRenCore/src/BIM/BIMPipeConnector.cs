@@ -316,7 +316,7 @@ namespace WelmeRen.Core.BIM
 
          // Diameter rows are added only for round connectors, so the list is ten entries longer
          // than the base list for other shapes and twelve longer for round ones.
-         if(ConnectorShape == BIMConnectorShapeEnum.kBIMRoundShape)
+         if(ConnectorShape == BIMConnectorShapeEnum.kCircularShapeConnector)
          {
             connectorProperties.Add(new KeyValuePair<string, string>(Resources.BIMConnector_Diameter, Diameter));
             connectorProperties.Add(new KeyValuePair<string, string>(Resources.BIMConnector_NominalDiameter, NominalDiameter));

@@ -15,6 +15,7 @@ namespace WelmeRen.Core.AssetService.Objects
     [XmlInclude(typeof(OperatorCategoryProperty))]
     [XmlInclude(typeof(EndProductCategoryProperty))]
     [XmlInclude(typeof(UndefinedCategoryProperty))]
+    [XmlInclude(typeof(ConnectionCategoryProperty))]
     public abstract class CategoryProperty
     {
         /// <summary>

@@ -383,9 +383,8 @@ namespace WelmeRen.Core.Data.FactoryDataModel
 
         protected override bool DeepEqualToOther(FactoryEntity other)
         {
-            // Compares through the base class as a FactoryAssetInstanceModel; when the cast fails
-            // a null is passed in.
-            return base.EqualsByDeepComparison(other as FactoryAssetInstanceModel);
+            // The base has already matched the type, so the station comparison above is used.
+            return EqualsByDeepComparison(other as DMStation);
         }
         #endregion
     }

@@ -83,7 +83,12 @@ namespace WelmeRen.Core.Data.FactoryDataModel
         /// <summary>
         /// All available domains.
         /// </summary>
-        All = Layout | Process | MFA
+        All = Layout | Process | MFA,
+        /// <summary>
+        /// The factory layout (Layout Analysis) domain, as the host's callers name it.
+        /// </summary>
+        Factory = Layout,
+        FACTLAYOUT = Layout
     }
 
     /// <summary>
@@ -318,7 +323,8 @@ namespace WelmeRen.Core.Data.FactoryDataModel
         Author,
         Keywords,
         Subject,
-        Manager
+        Manager,
+        Factory
     }
 
     /// <summary>

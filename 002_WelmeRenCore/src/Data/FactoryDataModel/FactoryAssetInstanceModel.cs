@@ -8,7 +8,6 @@ using WelmeRen.Core.Data.FactoryDataModel.Entities;
 using WelmeRen.Core.Data.Interfaces;
 using WelmeRen.Utils;
 using WelmeRen.Utils.Misc;
-using Utils;
 
 namespace WelmeRen.Core.Data.FactoryDataModel
 {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows.Media.Media3D;
 using WelmeRen.Core.Data.FactoryDataModel.Entities;
 using WelmeRen.Utils;
-using Utils;
 
 namespace WelmeRen.Core.Data.FactoryDataModel
 {

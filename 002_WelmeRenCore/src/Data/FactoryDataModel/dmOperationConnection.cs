@@ -144,7 +144,7 @@ namespace WelmeRen.Core.Data.FactoryDataModel
         /// </summary>
         /// <param name="other">The object to compare with this instance.</param>
         /// <returns>True if the specified object is equal to the current object; otherwise, false.</returns>
-        public bool EqualsByDeepComparison(DMStation other)
+        public bool EqualsByDeepComparison(DMOperationConnection other)
         {
             // Only null and the entity id are checked. Timing, endpoints and geometry are not
             // compared.
@@ -168,7 +168,7 @@ namespace WelmeRen.Core.Data.FactoryDataModel
         /// <returns>True if both models are same else false.</returns>
         protected override bool DeepEqualToOther(FactoryEntity other)
         {
-            return base.EqualsByDeepComparison(other as FactoryAssetInstanceModel);
+            return EqualsByDeepComparison(other as DMOperationConnection);
         }
     }
 }

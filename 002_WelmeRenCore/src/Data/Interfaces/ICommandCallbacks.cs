@@ -15,7 +15,8 @@ namespace WelmeRen.Core.Data.Interfaces
         CreateLayout,
         CreateLayoutFromTemplate,
         OpenLayout,
-        OpenLayoutFromVault
+        OpenLayoutFromVault,
+        Render
     }
 
     /// <summary>

@@ -1,0 +1,9 @@
+namespace WelmeRen.FactoryApiCurrency.AssetLibrary
+{
+    /// <summary>
+    /// The host's asset operations, held by Host.FactoryAssetHandler.
+    /// </summary>
+    public interface IAssetOperator
+    {
+    }
+}
