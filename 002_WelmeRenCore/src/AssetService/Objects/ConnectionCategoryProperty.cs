@@ -35,10 +35,6 @@ namespace WelmeRen.Core.AssetService.Objects
                 LoadDefault();
         }
 
-        /// <summary>
-        /// IsBidirectional and IsContinuous are not copied here, so a clone carries false for both,
-        /// whatever the source holds.
-        /// </summary>
         public ConnectionCategoryProperty(ConnectionCategoryProperty other)
             : base(other)
         {
@@ -51,6 +47,8 @@ namespace WelmeRen.Core.AssetService.Objects
             LotSize = other.LotSize;
             Capacity = other.Capacity;
             CostRate = other.CostRate;
+            IsBidirectional = other.IsBidirectional;
+            IsContinuous = other.IsContinuous;
             LoadTimeVariability = other.LoadTimeVariability;
             UnLoadTimeVariability = other.UnLoadTimeVariability;
             TransportationTimeVariability = other.TransportationTimeVariability;
