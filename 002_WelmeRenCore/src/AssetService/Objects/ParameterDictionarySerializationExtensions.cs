@@ -111,5 +111,32 @@ namespace WelmeRen.Core.AssetService.Objects
                 writer.WriteEndElement();
             }
         }
+
+        /// <summary>
+        /// Deserialize XML into a string dictionary: read as variant parameters, keeping the values.
+        /// </summary>
+        public static void ReadFromXml(this IDictionary<string, string> dictionary, XmlReader reader)
+        {
+            var parameters = new Dictionary<string, VariantParameterInfo>();
+            parameters.ReadFromXml(reader);
+            foreach (var keyValue in parameters)
+            {
+                dictionary.Add(keyValue.Key, keyValue.Value.Value);
+            }
+        }
+
+        /// <summary>
+        /// Serialize a string dictionary into XML, as variant parameters without a unit type.
+        /// </summary>
+        public static void WriteToXml(this IDictionary<string, string> dictionary, XmlWriter writer)
+        {
+            foreach (var keyValue in dictionary)
+            {
+                writer.WriteStartElement(VariantParamNodeElementName);
+                writer.WriteAttributeString(VariantParamNodeAttributeName, keyValue.Key);
+                writer.WriteString(keyValue.Value);
+                writer.WriteEndElement();
+            }
+        }
     }
 }

@@ -188,7 +188,12 @@ namespace WelmeRen.Core.Data.FactoryDataModel
         /// <summary>
         /// Group station. It groups a group of operator station.
         /// </summary>
-        Group
+        Group,
+
+        /// <summary>
+        /// The factory itself; carries no simulation information of its own.
+        /// </summary>
+        Factory
     }
 
     /// <summary>
@@ -323,8 +328,7 @@ namespace WelmeRen.Core.Data.FactoryDataModel
         Author,
         Keywords,
         Subject,
-        Manager,
-        Factory
+        Manager
     }
 
     /// <summary>

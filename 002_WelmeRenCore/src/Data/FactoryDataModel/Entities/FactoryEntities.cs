@@ -1,6 +1,5 @@
 using WelmeRen.Collections;
 using WelmeRen.Core.Data.Interfaces;
-using WelmeRen.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
