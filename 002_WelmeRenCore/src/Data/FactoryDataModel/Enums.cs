@@ -83,7 +83,12 @@ namespace WelmeRen.Core.Data.FactoryDataModel
         /// <summary>
         /// All available domains.
         /// </summary>
-        All = Layout | Process | MFA
+        All = Layout | Process | MFA,
+        /// <summary>
+        /// The factory layout (Layout Analysis) domain, as the host's callers name it.
+        /// </summary>
+        Factory = Layout,
+        FACTLAYOUT = Layout
     }
 
     /// <summary>
@@ -183,7 +188,12 @@ namespace WelmeRen.Core.Data.FactoryDataModel
         /// <summary>
         /// Group station. It groups a group of operator station.
         /// </summary>
-        Group
+        Group,
+
+        /// <summary>
+        /// The factory itself; carries no simulation information of its own.
+        /// </summary>
+        Factory
     }
 
     /// <summary>
