@@ -8,8 +8,8 @@ using Xunit;
 namespace WelmeRen.Tests.Utils
 {
     /// <summary>
-    /// The add-in's provider, keeping its data under a key of each test's own, so that test runs
-    /// side by side do not meet.
+    /// The add-in's provider as shipped, keeping its data under a key of each test's own, so that
+    /// test runs side by side do not meet.
     /// </summary>
     public class TestLicenseProvider : AddinLicenseProvider
     {
@@ -30,13 +30,11 @@ namespace WelmeRen.Tests.Utils
     public class LicenseTests : IDisposable
     {
         private readonly string _addinKey;
-        private readonly string _hasExpiredKey;
 
         public LicenseTests()
         {
             TestLicenseProvider.Key = Guid.NewGuid().ToString("B").ToUpperInvariant();
             _addinKey = @"SOFTWARE\Classes\CLSID\" + TestLicenseProvider.Key;
-            _hasExpiredKey = _addinKey + @"\Implemented Categories\{5F9C337C-BC88-4886-96F4-0A4C2CC23FAA}";
         }
 
         public void Dispose()
@@ -44,70 +42,68 @@ namespace WelmeRen.Tests.Utils
             Registry.CurrentUser.DeleteSubKeyTree(_addinKey, false);
         }
 
-        private static AddinLicense Validate()
-        {
-            return (AddinLicense)LicenseManager.Validate(typeof(LicensedComponent), null);
-        }
-
         /// <summary>
-        /// Runs the expiry check as if the clock showed the given time.
+        /// A licence check as if the clock showed the given time.
         /// </summary>
-        private static bool IsExpiredAt(AddinLicense license, DateTime now)
+        private static LicenseUtil UtilAt(DateTime now)
         {
-            object util = typeof(AddinLicense).GetField("m_licenseUtil", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(license);
-            util.GetType().GetField("m_currentTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(util, now);
-            return license.IsExpired();
+            var util = new LicenseUtil(TestLicenseProvider.Key);
+            typeof(LicenseUtil).GetField("m_currentTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(util, now);
+            return util;
         }
 
         [Fact]
-        public void AFreshRegistryStartsATrialThatLaterRunsReadBack()
+        public void AFreshRegistryGrantsNoLicence()
         {
-            AddinLicense first = Validate();
-            Assert.Equal("WelmeRen Design Suite", first.Info.Product);
-            Assert.True(first.HasExpiration);
-            Assert.InRange(first.Info.ExpirationDate, DateTime.Now.AddDays(29), DateTime.Now.AddDays(31));
-            Assert.False(first.IsExpired());
-            Assert.Contains("<Product>WelmeRen Design Suite</Product>", first.LicenseKey);
+            Assert.Throws<LicenseException>(() => LicenseManager.Validate(typeof(LicensedComponent), null));
+            Assert.Null(Registry.CurrentUser.OpenSubKey(_addinKey));
+        }
 
-            // The stored licence is encrypted, and a later run reads the same trial back.
+        [Fact]
+        public void AStoredLicenceIsEncryptedAndItsExpiryHolds()
+        {
+            var expired = new LicenseInfo { Company = "Autodesk, Inc.", Product = "WelmeRen Design Suite", ExpirationDate = DateTime.Now.AddDays(-1) };
+            UtilAt(DateTime.Now).WriteLicenseInfo(expired);
             using (var data = Registry.CurrentUser.OpenSubKey(_addinKey + @"\Implemented Categories\{7068DC61-4F36-409E-8507-41391BE5C15F}"))
             {
                 Assert.DoesNotContain("WelmeRen", (string)data.GetValue(null));
             }
-            AddinLicense second = Validate();
-            Assert.Equal(first.Info.ExpirationDate, second.Info.ExpirationDate);
-            Assert.False(second.IsExpired());
+            var license = (AddinLicense)LicenseManager.Validate(typeof(LicensedComponent), null);
+            Assert.Equal(expired.ExpirationDate, license.Info.ExpirationDate);
+            Assert.True(license.IsExpired());
         }
 
         [Fact]
-        public void ADatePastTheTrialExpiresTheLicenceForGood()
+        public void ADatePastTheLimitExpiresTheLicenceForGood()
         {
-            AddinLicense license = Validate();
-            Assert.False(IsExpiredAt(license, DateTime.Now.AddDays(1)));
-            Assert.True(IsExpiredAt(Validate(), license.Info.ExpirationDate.AddDays(1)));
-
-            // Back at today's date the licence stays expired.
-            Assert.True(Validate().IsExpired());
+            var limit = DateTime.Now.AddDays(30);
+            Assert.False(UtilAt(DateTime.Now).IsExpired(limit));
+            Assert.True(UtilAt(limit.AddDays(1)).IsExpired(limit));
+            // Back at an earlier date the licence stays expired.
+            Assert.True(UtilAt(limit.AddDays(1)).IsExpired(limit.AddDays(10)));
         }
 
         [Fact]
         public void AClockSetBackMoreThanADayExpiresTheLicence()
         {
-            Assert.False(IsExpiredAt(Validate(), DateTime.Now.AddDays(5)));
-            Assert.False(IsExpiredAt(Validate(), DateTime.Now.AddDays(5).AddHours(-23)));
-            Assert.True(IsExpiredAt(Validate(), DateTime.Now.AddDays(3)));
-            Assert.True(Validate().IsExpired());
+            var limit = DateTime.Now.AddDays(30);
+            var now = DateTime.Now.AddDays(5);
+            Assert.False(UtilAt(now).IsExpired(limit));
+            Assert.False(UtilAt(now.AddHours(-23)).IsExpired(limit));
+            Assert.True(UtilAt(now.AddDays(-2)).IsExpired(limit));
+            Assert.True(UtilAt(now).IsExpired(limit));
         }
 
         [Fact]
         public void DamagedExpiryDataReadsAsExpired()
         {
-            Assert.False(Validate().IsExpired());
-            using (var key = Registry.CurrentUser.OpenSubKey(_hasExpiredKey, true))
+            var limit = DateTime.Now.AddDays(30);
+            Assert.False(UtilAt(DateTime.Now).IsExpired(limit));
+            using (var key = Registry.CurrentUser.OpenSubKey(_addinKey + @"\Implemented Categories\{5F9C337C-BC88-4886-96F4-0A4C2CC23FAA}", true))
             {
                 key.SetValue(null, "not written by the add-in");
             }
-            Assert.True(Validate().IsExpired());
+            Assert.True(UtilAt(DateTime.Now).IsExpired(limit));
         }
     }
 }

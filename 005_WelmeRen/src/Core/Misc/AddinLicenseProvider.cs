@@ -1,5 +1,3 @@
-using System;
-
 namespace WelmeRen.Core.Misc
 {
     public class AddinLicenseProvider : FactoryLicenseProvider
@@ -21,18 +19,6 @@ namespace WelmeRen.Core.Misc
         private const string FordPreRelease_RootRegistryKeyName = "{63918427-67AD-4E54-BD81-24D5414D22F1}";
 
         #endregion
-
-        /// <summary>
-        /// The length of the trial that the first run on a machine starts.
-        /// </summary>
-        private const int TrialDays = 30;
-
-        public AddinLicenseProvider()
-        {
-            // With no licence stored yet, a trial licence ending TrialDays from now is written.
-            AutoLicense = true;
-            LicenseExpirationDate = DateTime.Now.AddDays(TrialDays);
-        }
 
         protected override string LicenseRootRegistryKey
         {
