@@ -1,5 +1,6 @@
 // Stands in for the content servers the web storage clients call: one small HTTP server on 127.0.0.1 that serves
-// storage v1 (and the content library kept on it), the content service and the drawing service from a data folder.
+// storage v1 (and the content library kept on it), the content service, the drawing service and the factory API v3
+// from a data folder.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -40,6 +41,7 @@ namespace ContentServer
             _storage = new StorageService(this);
             _content = new ContentService(this);
             _drawing = new DrawingService(this);
+            Factory = new FactoryApiService(this);
             _thread = new Thread(Listen) { IsBackground = true, Name = "ContentServer" };
             _thread.Start();
         }
@@ -83,6 +85,9 @@ namespace ContentServer
 
         /// <summary>Access tokens the server accepts in signed requests, with their secrets.</summary>
         public IDictionary<string, string> TokenSecrets { get; } = new Dictionary<string, string>();
+
+        /// <summary>The factory API v3 (its data under the data folder's "factory" folder).</summary>
+        public FactoryApiService Factory { get; }
 
         internal StorageService Storage
         {
@@ -153,6 +158,10 @@ namespace ContentServer
                 if (path.StartsWith("/shared/", StringComparison.Ordinal))
                 {
                     _storage.HandleShared(request);
+                }
+                else if (path.StartsWith(FactoryApiService.BasePath, StringComparison.Ordinal))
+                {
+                    Factory.Handle(request, signed);
                 }
                 else if (path.EndsWith("/compress", StringComparison.Ordinal) || path.EndsWith("/openState", StringComparison.Ordinal))
                 {

@@ -71,7 +71,7 @@ namespace WelmeRen.Tests.ServerStorage
             Assert.False(Directory.Exists(_target));
         }
 
-        private static string Sha256Hex(string text)
+        internal static string Sha256Hex(string text)
         {
             using (var sha = SHA256.Create())
             {
