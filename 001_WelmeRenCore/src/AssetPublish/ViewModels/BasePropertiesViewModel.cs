@@ -29,7 +29,7 @@ namespace WelmeRen.Core.AssetPublish.ViewModels
             string localized = InstancePropertiesUtils.GetLocalizedPropertyName(propertyName);
             // The indexer replaces any existing entry with the same name instead of throwing.
             this.ViewModels[propertyName] = new ExpandablePropertyControlPropertyViewModel(
-                propertyName, localized, groupName, string.Empty, value, dataType, true);
+                propertyName, localized, groupName, string.Empty, value, dataType, true, null);
             this.ViewModels[propertyName].PropertyChanged += this.BasePropertiesViewModel_PropertyChanged;
         }
 

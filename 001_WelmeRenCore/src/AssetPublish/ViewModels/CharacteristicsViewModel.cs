@@ -27,11 +27,11 @@ namespace WelmeRen.Core.AssetPublish.ViewModels
                 // Any routing type not listed here gets an empty tooltip.
                 switch (RuleType)
                 {
-                    case OutputRoutingType.FixedPriority:
+                    case OutputRoutingType.FirstAvailable:
                         return Resource.Scheduling_Rules_Fix_Priority_Tooltip;
-                    case OutputRoutingType.QueueLengthShortest:
+                    case OutputRoutingType.ShortestQueue:
                         return Resource.Scheduling_Rules_QueueLengthShortest_Tooltip;
-                    case OutputRoutingType.QueueLengthLongest:
+                    case OutputRoutingType.LongestQueue:
                         return Resource.Scheduling_Rules_QueueLengthLongest_Tooltip;
                     case OutputRoutingType.Random:
                         return Resource.Scheduling_Rules_Random_ToolTip;
@@ -155,9 +155,9 @@ namespace WelmeRen.Core.AssetPublish.ViewModels
                 // IgnoreWhenUnavailable set.
                 m_scheduleRules = new ObservableCollection<ScheduleRule>
                 {
-                    new ScheduleRule{RuleName = Resource.Scheduling_Rules_Fix_Priority,RuleType = OutputRoutingType.FixedPriority, IgnoreWhenUnavailable = true},
-                    new ScheduleRule{RuleName = Resource.Scheduling_Rules_Queue_Length_Shortest,RuleType = OutputRoutingType.QueueLengthShortest, IgnoreWhenUnavailable = true},
-                    new ScheduleRule{RuleName = Resource.Scheduling_Rules_Queue_Length_Longest,RuleType = OutputRoutingType.QueueLengthLongest, IgnoreWhenUnavailable = true},
+                    new ScheduleRule{RuleName = Resource.Scheduling_Rules_Fix_Priority,RuleType = OutputRoutingType.FirstAvailable, IgnoreWhenUnavailable = true},
+                    new ScheduleRule{RuleName = Resource.Scheduling_Rules_Queue_Length_Shortest,RuleType = OutputRoutingType.ShortestQueue, IgnoreWhenUnavailable = true},
+                    new ScheduleRule{RuleName = Resource.Scheduling_Rules_Queue_Length_Longest,RuleType = OutputRoutingType.LongestQueue, IgnoreWhenUnavailable = true},
                     new ScheduleRule{RuleName = Resource.Scheduling_Rules_Round_Robin,RuleType = OutputRoutingType.RoundRobin, IgnoreWhenUnavailable = true},
                     new ScheduleRule{RuleName = Resource.Scheduling_Rules_Random,RuleType = OutputRoutingType.Random, IgnoreWhenUnavailable = true},
                     new ScheduleRule{RuleName = Resource.Scheduling_Rules_Percentage,RuleType = OutputRoutingType.Percentage, IgnoreWhenUnavailable = true}

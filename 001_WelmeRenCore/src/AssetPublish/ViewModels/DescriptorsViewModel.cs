@@ -4,6 +4,7 @@ using System.Windows.Input;
 using WelmeRen.Core.Wpf.Controls;
 using WelmeRen.Core.Wpf;
 using WelmeRen.Core.Data;
+using FactoryDataModel = WelmeRen.Core.Data.FactoryDataModel;
 using WelmeRen.Core.Data.AssetService.Objects;
 using WelmeRen.Utils.Wpf.MvvmFoundation;
 
@@ -89,7 +90,7 @@ namespace WelmeRen.Core.AssetPublish.ViewModels
             // The project number becomes the default for a missing Descriptor. It stays empty when
             // the project group or property is absent.
             var projectNum = string.Empty;
-            var projGroup = propertyModel.ProjectPropertiesGroup();
+            var projGroup = propertyModel.ProjectPropertiesGroup(false);
             if (projGroup != null)
             {
                 var projectProp = projGroup.GetProperty(FactoryDataModel.ProjectProperty.ProjectNumber.ToString());
@@ -99,7 +100,7 @@ namespace WelmeRen.Core.AssetPublish.ViewModels
                 }
             }
 
-            var descriptorGroup = propertyModel.DescriptorPropertiesGroup();
+            var descriptorGroup = propertyModel.DescriptorPropertiesGroup(false);
             if (descriptorGroup != null)
             {
                 // Missing properties are added to propertyModel itself, so Load changes the model

@@ -163,7 +163,7 @@ namespace WelmeRen.Core.AssetPublish.ViewModels
 
                 if (!found)
                 {
-                    summaryGroup.AddProperty(eSummaryProp.ToString(), String.Empty, String.Empty);
+                    summaryGroup.AddProperty(eSummaryProp.ToString(), String.Empty, String.Empty, PropertyDataType.String);
                 }
             }
         }

@@ -278,9 +278,9 @@ namespace WelmeRen.Core.AssetUpdate.ViewModels
                     {
                         updatedInstances.Add(assetInst.InstanceModel);
                         
-                        // Only waiting instances are updated. Instances that already succeeded are
+                        // Only out-of-date instances are updated. Instances that already succeeded are
                         // skipped without failing the family. Any other state counts as a failure.
-                        if (assetInst.Status == AssetInstance.StatusEnum.eWaiting)
+                        if (assetInst.Status == AssetInstance.StatusEnum.eOutOfDate)
                         {
                             try
                             {
@@ -381,7 +381,7 @@ namespace WelmeRen.Core.AssetUpdate.ViewModels
         private void AddInstances(FactoryModel factoryModel, List<object> contextPath = null)
         {
             // If the FactoryModel represents a FactoryLayout, parse all the instances in the layout
-            var layoutModel = FDMUtils.GetLayoutModel(factoryModel);
+            var layoutModel = Data.FactoryDataModel.FDMUtils.GetLayoutModel(factoryModel);
             
             var idFamilyMap = GetIdFamilyMap(layoutModel);
 
@@ -543,9 +543,9 @@ namespace WelmeRen.Core.AssetUpdate.ViewModels
         {
             foreach (RefreshAssetsFamilyViewModel assetFamily in AssetFamilies)
             {
-                // Only families not yet processed are selected or cleared. Updated or failed ones
-                // keep their state.
-                if (assetFamily.Status != RefreshAssetsFamilyViewModel.StatusEnum.ePending)
+                // Only families not yet processed (out of date or pending) are selected or cleared.
+                // Updated or failed ones keep their state.
+                if (assetFamily.Status != RefreshAssetsFamilyViewModel.StatusEnum.ePending && assetFamily.Status != RefreshAssetsFamilyViewModel.StatusEnum.eOutOfDate)
                 {
                     continue;
                 }
@@ -573,13 +573,13 @@ namespace WelmeRen.Core.AssetUpdate.ViewModels
 
         private bool Update_CanExecute()
         {
-            // Requires at least one selected family still in ePending.
+            // Requires at least one selected family still out of date or pending.
             if (m_status != StatusEnum.eUpdating)
             {
                 // Only enable the Update button when there is at lease one family (not updated yet) selected 
                 foreach (var assetFamily in AssetFamilies)
                 {
-                    if (assetFamily.Status == RefreshAssetsFamilyViewModel.StatusEnum.ePending && assetFamily.ToUpdate)
+                    if ((assetFamily.Status == RefreshAssetsFamilyViewModel.StatusEnum.ePending || assetFamily.Status == RefreshAssetsFamilyViewModel.StatusEnum.eOutOfDate) && assetFamily.ToUpdate)
                     {
                         return true;
                     }

@@ -13,8 +13,8 @@ namespace WelmeRen.Core.Search.Views
         public SearchView()
         {
             InitializeComponent();
-            // The visible button forwards to the hidden button's command, which is presumably
-            // bound from XAML or the view model. Without that command, search stays disabled.
+            // The visible button forwards to the hidden button's command, which the XAML binds
+            // to the view model's SearchCommand.
             this.btnSearch.Command = new RelayCommand(this.DoExecute, this.CanExecute);
             this.SearchTextBox.Focus();
         }

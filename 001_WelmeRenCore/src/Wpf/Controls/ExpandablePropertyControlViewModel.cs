@@ -15,7 +15,7 @@ namespace WelmeRen.Core.Wpf.Controls
     using WelmeRen.Core.Data.FactoryDataModel;
     using WelmeRen.Core.Data.Interfaces;
     using WelmeRen.Core.Settings;
-    using WelmeRen.FactoryHost.Host;
+    using static WelmeRen.FactoryHost.Host;
     using WelmeRen.Utils.Misc;
     using WelmeRen.Utils.Wpf.MvvmFoundation;
     using WelmeRen.Utils.Wpf.Validation;

@@ -62,7 +62,7 @@ using WelmeRen.Core.Wpf.Dialogs;
 using WelmeRen.Core.Wpf.Themes;
 
 
-using WelmeRen.FactoryHost.Host;
+using static WelmeRen.FactoryHost.Host;
 
 
 using WelmeRen.Utils.Misc;
@@ -3503,7 +3503,7 @@ namespace WelmeRen.Core.Wpf.Controls
                 modelVM.SortingName = category.Key;
 
 
-                if (aiFactoryFamilyInstance.InstanceEditor != InstanceEditorType.None && instEditor != null)
+                if (aiFactoryFamilyInstance.InstanceEditor != InstanceEditorType.Undefined && instEditor != null)
 
 
                 {

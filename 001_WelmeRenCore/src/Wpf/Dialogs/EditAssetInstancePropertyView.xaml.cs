@@ -31,6 +31,7 @@ namespace WelmeRen.Core.Wpf.Dialogs
 
         private void Update_Click(object sender, RoutedEventArgs e)
         {
+            m_viewModel.UpdateInstances();
             // Setting DialogResult closes a window opened with ShowDialog and makes that call
             // return true.
             this.DialogResult = true;

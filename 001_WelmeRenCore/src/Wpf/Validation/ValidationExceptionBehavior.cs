@@ -2,6 +2,7 @@ namespace WelmeRen.Core.Wpf.Validation
 {
     using WelmeRen.Utils.Wpf.Validation;
     using WelmeRen.Core.Wpf;
+    using System;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Interactivity;
