@@ -9,7 +9,6 @@ using System.Windows.Media.Media3D;
 using System.Xml;
 using System.Xml.Serialization;
 using WelmeRen.Core.AssetService.Objects;
-using WelmeRen.Core.DataOperation;
 
 namespace WelmeRen.Core.AssetChaining
 {

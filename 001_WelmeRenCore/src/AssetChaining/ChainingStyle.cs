@@ -7,7 +7,6 @@ using System.Xml;
 using System.Xml.Serialization;
 
 using WelmeRen.Core.AssetService.Objects;
-using WelmeRen.Core.Exception;
 using WelmeRen.Core.Main;
 using WelmeRen.Core.Utilities;
 

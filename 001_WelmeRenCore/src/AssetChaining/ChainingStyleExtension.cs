@@ -3,7 +3,6 @@ using System.Linq;
 using WelmeRen.Core.AssetService.Objects;
 using WelmeRen.Core.Utilities;
 using WelmeRen.Linq;
-using WelmeRen.Core.Exception;
 
 namespace WelmeRen.Core.AssetChaining
 {

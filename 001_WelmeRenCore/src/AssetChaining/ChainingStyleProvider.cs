@@ -4,7 +4,6 @@ using System.Xml;
 using System.Xml.Serialization;
 
 using WelmeRen.Core.Main;
-using WelmeRen.Core.Tracing;
 using WelmeRen.Core.Utilities;
 
 namespace WelmeRen.Core.AssetChaining

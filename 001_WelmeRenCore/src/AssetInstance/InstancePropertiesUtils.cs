@@ -1,8 +1,6 @@
 using WelmeRen.Core.AssetService.Objects;
 using WelmeRen.Core.Data.FactoryDataModel;
-using WelmeRen.Core.Error;
 using WelmeRen.Core.Properties;
-using WelmeRen.Core.UI;
 using WelmeRen.Core.Wpf.Controls;
 using WelmeRen.Linq;
 using WelmeRen.Utils;
@@ -85,7 +83,7 @@ namespace WelmeRen.Core.AssetInstance
                 {ProjectProperty.RevisionNumber.ToString(), Resource.AssetPropertiesRevisionNumber.TrimEnd(':')},
                 {ProjectProperty.StockNumber.ToString(), Resource.AssetPropertiesStockNumber.TrimEnd(':')},
                 {ProjectProperty.Vendor.ToString(), Resource.AssetPropertiesVendor.TrimEnd(':')},
-                {ProjectProperty.WebLink.ToString(), Resource.AssetPropertiesWEBLink.TrimEnd(':')},
+                {ProjectProperty.WEBLink.ToString(), Resource.AssetPropertiesWEBLink.TrimEnd(':')},
             };
 
             projectPropertyLocalNamesDict = localNameDict;
@@ -357,7 +355,7 @@ namespace WelmeRen.Core.AssetInstance
             FactoryAssetInstancePropertyModel instanceProperties)
         {
             SerializableStringDictionary localNameDict = new SerializableStringDictionary();
-            var summaryProps = instanceProperties.SummaryPropertiesGroup();
+            var summaryProps = instanceProperties.SummaryPropertiesGroup(false);
 
             // convert STRICTLY, not to add any element which is not in FactoryAssetInstance.
             if (summaryProps != null)
@@ -383,7 +381,7 @@ namespace WelmeRen.Core.AssetInstance
             FactoryAssetInstancePropertyModel instanceProperties)
         {
             var localNameDict = new Dictionary<string, Tuple<string, bool>>();
-            var summaryProps = instanceProperties.SummaryPropertiesGroup();
+            var summaryProps = instanceProperties.SummaryPropertiesGroup(false);
 
             // convert STRICTLY, not to add any element which is not in FactoryAssetInstance.
             if (summaryProps != null)
@@ -405,7 +403,7 @@ namespace WelmeRen.Core.AssetInstance
             FactoryAssetInstancePropertyModel instanceProperties)
         {
             var localNameDict = new Dictionary<string, Tuple<string, bool>>();
-            var projectProps = instanceProperties.ProjectPropertiesGroup();
+            var projectProps = instanceProperties.ProjectPropertiesGroup(false);
 
             if (projectProps != null)
             {
@@ -420,11 +418,11 @@ namespace WelmeRen.Core.AssetInstance
                         // converted for display. Other values pass through unchanged.
                         if (property == ProjectProperty.EstimatedCost)
                         {
-                            str = Property.ConvertToCurrentCultureRepresentation(str, PropertyDataType.Double);
+                            str = Property.ConvertToCurrentCultureRepresentation(str, PropertyDataType.Number);
                         }
                         else if (property == ProjectProperty.CreateDate)
                         {
-                            str = Property.ConvertToCurrentCultureRepresentation(str, PropertyDataType.Datetime);
+                            str = Property.ConvertToCurrentCultureRepresentation(str, PropertyDataType.Date);
                         }
 
                         localNameDict[ProjectPropertyLocalNamesDict[property.ToString()]] = new Tuple<string, bool>(str, prop.DisplayInCAD);
@@ -459,7 +457,7 @@ namespace WelmeRen.Core.AssetInstance
             FactoryAssetInstancePropertyModel instanceProperties)
         {
             SerializableStringDictionary localNameDict = new SerializableStringDictionary();
-            var projectProps = instanceProperties.ProjectPropertiesGroup();
+            var projectProps = instanceProperties.ProjectPropertiesGroup(false);
 
             if (projectProps != null)
             {
@@ -526,7 +524,7 @@ namespace WelmeRen.Core.AssetInstance
                     //createDate should be in the current culture format
                     else if (value == ProjectProperty.CreateDate)
                     {
-                        var localCreateDate = Property.ConvertToCurrentCultureRepresentation(str, PropertyDataType.Datetime);
+                        var localCreateDate = Property.ConvertToCurrentCultureRepresentation(str, PropertyDataType.Date);
                         localNameDict[ProjectPropertyLocalNamesDict[value.ToString()]] = localCreateDate;
                     }
                 }

@@ -48,6 +48,19 @@ namespace WelmeRen.Core.DataModel
 		}
 
 		/// <summary>
+		/// Narrows an input list to the handled type; a null list or an entity of another type is
+		/// rejected.
+		/// </summary>
+		private IList<TRuntimeEntityType> CheckInputAndConvertToTEntityType(IList<FactoryEntity> entities, string paramName)
+		{
+			if (entities == null)
+				throw new ArgumentNullException(paramName);
+			if (entities.Any(entity => entity == null || !IsExpectedEntityType(entity)))
+				throw new ArgumentException("Expected entities of type " + HandledType.Name + ".", paramName);
+			return entities.Cast<TRuntimeEntityType>().ToList();
+		}
+
+		/// <summary>
 		/// Exact type match only, so an instance of a subclass of the handled type does not count
 		/// as expected.
 		/// </summary>

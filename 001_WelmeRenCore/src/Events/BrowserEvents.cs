@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using WelmeRen.Core.AssetService.Objects;
 using WelmeRen.Core.Browser;
-using WelmeRen.Core.Languages;
 
 namespace WelmeRen.Core.Events {
 

@@ -1,5 +1,4 @@
 using System;
-using WelmeRen.Core.ServerErrors;
 
 
 namespace WelmeRen.Core.Events {

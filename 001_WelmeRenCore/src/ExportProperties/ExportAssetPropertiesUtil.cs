@@ -1,7 +1,6 @@
 using WelmeRen.Core.AssetInstance;
 using WelmeRen.Core.Data.FactoryDataModel;
 using WelmeRen.Core.Data.FactoryDataModel.Entities;
-using WelmeRen.Core.Data.FactoryDataModel.FactoryFDMException;
 using WelmeRen.Core.Main;
 using WelmeRen.Core.Utilities;
 using WelmeRen.Utils.Misc;
@@ -49,11 +48,11 @@ namespace WelmeRen.Core.ExportProperties
                 PropertyDataType dataType = kvp.Value;
                 switch (dataType)
                 {
-                    case PropertyDataType.Double:
+                    case PropertyDataType.Number:
                         DataTableUtil.AddColumn(dataTable, kvp.Key, typeof(double));
                         break;
 
-                    case PropertyDataType.DateTime:
+                    case PropertyDataType.Date:
                         DataTableUtil.AddColumn(dataTable, kvp.Key, typeof(DateTime));
                         break;
 

@@ -160,14 +160,14 @@ namespace WelmeRen.Core.ExportProperties
                     throw new InvalidPropertyValueException(columnName);
                 }
             }
-            else if (property.DataType == PropertyDataType.DateTime)
+            else if (property.DataType == PropertyDataType.Date)
             {
                 if (newValue.GetType() != typeof(DateTime))
                 {
                     throw new InvalidPropertyValueException(columnName);
                 }
             }
-            else if (property.DataType == PropertyDataType.Double)
+            else if (property.DataType == PropertyDataType.Number)
             {
                 if (newValue.GetType() != typeof(Double))
                 {

@@ -2,10 +2,7 @@ using WelmeRen.Core.AssetService.Objects;
 using WelmeRen.Core.AssetService.Utility;
 using WelmeRen.Core.Data.FactoryDataModel;
 using WelmeRen.Core.Data.FactoryDataModel.Entities;
-using WelmeRen.Core.Data.FactoryDataModel.FactoryDataModelException;
-using WelmeRen.Core.Data.FactoryDataModel.FactoryFDMException;
 using WelmeRen.Core.Main;
-using WelmeRen.Core.ParameterEditor;
 using WelmeRen.Core.Properties;
 using WelmeRen.FactoryHost;
 using Inventor;
@@ -20,6 +17,7 @@ using System.Windows.Forms;
 using System.Windows.Media.Media3D;
 using File = System.IO.File;
 using Path = System.IO.Path;
+using FactoryModelFDMUtils = WelmeRen.Core.Data.FactoryDataModel.FDMUtils;
 
 namespace WelmeRen.Core.FDMUtils
 {
@@ -281,22 +279,22 @@ namespace WelmeRen.Core.FDMUtils
             // passed through GetFDMRoundedValue, so a round trip may not reproduce the bits
             // exactly.
             matrix.GetMatrixData(ref matrixData);
-            matrix3D.M11 = matrixData[0].GetFDMRoundedValue();
-            matrix3D.M12 = matrixData[4].GetFDMRoundedValue();
-            matrix3D.M13 = matrixData[8].GetFDMRoundedValue();
-            matrix3D.M14 = matrixData[12].GetFDMRoundedValue();
-            matrix3D.M21 = matrixData[1].GetFDMRoundedValue();
-            matrix3D.M22 = matrixData[5].GetFDMRoundedValue();
-            matrix3D.M23 = matrixData[9].GetFDMRoundedValue();
-            matrix3D.M24 = matrixData[13].GetFDMRoundedValue();
-            matrix3D.M31 = matrixData[2].GetFDMRoundedValue();
-            matrix3D.M32 = matrixData[6].GetFDMRoundedValue();
-            matrix3D.M33 = matrixData[10].GetFDMRoundedValue();
-            matrix3D.M34 = matrixData[14].GetFDMRoundedValue();
-            matrix3D.OffsetX = matrixData[3].GetFDMRoundedValue();
-            matrix3D.OffsetY = matrixData[7].GetFDMRoundedValue();
-            matrix3D.OffsetZ = matrixData[11].GetFDMRoundedValue();
-            matrix3D.M44 = matrixData[15].GetFDMRoundedValue();
+            matrix3D.M11 = FactoryModelFDMUtils.GetFDMRoundedValue(matrixData[0]);
+            matrix3D.M12 = FactoryModelFDMUtils.GetFDMRoundedValue(matrixData[4]);
+            matrix3D.M13 = FactoryModelFDMUtils.GetFDMRoundedValue(matrixData[8]);
+            matrix3D.M14 = FactoryModelFDMUtils.GetFDMRoundedValue(matrixData[12]);
+            matrix3D.M21 = FactoryModelFDMUtils.GetFDMRoundedValue(matrixData[1]);
+            matrix3D.M22 = FactoryModelFDMUtils.GetFDMRoundedValue(matrixData[5]);
+            matrix3D.M23 = FactoryModelFDMUtils.GetFDMRoundedValue(matrixData[9]);
+            matrix3D.M24 = FactoryModelFDMUtils.GetFDMRoundedValue(matrixData[13]);
+            matrix3D.M31 = FactoryModelFDMUtils.GetFDMRoundedValue(matrixData[2]);
+            matrix3D.M32 = FactoryModelFDMUtils.GetFDMRoundedValue(matrixData[6]);
+            matrix3D.M33 = FactoryModelFDMUtils.GetFDMRoundedValue(matrixData[10]);
+            matrix3D.M34 = FactoryModelFDMUtils.GetFDMRoundedValue(matrixData[14]);
+            matrix3D.OffsetX = FactoryModelFDMUtils.GetFDMRoundedValue(matrixData[3]);
+            matrix3D.OffsetY = FactoryModelFDMUtils.GetFDMRoundedValue(matrixData[7]);
+            matrix3D.OffsetZ = FactoryModelFDMUtils.GetFDMRoundedValue(matrixData[11]);
+            matrix3D.M44 = FactoryModelFDMUtils.GetFDMRoundedValue(matrixData[15]);
             return matrix3D;
         }
 

@@ -17,7 +17,8 @@ using WelmeRen.Utils;
 using WelmeRen.Utils.Wpf.MvvmFoundation;
 using ConsumerHelpers.Identity;
 using Inventor;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using Application = Inventor.Application;
 
 namespace WelmeRen.Core.Main {

@@ -2,11 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using WelmeRen.Core.Main;
-using WelmeRen.PublicAPI.Logger;
-using MessageBox = WelmeRen.Core.Wpf.MessageWindows.Windows.MessageBox;
-using MessageBoxButton = WelmeRen.Core.Wpf.MessageWindows.Windows.MessageBoxButton;
-using MessageBoxImage = WelmeRen.Core.Wpf.MessageWindows.Windows.MessageBoxImage;
-using MessageBoxResult = WelmeRen.Core.Wpf.MessageWindows.Windows.MessageBoxResult;
 
 namespace WelmeRen.Core.Misc
 {

@@ -1,9 +1,6 @@
-using WelmeRen.Core.AssetManager.Exceptions;
 using WelmeRen.Core.AssetPublish.Exception;
 using WelmeRen.Core.Main;
 using WelmeRen.Core.Properties;
-using WelmeRen.Core.Services.RecentLocations;
-using WelmeRen.Core.Wpf.MessageWindows.Windows;
 using Microsoft.Win32;
 using System;
 using System.Diagnostics;
@@ -14,7 +11,6 @@ using System.Windows;
 using System.Globalization;
 using WelmeRen.Collections;
 using WelmeRen.Utils;
-using WelmeRen.Utils.Log;
 using WelmeRen.Core.Misc;
 using System.Collections.Generic;
 
@@ -213,7 +209,7 @@ namespace WelmeRen.Core.Misc
                         StringBuilder name = new StringBuilder(capacity);
                         // A return of 0 means the key is missing or empty, which is reported as an
                         // error.
-                        if (WinAPI.GetPrivateProfileString(section, key, "", name, capacity, configFile) > 0)
+                        if (WinAPI.NativeMethods.GetPrivateProfileString(section, key, "", name, capacity, configFile) > 0)
                         {
                             InventorServerRegistryName = name.ToString();
                         }

@@ -606,8 +606,8 @@ namespace WelmeRen.Core.PublicAPIImpl
         {
             NullCheckAndThrow(eProp, "eProp");
             var cultureInvariantValue = Property.ConvertToInvariantCultureRepresentation(
-                value: eProp.Value, 
-                dataType: this.PublicPropDatatypeToInternalDatatype(eProp.DataType));
+                expressionValue: eProp.Value, 
+                type: this.PublicPropDatatypeToInternalDatatype(eProp.DataType));
             // A null result means the value cannot be read as the declared data type.
             if (cultureInvariantValue == null)
             {
@@ -725,10 +725,10 @@ namespace WelmeRen.Core.PublicAPIImpl
         {
             switch (value)
             {
-                case WelmeRen.Core.Data.FactoryDataModel.PropertyDataType.Integer:
-                    return PropertyDataType.Integer;
-                case WelmeRen.Core.Data.FactoryDataModel.PropertyDataType.Float:
-                    return PropertyDataType.Float;
+                case WelmeRen.Core.Data.FactoryDataModel.PropertyDataType.Number:
+                    return PropertyDataType.Number;
+                case WelmeRen.Core.Data.FactoryDataModel.PropertyDataType.Date:
+                    return PropertyDataType.Date;
                 case WelmeRen.Core.Data.FactoryDataModel.PropertyDataType.String:
                     return PropertyDataType.String;
                 case WelmeRen.Core.Data.FactoryDataModel.PropertyDataType.Boolean:
@@ -742,12 +742,12 @@ namespace WelmeRen.Core.PublicAPIImpl
         {
             switch (value)
             {
-                // An undefined public type is treated as Integer.
-                case PropertyDataType.Undefined:
-                case PropertyDataType.Integer:
-                    return WelmeRen.Core.Data.FactoryDataModel.PropertyDataType.Integer;
-                case PropertyDataType.Float:
-                    return WelmeRen.Core.Data.FactoryDataModel.PropertyDataType.Float;
+                // An unspecified public type is treated as Number.
+                case PropertyDataType.Unspecified:
+                case PropertyDataType.Number:
+                    return WelmeRen.Core.Data.FactoryDataModel.PropertyDataType.Number;
+                case PropertyDataType.Date:
+                    return WelmeRen.Core.Data.FactoryDataModel.PropertyDataType.Date;
                 case PropertyDataType.String:
                     return WelmeRen.Core.Data.FactoryDataModel.PropertyDataType.String;
                 case PropertyDataType.Boolean:
@@ -815,9 +815,9 @@ namespace WelmeRen.Core.PublicAPIImpl
                 {
                     prop.Category = category;
                 }
-                // An Undefined data type leaves the existing type unchanged, unlike a new
-                // property, where it becomes Integer.
-                if (datatype != PropertyDataType.Undefined)
+                // An Unspecified data type leaves the existing type unchanged, unlike a new
+                // property, where it becomes Number.
+                if (datatype != PropertyDataType.Unspecified)
                 {
                     prop.DataType = this.PublicPropDatatypeToInternalDatatype(datatype);
                 }
@@ -922,11 +922,11 @@ namespace WelmeRen.Core.PublicAPIImpl
 
             var syncManager = new SyncManager();
             syncManager.SyncEntities(
-                source: sourceModel.GetLayoutModel(),
-                sourceRegistry: EntityHandlerRegistry.InMemoryHandlerRegistry,
-                target: nativeLayout,
-                targetRegistry: EntityHandlerRegistry.CurrentHostHandlerRegistry,
-                onApply: null);
+                sourceDocument: sourceModel.GetLayoutModel(),
+                sourceHandlerRegistry: EntityHandlerRegistry.InMemoryHandlerRegistry,
+                targetDocument: nativeLayout,
+                targetHandlerRegistry: EntityHandlerRegistry.CurrentHostHandlerRegistry,
+                closeSourceDocumentAction: null);
             return true;
         }
 
@@ -1235,7 +1235,7 @@ namespace WelmeRen.Core.PublicAPIImpl
                             }
                             else
                             {
-                                keyPara.Type = Core.Data.FactoryDataModel.PropertyDataType.Float;
+                                keyPara.Type = Core.Data.FactoryDataModel.PropertyDataType.Number;
                             }
                             
                             currModelInstance.KeyParameterList.Add(keyPara);

@@ -3,7 +3,7 @@ using System.Reflection;
 using Microsoft.Win32;
 using System.Net.NetworkInformation;
 using System.Linq;
-using WelmeRen.FactoryHost.Host;
+using static WelmeRen.FactoryHost.Host;
 using System;
 using System.Globalization;
 using WelmeRen.Core.AssetService.Objects;

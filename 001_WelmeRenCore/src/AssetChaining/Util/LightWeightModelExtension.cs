@@ -341,7 +341,7 @@ namespace WelmeRen.Core.AssetChaining.Util
             // enum order.
             foreach (var item in Enum.GetValues(typeof(SummaryProperty)))
             {
-                summaryGroup.AddProperty(item.ToString(), string.Empty, string.Empty, PropertyDataType.TEXT);
+                summaryGroup.AddProperty(item.ToString(), string.Empty, string.Empty, PropertyDataType.String);
             }
 
             return newFamily;

@@ -65,8 +65,8 @@ namespace WelmeRen.Core.AssetChaining.Utils
                 {
                     TurnSegmentRotationDirection direction = segment.RotationDirection;
                     TurnSegmentRotationDirection desiredDirection =
-                        isClockwise ? TurnSegmentRotationDirection.Clockwise : TurnSegmentRotationDirection.Counterclockwise;
-                    if (direction == desiredDirection || direction == TurnSegmentRotationDirection.Neutral)
+                        isClockwise ? TurnSegmentRotationDirection.Clockwise : TurnSegmentRotationDirection.Anticlockwise;
+                    if (direction == desiredDirection || direction == TurnSegmentRotationDirection.Any)
                     {
                         return segment;
                     }

@@ -381,12 +381,12 @@ namespace WelmeRen.Core.AssetPublish.Objects
         {
             if (m_deprecatedBOMProperties != null && m_deprecatedBOMProperties.Count > 0)
             {
-                var projectList = this.InstanceProperties.ProjectPropertiesGroup(enabledIfMissing: true);
+                var projectList = this.InstanceProperties.ProjectPropertiesGroup(create: true);
                 foreach (KeyValuePair<string, string> kv in m_deprecatedBOMProperties)
                 {
                     if (!string.IsNullOrWhiteSpace(kv.Value))
                     {
-                        projectList.AddProperty(kv.Key, kv.Value, string.Empty, PropertyDataType.PlainText);
+                        projectList.AddProperty(kv.Key, kv.Value, string.Empty, PropertyDataType.String);
                     }
 
                 }
@@ -394,19 +394,19 @@ namespace WelmeRen.Core.AssetPublish.Objects
             }
             if (m_deprecatedSummaryProperties != null && m_deprecatedSummaryProperties.Count > 0)
             {
-                var summaryList = this.InstanceProperties.SummaryPropertiesGroup(enabledIfMissing: true);
+                var summaryList = this.InstanceProperties.SummaryPropertiesGroup(create: true);
                 foreach (KeyValuePair<string, string> kv in m_deprecatedSummaryProperties)
                 {
                     if (!string.IsNullOrWhiteSpace(kv.Value))
                     {
-                        summaryList.AddProperty(kv.Key, kv.Value, string.Empty, PropertyDataType.PlainText);
+                        summaryList.AddProperty(kv.Key, kv.Value, string.Empty, PropertyDataType.String);
                     }
                 }
                 m_deprecatedSummaryProperties.Clear();
             }
             if (m_deprecatedDescriptorProperties != null && m_deprecatedDescriptorProperties.Count > 0)
             {
-                var descriptorGroup = this.InstanceProperties.DescriptorPropertiesGroup(enabledIfMissing: true);
+                var descriptorGroup = this.InstanceProperties.DescriptorPropertiesGroup(create: true);
                 foreach (KeyValuePair<string, string> kv in m_deprecatedDescriptorProperties)
                 {
                     if (!string.IsNullOrWhiteSpace(kv.Value))
@@ -416,11 +416,11 @@ namespace WelmeRen.Core.AssetPublish.Objects
                         // several same-named entries.
                         if (kv.Key == "Descriptor")
                         {
-                            descriptorGroup.AddProperty("Descriptor", kv.Value, string.Empty, PropertyDataType.PlainText, sidePaneEnabled: true);
+                            descriptorGroup.AddProperty("Descriptor", kv.Value, string.Empty, PropertyDataType.String, displayInCAD: true);
                         }
                         else
                         {
-                            descriptorGroup.AddProperty("DescriptorExt", kv.Value, string.Empty, PropertyDataType.PlainText, sidePaneEnabled: false);
+                            descriptorGroup.AddProperty("DescriptorExt", kv.Value, string.Empty, PropertyDataType.String, displayInCAD: false);
                         }
                     }
                 }
@@ -429,7 +429,7 @@ namespace WelmeRen.Core.AssetPublish.Objects
 
             if (m_CustomProperties != null && m_CustomProperties.Any())
             {
-                var customGroup = this.InstanceProperties.CustomPropertiesGroup(enabledIfMissing: true);
+                var customGroup = this.InstanceProperties.CustomPropertiesGroup(create: true);
                 // The custom group is replaced, not merged, whenever old custom properties exist;
                 // the source list is then emptied.
                 customGroup.Properties.Clear();
@@ -447,7 +447,7 @@ namespace WelmeRen.Core.AssetPublish.Objects
         {
             // Passing false means an asset with no custom group is left as it is and no group is
             // created.
-            PropertyGroup customProperties = this.InstanceProperties.CustomPropertiesGroup(enabledIfMissing: false);
+            PropertyGroup customProperties = this.InstanceProperties.CustomPropertiesGroup(create: false);
             if (customProperties != null && customProperties.Properties.Count > 0)
             {
                 foreach (Property p in customProperties.Properties)

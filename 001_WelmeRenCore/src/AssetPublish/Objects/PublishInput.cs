@@ -12,9 +12,7 @@ namespace WelmeRen.Core.AssetPublish.Objects
     using System.Collections.ObjectModel;
     using System.IO;
 
-    using Globalization;
 
-    using Lang;
 
     using Utilities;
 

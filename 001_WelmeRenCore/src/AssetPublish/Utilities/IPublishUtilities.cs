@@ -140,9 +140,9 @@ namespace WelmeRen.Core.AssetPublish.Utilities
         /// Fills the given data model from the document; SetAssetPropertiesDataModel writes it
         /// back.
         /// </summary>
-        void GetAssetPropertiesDataModel(Document document, FactoryDataModel.AssetPropertiesDataModel dataModel);
+        void GetAssetPropertiesDataModel(Document document, Data.FactoryDataModel.AssetPropertiesDataModel dataModel);
 
-        void SetAssetPropertiesDataModel(Document document, FactoryDataModel.AssetPropertiesDataModel dataModel);
+        void SetAssetPropertiesDataModel(Document document, Data.FactoryDataModel.AssetPropertiesDataModel dataModel);
 
         /// <summary>
         /// Returns the plan-view sketch the user supplied for 2D output.

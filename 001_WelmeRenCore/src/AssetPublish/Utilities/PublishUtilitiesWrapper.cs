@@ -1,4 +1,3 @@
-using WelmeRen.Utils.Logger;
 
 namespace WelmeRen.Core.AssetPublish.Utilities
 {

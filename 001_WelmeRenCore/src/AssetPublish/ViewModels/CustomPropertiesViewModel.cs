@@ -1,7 +1,7 @@
 using WelmeRen.Core.Data.AssetService.Objects;
 using WelmeRen.Core.Data.FactoryDataModel;
 using WelmeRen.Core.Wpf.Controls;
-using WelmeRen.FactoryHost.Host;
+using static WelmeRen.FactoryHost.Host;
 using WelmeRen.Utils.Misc;
 using WelmeRen.Utils.Wpf.MvvmFoundation;
 using WelmeRen.Utils.Wpf.Validation;

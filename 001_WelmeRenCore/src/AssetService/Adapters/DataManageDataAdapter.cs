@@ -1,7 +1,6 @@
 using System;
 using WelmeRen.Core.AssetService.Objects;
 using WelmeRen.Core.Main;
-using WelmeRen.Core.Data.AssetData;
 using System.Collections.Generic;
 using WelmeRen.Server.CoreData.Assets;
 using WelmeRen.Utils;

@@ -535,21 +535,21 @@ namespace WelmeRen.Core.AssetService.Adapters
 
             if (family.IsAssetChain)
             {
-                familyFlags.Add(CaasMetadataFamilyFlags.IsAssetChain);
+                familyFlags.Add(CaasMetadataFamilyFlags.AssetChain);
             }
 
             // Every published family is flagged as having 3D geometry. The 2D flag depends on the
             // option and defaults to on.
-            familyFlags.Add(CaasMetadataFamilyFlags.Has3DGeometry);
+            familyFlags.Add(CaasMetadataFamilyFlags.Has3D);
 
             if (family.HasSimulationProperty)
             {
-                familyFlags.Add(CaasMetadataFamilyFlags.HasSimulationProperty);
+                familyFlags.Add(CaasMetadataFamilyFlags.HasSim);
             }
 
             if (isPublish2D)
             {
-                familyFlags.Add(CaasMetadataFamilyFlags.Has2DGeometry);
+                familyFlags.Add(CaasMetadataFamilyFlags.Has2D);
             }
 
             return familyFlags.Select(flag => flag.ToString()).ToArray();

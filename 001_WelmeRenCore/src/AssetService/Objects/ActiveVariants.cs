@@ -7,7 +7,6 @@ using System.ServiceModel;
 
 using WelmeRen.Core.AssetService.Utility;
 using WelmeRen.Core.Main;
-using WelmeRen.FactoryHost.Services;
 
 namespace WelmeRen.Core.AssetService.Objects
 {

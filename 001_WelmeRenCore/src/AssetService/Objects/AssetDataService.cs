@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Linq;
-using static WelmeRen.Core.AssetService.AssetDataSource;
+using static WelmeRen.Core.AssetService.Objects.AssetDataSource;
 using WelmeRen.Core.AssetService.Adapters;
 using WelmeRen.Core.AssetService.Utility;
 using WelmeRen.Core.Settings;
@@ -27,7 +27,7 @@ namespace WelmeRen.Core.AssetService.Objects
         public static FamilyEntry CreateFromFamily(CloudFamily family)
         {
             // NOTE: these entries are only internal and external facing, so only guard for the "external facing shared" flag. 
-            bool isShared = family.Availability == Web.Storage.CaaS.CaasAvailabilityType.CAAS_AVAILABILITY_TYPE_SHARED;
+            bool isShared = family.Availability == Web.Storage.CaaS.CaasAvailabilityType.Shared;
             return new FamilyEntry(family.Id, family.Name, isShared);
         }
 
@@ -456,7 +456,7 @@ namespace WelmeRen.Core.AssetService.Objects
             {
                 // When the current file format is UNKNOWN, every family passes. Otherwise the
                 // family's ConsumableByVersionEnum must not be higher than the current version.
-                rlt &= FactoryCore.CurrentFileFormatVersion == FactoryFileFormatVersion.FileFormat_UNKNOWN || FactoryCore.CurrentFileFormatVersion >= family.ConsumableByVersionEnum;
+                rlt &= FactoryCore.CurrentFileFormatVersion == FactoryVersion.Unknown || FactoryCore.CurrentFileFormatVersion >= family.ConsumableByVersionEnum;
             }
 
             return rlt;
@@ -879,7 +879,7 @@ namespace WelmeRen.Core.AssetService.Objects
                 return;
 
             // Private families are never merged into memory here.
-            if (fa.Availability == Web.Storage.CaaS.CaasAvailabilityType.CAAS_AVAILABILITY_TYPE_PRIVATE)
+            if (fa.Availability == Web.Storage.CaaS.CaasAvailabilityType.Private)
             {
                 return;
             }

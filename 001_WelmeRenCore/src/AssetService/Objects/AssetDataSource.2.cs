@@ -2,16 +2,9 @@
 
 using WelmeRen.Core.AssetService.Adapters;
 using WelmeRen.Core.AssetService.Objects;
-using WelmeRen.Core.ConfigurationManager;
 using WelmeRen.Core.Main;
 using WelmeRen.Core.Misc;
-using WelmeRen.Core.MiscProc;
-using WelmeRen.Core.Progress;
 using WelmeRen.Core.Settings;
-using WelmeRen.FDSAPI;
-using WelmeRen.FDSAPI.DataModel;
-using WelmeRen.FDSAPI.ServiceProxy;
-using WelmeRen.Utils.IO;
 using WelmeRen.Utils.Misc;
 using WelmeRen.Web.Storage;
 using System;
@@ -22,7 +15,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Security;
 using System.Security.Cryptography;
-using WelmeRen.Core.Dialog.Dialogs;
 
 #endregion
 

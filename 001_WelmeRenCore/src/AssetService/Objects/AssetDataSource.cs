@@ -7,13 +7,8 @@ using System.IO;
 using System.Linq;
 
 using WelmeRen.Core.AssetService.Adapters;
-using WelmeRen.Core.AssetService.Definitions;
-using WelmeRen.Core.AssetService.Search;
-using WelmeRen.Core.Extension;
 using WelmeRen.Core.Main;
 using WelmeRen.Core.Misc;
-using WelmeRen.Core.Search;
-using WelmeRen.Foundation.UI.Threading;
 using WelmeRen.Web.Storage.IO;
 
 namespace WelmeRen.Core.AssetService.Objects

@@ -6,12 +6,11 @@ using System.Linq;
 using System.Windows.Forms;
 using WelmeRen.Common.Utility;
 using WelmeRen.Core.AssetService.Adapters;
-using WelmeRen.Core.Dialogs;
 using WelmeRen.Core.Main;
 using WelmeRen.Core.Misc;
 using WelmeRen.Core.Settings;
 using WelmeRen.Core.Wpf.Dialogs;
-using WelmeRen.FactoryHost.Host;
+using static WelmeRen.FactoryHost.Host;
 using Resource = WelmeRen.Core.Properties.Resource;
 
 namespace WelmeRen.Core.AssetService.Objects

@@ -64,7 +64,7 @@ namespace WelmeRen.Core.AssetService.Objects
             ConsumableByVersionEnum = FactoryVersion.V_2013;
             SavedByVersionEnum = FactoryVersion.V_2013;
             LoadUnitSpecificParameters = true;
-            InstanceEditor = InstanceEditorType.Undefined;
+            InstanceEditor = InstanceEditorType.Default;
             Version = string.Empty;
         } 
         #region xml DE-SERIALIZATION
@@ -275,7 +275,7 @@ namespace WelmeRen.Core.AssetService.Objects
             m_assetChainStraightSegment = null;
             ConsumableByVersionEnum = FactoryCore.CurrentFileFormatVersion;
             SavedByVersionEnum = FactoryCore.CurrentCodeVersion;
-            InstanceEditor = InstanceEditorType.Undefined;
+            InstanceEditor = InstanceEditorType.Default;
             Version = string.Empty;
         }
 

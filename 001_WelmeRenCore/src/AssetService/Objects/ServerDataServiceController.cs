@@ -363,7 +363,7 @@ namespace WelmeRen.Core.AssetService.Objects
 					// the merge operation will be deferred until its completion.
 					if( FactoryCore.AssetDataService.AssetDataSources.SystemAssetDataSource != null )
 						// Only merge the system data source
-						FactoryCore.AssetDataService.AssetDataSources.SystemAssetDataSource.MergeWith( dataSource, copyNonExistingFamilies : false );
+						FactoryCore.AssetDataService.AssetDataSources.SystemAssetDataSource.MergeWith( dataSource, notifyColleague : false );
 					else
 						FactoryCore.Messenger.NotifyColleagues( "NewDataSourceAdded", FactoryCore.AssetDataService, dataSource );
 				}

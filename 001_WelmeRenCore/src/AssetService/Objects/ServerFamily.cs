@@ -81,7 +81,7 @@ namespace WelmeRen.Core.AssetService.Objects
                         // For a family not in the cache, the age since the server's last change
                         // picks the state. For example, 13 days gives New and 14 days gives
                         // Deprecated, because only whole days are compared against NewAssetDays.
-                        result = this.TimeSpanFromLastModified.Days < ServerFamily.NewAssetDays ? LiveState.New : LiveState.Deprecated;
+                        result = this.TimeSpanFromLastModified.Days < ServerFamily.NewAssetDays ? LiveState.NewAdded : LiveState.Deprecated;
                     }
                 }
                 return result;
@@ -244,7 +244,7 @@ namespace WelmeRen.Core.AssetService.Objects
         {
             get
             {
-                return Path.Combine(this.DirectoryPath, this.FamilyXmlFileName);
+                return Path.Combine(this.DirectoryPath, FamilyXmlFileName);
             }
         }
 

@@ -26,7 +26,7 @@ namespace WelmeRen.Core.AssetService.Objects
           return Resource.AssetProperties_Simulation_Category_Operator;
         case SimulationCategory.EndProduct:
           return Resource.AssetProperties_Simulation_Category_EndProduct;
-        case SimulationCategory.Connector:
+        case SimulationCategory.Connection:
           return Resource.AssetProperties_Simulation_Category_Connector;
         // Every new SimulationCategory member needs a case here, or binding it throws.
         default:

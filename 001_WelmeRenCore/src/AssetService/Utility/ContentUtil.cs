@@ -1,5 +1,4 @@
 using WelmeRen.Core.Main;
-using WelmeRen.Core.Members;
 using WelmeRen.Core.Misc;
 using WelmeRen.Core.Properties;
 using System.Windows;

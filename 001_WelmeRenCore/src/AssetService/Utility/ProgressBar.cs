@@ -8,7 +8,7 @@ using WelmeRen.Core.AssetPublish.Views;
 using WelmeRen.Core.Misc.WinAPI;
 using WelmeRen.Core.Properties;
 using WelmeRen.Core.AssetService.Objects;
-using WelmeRen.FactoryHost.Host;
+using static WelmeRen.FactoryHost.Host;
 
 namespace WelmeRen.Core.AssetService.Utility
 {

@@ -7,6 +7,7 @@ namespace WelmeRen.Core.AssetVariant.Objects
     {
         NumericColumn = 0,
         TextColumn,
-        BooleanColumn
+        BooleanColumn,
+        KeyColumn
     }
 }

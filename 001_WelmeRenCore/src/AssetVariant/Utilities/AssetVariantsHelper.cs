@@ -14,7 +14,7 @@ namespace WelmeRen.Core.AssetVariant.Utilities
     using Main;
     using Misc;
 
-    using Factory.Core.Utilities;
+    using WelmeRen.Core.Utilities;
     using System.Globalization;
     using Objects;
     using ViewModels;
@@ -141,11 +141,11 @@ namespace WelmeRen.Core.AssetVariant.Utilities
                 // Unit strings other than "Boolean" and "Text" are all stored as numbers.
                 if (item.ParameterType == "Boolean")
                 {
-                    tempkey.Type = PropertyDataType.YesNo;
+                    tempkey.Type = PropertyDataType.Boolean;
                 }
                 else if (item.ParameterType == "Text")
                 {
-                    tempkey.Type = PropertyDataType.Text;
+                    tempkey.Type = PropertyDataType.String;
                 }
                 else
                 {
@@ -249,12 +249,12 @@ namespace WelmeRen.Core.AssetVariant.Utilities
 
         #region Generic Code
 
-        public static Factory.Core.Utilities.UnitsType GetParameterUnitsTypeFromString(string unitstring, Document document = null)
+        public static WelmeRen.Core.Utilities.UnitsType GetParameterUnitsTypeFromString(string unitstring, Document document = null)
         {
             Document doc = document != null ? document : GetInventorActiveDocument();
             if (doc == null)
             {
-                return Factory.Core.Utilities.UnitsType.NIL;
+                return WelmeRen.Core.Utilities.UnitsType.NIL;
             }
 
             try
@@ -264,7 +264,7 @@ namespace WelmeRen.Core.AssetVariant.Utilities
                 // "mm^3" and "l" both give VOLUME.
                 if (doc.UnitsOfMeasure.CompatibleUnits("1", "in^3", "1", unitstring))
                 {
-                    return Factory.Core.Utilities.UnitsType.VOLUME;
+                    return WelmeRen.Core.Utilities.UnitsType.VOLUME;
                 }
 
                 UnitsTypeEnum unitEnum = doc.UnitsOfMeasure.GetTypeFromString(unitstring);
@@ -282,7 +282,7 @@ namespace WelmeRen.Core.AssetVariant.Utilities
                     case UnitsTypeEnum.kMileLengthUnits:
                     case UnitsTypeEnum.kNauticalMileLengthUnits:
                     case UnitsTypeEnum.kMilLengthUnits:
-                        return Factory.Core.Utilities.UnitsType.LENGTH;
+                        return WelmeRen.Core.Utilities.UnitsType.LENGTH;
 
                     case UnitsTypeEnum.kDefaultDisplayAngleUnits:
                     case UnitsTypeEnum.kDatabaseAngleUnits:
@@ -290,18 +290,18 @@ namespace WelmeRen.Core.AssetVariant.Utilities
                     case UnitsTypeEnum.kDegreeAngleUnits:
                     case UnitsTypeEnum.kGradAngleUnits:
                     case UnitsTypeEnum.kSteradianAngleUnits:
-                        return Factory.Core.Utilities.UnitsType.ANGLE;
+                        return WelmeRen.Core.Utilities.UnitsType.ANGLE;
 
                     case UnitsTypeEnum.kUnitlessUnits:
-                        return Factory.Core.Utilities.UnitsType.NUMBER;
+                        return WelmeRen.Core.Utilities.UnitsType.NUMBER;
                 }
 
                 // Any other recognised unit type, such as mass or time, gives NIL.
-                return Factory.Core.Utilities.UnitsType.NIL;
+                return WelmeRen.Core.Utilities.UnitsType.NIL;
             }
             catch(System.Runtime.InteropServices.COMException)
             {
-                return Factory.Core.Utilities.UnitsType.NIL; 
+                return WelmeRen.Core.Utilities.UnitsType.NIL; 
             }
             
         }

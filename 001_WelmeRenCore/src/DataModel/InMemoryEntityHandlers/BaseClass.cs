@@ -80,5 +80,13 @@ namespace WelmeRen.Core.DataModel.InMemoryEntityHandlers
             AddEntitiesMethod(nativeDocument, updatedEntities);
             return updatedEntities;
         }
+
+        /// <summary>
+        /// In memory the native entities are the entities themselves; other objects are skipped.
+        /// </summary>
+        protected override IList<TRuntimeEntityType> GetEntitiesMethod(IList<object> nativeEntities)
+        {
+            return nativeEntities.OfType<TRuntimeEntityType>().ToList();
+        }
     }
 }

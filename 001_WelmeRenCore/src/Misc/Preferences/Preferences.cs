@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using WelmeRen.Core.Main;
 using Microsoft.Win32;
-using WelmeRen.PublicAPI.Logger;
 
 namespace WelmeRen.Core.Misc.Preferences
 {

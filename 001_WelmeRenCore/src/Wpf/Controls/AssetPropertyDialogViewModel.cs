@@ -4,7 +4,7 @@ using System.Windows.Input;
 using WelmeRen.Core.Properties;
 using WelmeRen.Utils.Misc;
 using WelmeRen.Utils.Wpf.MvvmFoundation;
-using WelmeRen.FactoryHost.Host;
+using static WelmeRen.FactoryHost.Host;
 using System.Globalization;
 
 namespace WelmeRen.Core.Wpf.Controls

@@ -15,7 +15,7 @@ namespace WelmeRen.Core.Wpf.Controls
     using WelmeRen.Core.Data.FactoryDataModel;
     using WelmeRen.Core.Data.Interfaces;
     using WelmeRen.Core.Settings;
-    using WelmeRen.FactoryHost.Host;
+    using static WelmeRen.FactoryHost.Host;
     using WelmeRen.Utils.Misc;
     using WelmeRen.Utils.Wpf.MvvmFoundation;
     using WelmeRen.Utils.Wpf.Validation;
@@ -78,7 +78,7 @@ namespace WelmeRen.Core.Wpf.Controls
             {
                 foreach (ExpandablePropertyControlPropertyViewModel property in category.Properties)
                 {
-                    if (property.DataType == PropertyDataType.Text)
+                    if (property.DataType == PropertyDataType.String)
                     {
                         // The base returns an empty list, so without an override no inner
                         // properties are found and the width stays unchanged.
@@ -593,7 +593,7 @@ namespace WelmeRen.Core.Wpf.Controls
             set
             {
                 // Evaluate expression if we can, otherwise, fall back to the plain string.
-                if (DataType == PropertyDataType.Length)
+                if (DataType == PropertyDataType.Number)
                 {
                     try
                     {
@@ -648,7 +648,7 @@ namespace WelmeRen.Core.Wpf.Controls
         {
             get
             {
-                if (DataType == PropertyDataType.Length && !string.IsNullOrWhiteSpace(NumberFormat))
+                if (DataType == PropertyDataType.Number && !string.IsNullOrWhiteSpace(NumberFormat))
                 {
                     // A format is only applied to lengths; the stored DataValue keeps the
                     // unformatted number.
@@ -915,7 +915,7 @@ namespace WelmeRen.Core.Wpf.Controls
             }
 
             // convert between internal data value representation and display ("Current Culture") representation of numbers and dates
-            if (m_dataType == PropertyDataType.Length)
+            if (m_dataType == PropertyDataType.Number)
             {
                 double outValue;
                 // The current culture is tried first, then the invariant one, so "1.5" still
@@ -931,7 +931,7 @@ namespace WelmeRen.Core.Wpf.Controls
                 return false;
             }
 
-            if (m_dataType == PropertyDataType.DateTime)
+            if (m_dataType == PropertyDataType.Date)
             {
                 DateTime outValue;
                 // Any standard pattern of the current culture is accepted, then any invariant
@@ -977,7 +977,7 @@ namespace WelmeRen.Core.Wpf.Controls
             {
                 // Rebuilt on every read, so the list always matches the current ValueCollection
                 // and format.
-                if (ValueCollection != null && DataType == PropertyDataType.Length && !string.IsNullOrWhiteSpace(NumberFormat))
+                if (ValueCollection != null && DataType == PropertyDataType.Number && !string.IsNullOrWhiteSpace(NumberFormat))
                 {
                     if (m_displayValueCollection == null)
                     {
@@ -1046,13 +1046,13 @@ namespace WelmeRen.Core.Wpf.Controls
             // Only text and length rows have an extra button action; other types do nothing.
             switch (this.DataType)
             {
-                case PropertyDataType.Text:
+                case PropertyDataType.String:
                     {
                         EditAssetStringPropertyByDialog();
                         break;
                     }
 
-                case PropertyDataType.Length:
+                case PropertyDataType.Number:
                     {
                         EditAssetLengthPropertyByMeasure();
                         break;
@@ -1104,7 +1104,7 @@ namespace WelmeRen.Core.Wpf.Controls
         /// </summary>
         private void UpdateInnerProperties()
         {
-            if (DataType != PropertyDataType.Text)
+            if (DataType != PropertyDataType.String)
             {
                 return;
             }
@@ -1131,7 +1131,7 @@ namespace WelmeRen.Core.Wpf.Controls
         {
             get
             {
-                if (this.DataType != PropertyDataType.Text)
+                if (this.DataType != PropertyDataType.String)
                 {
                     return this.DataValue;
                 }

@@ -62,7 +62,7 @@ using WelmeRen.Core.Wpf.Dialogs;
 using WelmeRen.Core.Wpf.Themes;
 
 
-using WelmeRen.FactoryHost.Host;
+using static WelmeRen.FactoryHost.Host;
 
 
 using WelmeRen.Utils.Misc;

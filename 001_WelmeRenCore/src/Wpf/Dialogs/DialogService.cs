@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows;
 using WelmeRen.Core.Main;
 using WelmeRen.Core.Misc;
-using WelmeRen.Core.Utils;
 using WelmeRen.Core.Wpf.Dialogs.FrameworkDialogs;
 
 namespace WelmeRen.Core.Wpf.Dialogs

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Interop;
 using WelmeRen.Core.Misc;
-using WelmeRen.FactoryHost.Host;
+using static WelmeRen.FactoryHost.Host;
 
 namespace WelmeRen.Core.Wpf.Dialogs
 {
