@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using WelmeRen.Core.AssetPublish.ViewModels;
 
 namespace WelmeRen.Core.AssetPublish.Views
 {
@@ -15,6 +16,7 @@ namespace WelmeRen.Core.AssetPublish.Views
         public ProgressView()
         {
             InitializeComponent();
+            DataContext = new ProgressViewModel();
         }
     }
 }
