@@ -5,23 +5,25 @@ using WelmeRen.Core.Misc.Preferences;
 namespace WelmeRen.Core.Settings
 {
     /// <summary>
-    /// Named string settings kept in the user's preference groups (Misc.Preferences): a setting
-    /// never stored reads as null.
+    /// Named text settings of the user, kept in the preference groups (Misc.Preferences); a
+    /// setting never stored reads as null.
     /// </summary>
     public static class SettingsManager
     {
         public static string GetSetting(string groupName, string settingName)
         {
             var group = new Group(groupName);
-            if (!group.Read() || !group.Values.ContainsKey(settingName))
-                return null;
-            return Convert.ToString(group.Values[settingName], CultureInfo.InvariantCulture);
+            object value;
+            if (group.Read() && group.Values.TryGetValue(settingName, out value))
+                return Convert.ToString(value, CultureInfo.InvariantCulture);
+            return null;
         }
 
         public static void SetSetting(string groupName, string settingName, string value)
         {
             var group = new Group(groupName);
-            group.Values[settingName] = value;
+            group.Read();
+            group[settingName] = value;
             group.Write();
         }
 

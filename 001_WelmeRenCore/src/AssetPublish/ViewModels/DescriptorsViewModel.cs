@@ -93,7 +93,7 @@ namespace WelmeRen.Core.AssetPublish.ViewModels
             var projGroup = propertyModel.ProjectPropertiesGroup(false);
             if (projGroup != null)
             {
-                var projectProp = projGroup.GetProperty(FactoryDataModel.ProjectProperty.ProjectNumber.ToString());
+                var projectProp = projGroup.GetProperty("ProjectNumber");
                 if (projectProp != null)
                 {
                     projectNum = projectProp.Value;

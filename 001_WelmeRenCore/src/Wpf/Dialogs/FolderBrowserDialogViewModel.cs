@@ -1,16 +1,14 @@
-using WelmeRen.Utils.Wpf.MvvmFoundation;
-
 namespace WelmeRen.Core.Wpf.Dialogs
 {
     /// <summary>
-    /// Settings and result of a folder browser dialog shown through IDialogService.
+    /// Folder dialog settings for view models; SelectedPath holds the choice after the dialog.
     /// </summary>
-    public class FolderBrowserDialogViewModel : ObservableObject
+    public class FolderBrowserDialogViewModel
     {
         public string Description { get; set; }
 
         public string SelectedPath { get; set; }
 
-        public bool ShowNewFolderButton { get; set; } = true;
+        public bool ShowNewFolderButton { get; set; }
     }
 }

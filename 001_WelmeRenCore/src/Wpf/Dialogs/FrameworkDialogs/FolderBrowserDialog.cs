@@ -3,29 +3,30 @@ using System.Windows.Forms;
 namespace WelmeRen.Core.Wpf.Dialogs.FrameworkDialogs
 {
     /// <summary>
-    /// Shows the Windows Forms folder browser for a FolderBrowserDialogViewModel and writes the
-    /// chosen folder back to it when the user presses OK.
+    /// Shows the Windows Forms folder dialog for a FolderBrowserDialogViewModel and writes the
+    /// chosen folder back to it.
     /// </summary>
-    internal class FolderBrowserDialog
+    public class FolderBrowserDialog
     {
-        private readonly FolderBrowserDialogViewModel viewModel;
+        private readonly FolderBrowserDialogViewModel m_viewModel;
 
         public FolderBrowserDialog(FolderBrowserDialogViewModel viewModel)
         {
-            this.viewModel = viewModel;
+            m_viewModel = viewModel;
         }
 
         public DialogResult ShowDialog(IWin32Window owner)
         {
-            using (var dialog = new System.Windows.Forms.FolderBrowserDialog())
+            using (var dialog = new System.Windows.Forms.FolderBrowserDialog
             {
-                dialog.Description = viewModel.Description;
-                dialog.SelectedPath = viewModel.SelectedPath;
-                dialog.ShowNewFolderButton = viewModel.ShowNewFolderButton;
-
-                DialogResult result = dialog.ShowDialog(owner);
+                Description = m_viewModel.Description,
+                SelectedPath = m_viewModel.SelectedPath,
+                ShowNewFolderButton = m_viewModel.ShowNewFolderButton
+            })
+            {
+                var result = dialog.ShowDialog(owner);
                 if (result == DialogResult.OK)
-                    viewModel.SelectedPath = dialog.SelectedPath;
+                    m_viewModel.SelectedPath = dialog.SelectedPath;
                 return result;
             }
         }

@@ -3,37 +3,38 @@ using System.Windows.Forms;
 namespace WelmeRen.Core.Wpf.Dialogs.FrameworkDialogs
 {
     /// <summary>
-    /// Shows the Windows Forms open file dialog for an IOpenFileDialog and writes the chosen
-    /// file names back to it when the user presses OK.
+    /// Shows the Windows Forms open-file dialog with the settings of an IOpenFileDialog and
+    /// writes the chosen files back to it.
     /// </summary>
-    internal class OpenFileDialog
+    public class OpenFileDialog
     {
-        private readonly IOpenFileDialog openFileDialog;
+        private readonly IOpenFileDialog m_settings;
 
-        public OpenFileDialog(IOpenFileDialog openFileDialog)
+        public OpenFileDialog(IOpenFileDialog settings)
         {
-            this.openFileDialog = openFileDialog;
+            m_settings = settings;
         }
 
         public DialogResult ShowDialog(IWin32Window owner)
         {
-            using (var dialog = new System.Windows.Forms.OpenFileDialog())
+            using (var dialog = new System.Windows.Forms.OpenFileDialog
             {
-                dialog.AddExtension = openFileDialog.AddExtension;
-                dialog.CheckFileExists = openFileDialog.CheckFileExists;
-                dialog.CheckPathExists = openFileDialog.CheckPathExists;
-                dialog.DefaultExt = openFileDialog.DefaultExt;
-                dialog.FileName = openFileDialog.FileName;
-                dialog.Filter = openFileDialog.Filter;
-                dialog.InitialDirectory = openFileDialog.InitialDirectory;
-                dialog.Title = openFileDialog.Title;
-                dialog.Multiselect = openFileDialog.Multiselect;
-
-                DialogResult result = dialog.ShowDialog(owner);
+                AddExtension = m_settings.AddExtension,
+                CheckFileExists = m_settings.CheckFileExists,
+                CheckPathExists = m_settings.CheckPathExists,
+                DefaultExt = m_settings.DefaultExt,
+                FileName = m_settings.FileName,
+                Filter = m_settings.Filter,
+                InitialDirectory = m_settings.InitialDirectory,
+                Title = m_settings.Title,
+                Multiselect = m_settings.Multiselect
+            })
+            {
+                var result = dialog.ShowDialog(owner);
                 if (result == DialogResult.OK)
                 {
-                    openFileDialog.FileName = dialog.FileName;
-                    openFileDialog.FileNames = dialog.FileNames;
+                    m_settings.FileName = dialog.FileName;
+                    m_settings.FileNames = dialog.FileNames;
                 }
                 return result;
             }

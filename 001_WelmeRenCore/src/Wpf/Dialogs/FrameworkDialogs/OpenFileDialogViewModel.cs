@@ -3,13 +3,13 @@ using System.Collections.Generic;
 namespace WelmeRen.Core.Wpf.Dialogs.FrameworkDialogs
 {
     /// <summary>
-    /// Settings and result of an open file dialog (FactoryCore registers it for IOpenFileDialog).
+    /// The open-file settings a view model fills in and reads back after the dialog.
     /// </summary>
     public class OpenFileDialogViewModel : IOpenFileDialog
     {
-        public bool AddExtension { get; set; } = true;
-        public bool CheckFileExists { get; set; } = true;
-        public bool CheckPathExists { get; set; } = true;
+        public bool AddExtension { get; set; }
+        public bool CheckFileExists { get; set; }
+        public bool CheckPathExists { get; set; }
         public string DefaultExt { get; set; }
         public string FileName { get; set; }
         public IEnumerable<string> FileNames { get; set; }
