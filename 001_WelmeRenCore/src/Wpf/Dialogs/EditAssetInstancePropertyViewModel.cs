@@ -18,6 +18,7 @@ namespace WelmeRen.Core.Wpf.Dialogs
         private const string CustomGroupName = "Custom";
 
         private readonly IList<FactoryAssetInstanceModel> instances;
+        private readonly List<List<string>> namesBefore;
 
         public EditAssetInstancePropertyViewModel(List<CustomProperty> selectedProperties,
             IList<FactoryAssetInstanceModel> instances, List<string> existingNames)
@@ -28,6 +29,8 @@ namespace WelmeRen.Core.Wpf.Dialogs
             selectedProperties.ForEach(CustomProperties.CustomProperties.Add);
             CustomProperties.CustomPropertyGroups = instances
                 .Select(i => i.InstanceProperties.GetOrCreateGroup(CustomGroupName)).ToList();
+            namesBefore = CustomProperties.CustomPropertyGroups
+                .Select(g => g.Properties.Select(p => p.InvariantName).ToList()).ToList();
         }
 
         /// <summary>
@@ -41,17 +44,18 @@ namespace WelmeRen.Core.Wpf.Dialogs
         public List<string> ExistingNames { get; private set; }
 
         /// <summary>
-        /// Writes every instance's custom group, as edited, to its CAD object.
+        /// Writes every instance's custom group, as edited, to its CAD object: the properties it
+        /// holds, and the removal of those deleted in the dialog.
         /// </summary>
         public void UpdateInstances()
         {
-            foreach (FactoryAssetInstanceModel instance in instances)
+            for (int i = 0; i < instances.Count; i++)
             {
-                var groups = new Dictionary<string, List<Property>>
-                {
-                    { CustomGroupName, instance.InstanceProperties.GetOrCreateGroup(CustomGroupName).Properties.ToList() }
-                };
-                FactoryDataModelHandler.UpdateAssetInstanceProperties(instance.NativeObject, groups);
+                var properties = instances[i].InstanceProperties.GetOrCreateGroup(CustomGroupName).Properties.ToList();
+                var groups = new Dictionary<string, List<Property>> { { CustomGroupName, properties } };
+                FactoryDataModelHandler.UpdateAssetInstanceProperties(instances[i].NativeObject, groups);
+                foreach (string name in namesBefore[i].Where(n => properties.All(p => p.InvariantName != n)))
+                    FactoryDataModelHandler.DeleteAssetInstanceProperty(instances[i].NativeObject, CustomGroupName, name);
             }
         }
     }
