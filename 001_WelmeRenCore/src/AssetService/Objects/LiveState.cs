@@ -11,7 +11,6 @@ namespace WelmeRen.Core.AssetService.Objects
         Available = 2, //validated, ready to download
         Updated = 3, //downloaded, published, ready to replace
         Downloading = 4, //downloading from cloud
-        NewAdded = 5, //new item added
-        Deprecated = 6 //not in the cache and not changed on the server lately
+        NewAdded = 5 //new item added
     }
 }

@@ -79,9 +79,9 @@ namespace WelmeRen.Core.AssetService.Objects
                     else
                     {
                         // For a family not in the cache, the age since the server's last change
-                        // picks the state. For example, 13 days gives New and 14 days gives
-                        // Deprecated, because only whole days are compared against NewAssetDays.
-                        result = this.TimeSpanFromLastModified.Days < ServerFamily.NewAssetDays ? LiveState.NewAdded : LiveState.Deprecated;
+                        // picks the state. For example, 13 days gives NewAdded and 14 days gives
+                        // Available, because only whole days are compared against NewAssetDays.
+                        result = this.TimeSpanFromLastModified.Days < ServerFamily.NewAssetDays ? LiveState.NewAdded : LiveState.Available;
                     }
                 }
                 return result;

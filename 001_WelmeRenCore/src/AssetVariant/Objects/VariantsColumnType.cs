@@ -7,7 +7,6 @@ namespace WelmeRen.Core.AssetVariant.Objects
     {
         NumericColumn = 0,
         TextColumn,
-        BooleanColumn,
-        KeyColumn
+        BooleanColumn
     }
 }

@@ -934,7 +934,7 @@ namespace WelmeRen.Core.AssetVariant.Utilities
                 return false;
             }
 
-            if (column.ColumnType == VariantsColumnType.KeyColumn)
+            if (column.ColumnType == VariantsColumnType.NumericColumn)
             {
                 Parameter invParam = GetInventorParameter(sKey);
                 if (invParam.ExpressionList != null && invParam.ExpressionList.Count > 0)
