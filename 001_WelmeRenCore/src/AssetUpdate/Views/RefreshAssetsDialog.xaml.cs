@@ -23,7 +23,8 @@ namespace WelmeRen.Core.AssetUpdate.Views
             get { return DataContext as RefreshAssetsViewModel; }
             // The inner view gets the same view model explicitly, so its own ViewModel property
             // resolves even if inheritance is overridden.
-            set { DataContext = value; this.View.DataContext = value; if (value.DoUpdate == null) value.DoUpdate = value.OnExecute; }
+            // With no update action from the host, Update runs the view model's own OnExecute.
+            set { DataContext = value; this.View.DataContext = value; if (value != null && value.DoUpdate == null) value.DoUpdate = value.OnExecute; }
         }
 
         void OnCancel(object sender, RoutedEventArgs e)

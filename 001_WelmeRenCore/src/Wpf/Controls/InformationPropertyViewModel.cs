@@ -30,7 +30,7 @@ namespace WelmeRen.Core.Wpf.Controls
 
         public ICommand ButtonCommand
         {
-            get { return new RelayCommand(buttonAction, () => HasButton); }
+            get { return HasButton ? new RelayCommand(buttonAction) : null; }
         }
     }
 }
