@@ -62,7 +62,7 @@ using WelmeRen.Core.Wpf.Dialogs;
 using WelmeRen.Core.Wpf.Themes;
 
 
-using WelmeRen.FactoryHost.Host;
+using static WelmeRen.FactoryHost.Host;
 
 
 using WelmeRen.Utils.Misc;
@@ -582,7 +582,7 @@ namespace WelmeRen.Core.Wpf.Controls
                 {
 
 
-                    return Core.Properties.Resource.Editproperties_Dark;
+                    return System.Drawing.Icon.FromHandle(Core.Properties.Resource.Editproperties_Dark.GetHicon());
 
 
                 }
@@ -591,7 +591,7 @@ namespace WelmeRen.Core.Wpf.Controls
 
 
 
-                return Core.Properties.Resource.Editproperties;
+                return System.Drawing.Icon.FromHandle(Core.Properties.Resource.Editproperties.GetHicon());
             }
         }
 
@@ -1619,7 +1619,7 @@ namespace WelmeRen.Core.Wpf.Controls
         {
 
 
-            return property.DataType == PropertyDataType.Double;
+            return property.DataType == PropertyDataType.Number;
         }
 
 
@@ -2336,10 +2336,10 @@ namespace WelmeRen.Core.Wpf.Controls
                     if (propertyGroup == strProject &&
 
 
-                        (propertyName == ProjectProperty.StartDate.ToString() ||
+                        (propertyName == "StartDate" ||
 
 
-                         propertyName == ProjectProperty.EndDate.ToString()))
+                         propertyName == "EndDate"))
 
 
                     {
@@ -2354,13 +2354,13 @@ namespace WelmeRen.Core.Wpf.Controls
                                                                                    propertyName ==
 
 
-                                                                                   ProjectProperty.StartDate.
+                                                                                   "StartDate"
 
 
-                                                                                                   ToString()
+                                                                                                   
 
 
-                                                                                       ? PropertyDataType.Double
+                                                                                       ? PropertyDataType.Number
 
 
                                                                                        : PropertyDataType.Date);
@@ -3194,7 +3194,7 @@ namespace WelmeRen.Core.Wpf.Controls
                         {
 
 
-                            dataType = PropertyDataType.Double;
+                            dataType = PropertyDataType.Number;
 
 
                             break;
@@ -3205,7 +3205,7 @@ namespace WelmeRen.Core.Wpf.Controls
                     //3D-7668: remove the unit when edit icon parameter.
 
 
-                    if (dataType == PropertyDataType.Double)
+                    if (dataType == PropertyDataType.Number)
 
 
                     {
@@ -3347,7 +3347,7 @@ namespace WelmeRen.Core.Wpf.Controls
                     // String list are processed by the application
 
 
-                    if (assetKeyParam.Values != null && assetKeyParam.Values.Count > 0 && assetKeyParam.Type == PropertyDataType.Double )
+                    if (assetKeyParam.Values != null && assetKeyParam.Values.Count > 0 && assetKeyParam.Type == PropertyDataType.Number )
 
 
                     {
@@ -3503,7 +3503,7 @@ namespace WelmeRen.Core.Wpf.Controls
                 modelVM.SortingName = category.Key;
 
 
-                if (aiFactoryFamilyInstance.InstanceEditor != InstanceEditorType.None && instEditor != null)
+                if (aiFactoryFamilyInstance.InstanceEditor != InstanceEditorType.Default && instEditor != null)
 
 
                 {
@@ -3884,7 +3884,7 @@ namespace WelmeRen.Core.Wpf.Controls
                         var value = variantParameter.Value.Value;
 
 
-                        if (property.DataType == PropertyDataType.Double)
+                        if (property.DataType == PropertyDataType.Number)
 
 
                         {
@@ -4168,7 +4168,7 @@ namespace WelmeRen.Core.Wpf.Controls
                                                                                   Core.Properties.Resource
 
 
-                                                                                      .Descriptor_Ext_DisplayName,
+                                                                                      .Annotation_Extended_Descriptor,
 
 
                                                                                   "Descriptor",
