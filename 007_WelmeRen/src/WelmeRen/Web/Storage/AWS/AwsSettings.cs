@@ -5,9 +5,9 @@ namespace WelmeRen.Web.Storage.AWS
     /// </summary>
     public class AwsSettings
     {
-        private const string AwsDevelopmentHost = "compdev.drawing-service.example";
-        private const string AWSPreProductionHost = "comp.pre.drawing-service.example";
-        private const string AwsProductionHost = "comp.drawing-service.example";
+        public static string AwsDevelopmentHost = "compdev.drawing-service.example";
+        public static string AWSPreProductionHost = "comp.pre.drawing-service.example";
+        public static string AwsProductionHost = "comp.drawing-service.example";
 
         private AutoCADWSHostEnv _currentEnvironment;
         public AwsSettings(AutoCADWSHostEnv currentEnvironment)

@@ -20,8 +20,8 @@ namespace WelmeRen.Web.Storage.CaaS {
         private const string SearchAPIProductionHost = @"https://search.api.autodesk.com";
         private const string SearchAPIVersion = "v3";
         private const string IndexAPIVersion = "v1";
-        private const string CaasProductionHost = "content.api.autodesk.com";
-        private const string CaasDevelopmentHost = "content-development.example";
+        public static string CaasProductionHost = "content.api.autodesk.com";
+        public static string CaasDevelopmentHost = "content-development.example";
 
         // services Id
         private const string EastmanBetaServiceId = "fdsEastmanBeta";

@@ -101,21 +101,20 @@ namespace WelmeRen.Web.Storage.IO
 			switch (_targetEnvironment)
 			{
 				case StorageEnums.NitrogenEnvironment.Dev:
-					hostInfo.ServerHost = "api-dev.contentservice.example";
 					hostInfo.VersionFileHash = "OH6h";
 					hostInfo.VersionFileId = "778dea21b8a1453c8807f9334b9c2719";
 					break;
 				case StorageEnums.NitrogenEnvironment.Staging:
-					hostInfo.ServerHost = "api-staging.contentservice.example";
 					hostInfo.VersionFileHash = "X9w4NC";
 					hostInfo.VersionFileId = "52d615bde0a347aa89d7df377150acac";
 					break;
 				case StorageEnums.NitrogenEnvironment.Production:
-					hostInfo.ServerHost = "api.contentservice.example";
 					hostInfo.VersionFileHash = "qEbeYh";
 					hostInfo.VersionFileId = "eded3c29db7b4c078a08f408c085878b";
 					break;
 			}
+			// The content library lives on the environment's storage service (SERVICE_INFO storageLocation).
+			hostInfo.ServerHost = new Uri(new ConsumerHelpers.Settings(_targetEnvironment).SERVICE_INFO["storageLocation"]).Authority;
 			return hostInfo;
 		}
 	}

@@ -1,0 +1,80 @@
+using System.Linq;
+using WelmeRen.Web.Storage;
+using WelmeRen.Web.Storage.AWS;
+using WelmeRen.Web.Storage.CaaS;
+using Xunit;
+using static WelmeRen.Web.Storage.Data.StorageEnums;
+
+namespace WelmeRen.Tests.WebStorage
+{
+    /// <summary>W8 the content service client and W9 the environment's hosts, against the content server stand-in.</summary>
+    [Collection("ContentServer")]
+    public class ContentServiceTests
+    {
+        private readonly ContentServerFixture _server;
+
+        public ContentServiceTests(ContentServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public void W8_ContentIsSearchedPostedUpdatedCommentedAndDeleted()
+        {
+            var posted = CaasRequests.PostCaasContent(new CaaSContent
+            {
+                title = "Roller Conveyor",
+                contentType = CaasConstants.AssetContentType,
+                availabilities = new[] { CaasConstants.SharedAvailability },
+                productVersions = new[] { "2020" },
+            }, "/w8/roller", true);
+            string id = posted.caasIdentity;
+
+            Assert.Contains(CaasRequests.SearchAssets("roller", "en-US"), c => c.caasIdentity == id);
+            Assert.Empty(CaasRequests.SearchAssets("crane", "en-US"));
+            Assert.Contains("Roller", CaasRequests.GetSearchSuggestions("rol", "en-US"));
+
+            CaasRequests.PutTitle(id, "Belt Conveyor");
+            Assert.Equal("Belt Conveyor", CaasRequests.GetItem(id).title);
+            Assert.Empty(CaasRequests.SearchAssets("roller", "en-US"));
+
+            CaasRequests.PostComment(new Comment { parentIds = new[] { id }, review = "Runs well", rating = 4, ratingSpecified = true }, "/w8/roller/comment");
+            Comment comment = CaasRequests.GetItem(id).Comment.Single();
+            Assert.Equal("Runs well", comment.review);
+            CaasRequests.PutComment(comment.caasIdentity, new Comment { review = "Runs very well" });
+            Assert.Equal("Runs very well", CaasRequests.GetItem(id).Comment.Single().review);
+            Assert.True(CaasRequests.DeleteCaasObject(comment.caasIdentity));
+            Assert.Null(CaasRequests.GetItem(id).Comment);
+
+            Assert.True(CaasRequests.DeleteCaasObject(id));
+            Assert.Null(CaasRequests.GetItem(id));
+        }
+
+        [Fact]
+        public void W9_SwitchingTheEnvironmentChangesTheHostsUsed()
+        {
+            try
+            {
+                CaasSettings.CaasHostEnv = CaasHostEnv.Production;
+                Assert.Equal(CaasConstants.CaasProductionHost, CaasConstants.CaasHost);
+                CaasSettings.CaasHostEnv = CaasHostEnv.Development;
+                Assert.Equal(_server.Host, CaasConstants.CaasHost);
+
+                Assert.Equal(_server.Host, new AwsSettings(AutoCADWSHostEnv.Development).AutoCADWSHost);
+                Assert.Equal(AwsSettings.AwsProductionHost, new AwsSettings(AutoCADWSHostEnv.Production).AutoCADWSHost);
+
+                var staging = NitrogenService.DefaultIO;
+                string stagingHost = NitrogenService.CurrentServerHost;
+                NitrogenService.CurrentEnvironment = NitrogenEnvironment.Dev;
+                Assert.NotEqual(stagingHost, NitrogenService.CurrentServerHost);
+                Assert.NotEqual(NitrogenService.AssetManagerHost, NitrogenService.CurrentServerHost);
+                Assert.NotSame(staging, NitrogenService.DefaultIO);
+            }
+            finally
+            {
+                CaasSettings.CaasHostEnv = CaasHostEnv.Development;
+                NitrogenService.CurrentEnvironment = ContentServerFixture.Env;
+            }
+        }
+    }
+}
