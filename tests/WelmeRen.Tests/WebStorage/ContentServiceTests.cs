@@ -1,7 +1,11 @@
+using System;
+using System.IO;
 using System.Linq;
+using WelmeRen.Core.Misc;
 using WelmeRen.Web.Storage;
 using WelmeRen.Web.Storage.AWS;
 using WelmeRen.Web.Storage.CaaS;
+using WelmeRen.Web.Storage.IO;
 using Xunit;
 using static WelmeRen.Web.Storage.Data.StorageEnums;
 
@@ -48,6 +52,29 @@ namespace WelmeRen.Tests.WebStorage
 
             Assert.True(CaasRequests.DeleteCaasObject(id));
             Assert.Null(CaasRequests.GetItem(id));
+        }
+
+        [Fact]
+        public void W8_APayloadDrawingIsShardedAndDownloadedThroughTheCache()
+        {
+            string name = "layout-" + Guid.NewGuid().ToString("N") + ".dwg", dwg = Path.Combine(_server.NewFolder(), name);
+            System.IO.File.WriteAllText(dwg, "drawing " + name);
+            var io = new OpenAuthIO(ContentServerFixture.Env, null);
+            string url = _server.Server.BaseUrl + "/shared/" + io.UploadFile(dwg, "/", false, true).hash;
+
+            ShardFiles sharded = AwsService.AwsConsumer.ShardDwgFiles(new[] { new ShardFile { url = url, filename = name } });
+            string drawingId = sharded.file.Single().drawingId;
+            Assert.False(string.IsNullOrEmpty(drawingId));
+            var states = AwsService.AwsConsumer.CheckOpenState(new[] { new ShardFile { drawingId = drawingId }, new ShardFile { drawingId = "dwg-none" } }).file;
+            Assert.Equal(new[] { 1, 0 }, states.Select(f => f.drawingEntryExists));
+
+            var asset = new Asset { name = name, via = url, check = CrcUtil.CalcCrc(dwg), size = new FileInfo(dwg).Length };
+            CaasRequests.DownloadFile(asset, _server.NewFolder());
+            // The second download comes from the cache: the server has lost the file meanwhile.
+            io.DeleteFile("/" + name);
+            string again = _server.NewFolder();
+            CaasRequests.DownloadFile(asset, again);
+            Assert.Equal("drawing " + name, System.IO.File.ReadAllText(Path.Combine(again, name)));
         }
 
         [Fact]

@@ -22,7 +22,7 @@ namespace ConsumerHelpers.Utils
 
         /// <summary>
         /// {storageLocation}/files/v1/user/{userId}/service/{serviceId}/folder/{folderId}[/file[/{fileId}]][?format=xml|json];
-        /// a file URL without an id is where new files are posted.
+        /// a file URL without an id is where new files are posted; no folder id (ResourceId.Null) is the root.
         /// </summary>
         public static string GetStoredItemUrl(string storageLocation, StoredItemType itemType, string userId, string serviceId,
                                               string folderId, string fileId = null, ResponseFormat? format = null)
@@ -30,7 +30,7 @@ namespace ConsumerHelpers.Utils
             var url = new StringBuilder(storageLocation.TrimEnd('/'));
             url.Append("/files/v1/user/").Append(Uri.EscapeDataString(userId));
             url.Append("/service/").Append(Uri.EscapeDataString(serviceId));
-            url.Append("/folder/").Append(Uri.EscapeDataString(folderId));
+            url.Append("/folder/").Append(Uri.EscapeDataString(string.IsNullOrEmpty(folderId) ? "@root" : folderId));
             if (itemType == StoredItemType.File)
             {
                 url.Append("/file");
