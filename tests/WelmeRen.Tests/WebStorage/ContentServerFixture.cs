@@ -41,6 +41,8 @@ namespace WelmeRen.Tests.WebStorage
             info["identityOAuthConsumerSecret"] = ConsumerSecret;
             EnvironmentSetting.CurrentNitrogenEnvironment = Env;
             NitrogenService.CurrentEnvironment = Env;
+            NitrogenService.CurrentServerHost = Host;
+            NitrogenService.AssetManagerHost = Host;
             CaasConstants.CaasDevelopmentHost = Host;
             CaasSettings.CaasHostEnv = CaasHostEnv.Development;
             AwsSettings.AwsDevelopmentHost = Host;

@@ -91,11 +91,13 @@ namespace WelmeRen.Tests.WebStorage
                 Assert.Equal(AwsSettings.AwsProductionHost, new AwsSettings(AutoCADWSHostEnv.Production).AutoCADWSHost);
 
                 var staging = NitrogenService.DefaultIO;
-                string stagingHost = NitrogenService.CurrentServerHost;
+                Assert.Equal(_server.Host, NitrogenService.AssetManagerHost);
                 NitrogenService.CurrentEnvironment = NitrogenEnvironment.Dev;
-                Assert.NotEqual(stagingHost, NitrogenService.CurrentServerHost);
+                Assert.NotEqual(_server.Host, NitrogenService.CurrentServerHost);
                 Assert.NotEqual(NitrogenService.AssetManagerHost, NitrogenService.CurrentServerHost);
                 Assert.NotSame(staging, NitrogenService.DefaultIO);
+                NitrogenService.CurrentEnvironment = ContentServerFixture.Env;
+                Assert.Equal(_server.Host, NitrogenService.CurrentServerHost);
             }
             finally
             {

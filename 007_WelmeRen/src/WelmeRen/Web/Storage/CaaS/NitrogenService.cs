@@ -134,6 +134,8 @@ namespace WelmeRen.Web.Storage.CaaS
                 // EnvironmentSettings.
                 return EnvironmentSettings.Single(env => env.Item1 == CurrentEnvironment).Item2;
             }
+            // Sets the host of the current environment (e.g. a local server standing in for it).
+            set { SetHosts(value, AssetManagerHost); }
         }
 
         public static string AssetManagerHost
@@ -142,6 +144,13 @@ namespace WelmeRen.Web.Storage.CaaS
             {
                 return EnvironmentSettings.Single(env => env.Item1 == CurrentEnvironment).Item3;
             }
+            set { SetHosts(CurrentServerHost, value); }
+        }
+
+        private static void SetHosts(string serverHost, string assetManagerHost)
+        {
+            int index = Array.FindIndex(EnvironmentSettings, env => env.Item1 == CurrentEnvironment);
+            EnvironmentSettings[index] = Tuple.Create(CurrentEnvironment, serverHost, assetManagerHost);
         }
 
         private static string GetHttpBaseUrl()
