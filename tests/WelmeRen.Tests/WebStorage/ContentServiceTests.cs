@@ -55,25 +55,38 @@ namespace WelmeRen.Tests.WebStorage
         }
 
         [Fact]
-        public void W8_APayloadDrawingIsShardedAndDownloadedThroughTheCache()
+        public void W8_AFamilyPayloadIsDownloadedCachedAndItsDrawingSharded()
         {
             string name = "layout-" + Guid.NewGuid().ToString("N") + ".dwg", dwg = Path.Combine(_server.NewFolder(), name);
             System.IO.File.WriteAllText(dwg, "drawing " + name);
             var io = new OpenAuthIO(ContentServerFixture.Env, null);
-            string url = _server.Server.BaseUrl + "/shared/" + io.UploadFile(dwg, "/", false, true).hash;
+            var drawing = new Asset
+            {
+                name = name, check = CrcUtil.CalcCrc(dwg), size = new FileInfo(dwg).Length,
+                via = _server.Server.BaseUrl + "/shared/" + io.UploadFile(dwg, "/", false, true).hash,
+            };
+            string family = CaasConstants.GetCaasIdentity("Layout" + Guid.NewGuid().ToString("N"), "en-US");
+            CaasRequests.PostCaasContent(new CaaSContent { caasIdentity = family, title = "Layout", contentType = CaasConstants.AssetContentType }, "/w8/layout", true);
+            CaasRequests.PostCaasContent(new CaaSContent
+            {
+                contentType = CaasConstants.PayloadContentType, parentIds = new[] { family }, productVersions = new[] { "2020" },
+                uoms = new[] { CaasMeasureType.Model3D.ToString() }, CaaSAssets = new[] { drawing }, TopLevelMetadatas = new TopLevelMetadata[0],
+            }, "/w8/layout/payload", true);
 
-            ShardFiles sharded = AwsService.AwsConsumer.ShardDwgFiles(new[] { new ShardFile { url = url, filename = name } });
-            string drawingId = sharded.file.Single().drawingId;
-            Assert.False(string.IsNullOrEmpty(drawingId));
+            string local = _server.NewFolder();
+            CaasRequests.DownloadUserFamily(family, new Binary[0], local, null);
+            Assert.Equal("drawing " + name, System.IO.File.ReadAllText(Path.Combine(local, "Model3D", name)));
+
+            string drawingId = CaasRequests.GenerateShardedRep(family)[CaasMeasureType.Model3D];
+            Assert.Equal(drawingId, CaasRequests.GetShardedRepId(family, CaasMeasureType.Model3D));
             var states = AwsService.AwsConsumer.CheckOpenState(new[] { new ShardFile { drawingId = drawingId }, new ShardFile { drawingId = "dwg-none" } }).file;
             Assert.Equal(new[] { 1, 0 }, states.Select(f => f.drawingEntryExists));
 
-            var asset = new Asset { name = name, via = url, check = CrcUtil.CalcCrc(dwg), size = new FileInfo(dwg).Length };
-            CaasRequests.DownloadFile(asset, _server.NewFolder());
+            CaasRequests.DownloadFile(drawing, _server.NewFolder());
             // The second download comes from the cache: the server has lost the file meanwhile.
             io.DeleteFile("/" + name);
             string again = _server.NewFolder();
-            CaasRequests.DownloadFile(asset, again);
+            CaasRequests.DownloadFile(drawing, again);
             Assert.Equal("drawing " + name, System.IO.File.ReadAllText(Path.Combine(again, name)));
         }
 

@@ -850,10 +850,11 @@ namespace WelmeRen.Web.Storage.CaaS
         private static void DownloadAssetToStream(ServerFileInfo serverFileInfo, Stream outputStream)
         {
             CaasWebClient webClient = new CaasWebClient();
-            var fileStream = webClient.GetFileStream(serverFileInfo.FileUrl);
-
-            // Write the response stream into the output stream that the caller provided
-            fileStream.CopyTo(outputStream);
+            using (var fileStream = webClient.GetFileStream(serverFileInfo.FileUrl))
+            {
+                // Write the response stream into the output stream that the caller provided; closing it gives its connection back
+                fileStream.CopyTo(outputStream);
+            }
         }
 
         public static void DownloadSystemFamily(Guid familyId, string localFolder, DownloadProcessArgument arg)
