@@ -96,7 +96,7 @@ namespace WelmeRen.Web.Storage.IO
 				LanguageName = CultureInfo.CurrentUICulture.Name,
 				RootId = "@root"
 			};
-			// Any other environment value leaves ServerHost, VersionFileHash and VersionFileId
+			// Any other environment value leaves VersionFileHash and VersionFileId
 			// unset.
 			switch (_targetEnvironment)
 			{
