@@ -16,13 +16,17 @@ namespace WelmeRen.Tests.VaultAddin
         // DetailTabs and OnLogOff are not called: they load the tab type, which holds a WindowsFormsIntegration
         // (WPF) host that Mono lacks.
         [Fact]
-        public void TheHostLoadsTheExtensionWithItsCommandAndLogOnKeepsTheConnection()
+        public void TheHostLoadsTheExtensionWithItsCommandsAndLogOnKeepsTheConnection()
         {
             string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WelmeRen.VaultExplorer.Addin.vcet.config");
             IExplorerExtension extension = Program.LoadExtension(config);
-            CommandSite site = extension.CommandSites().First();
-            Assert.Equal(CommandSiteLocation.ToolsMenu, site.Location);
-            Assert.Equal("FactoryAssetLibraryConfigCommand", site.Commands.Single().Id);
+            var sites = extension.CommandSites().ToList();
+            Assert.All(sites, s => Assert.Equal(CommandSiteLocation.ToolsMenu, s.Location));
+#if DEBUG
+            Assert.Equal(new[] { "FactoryAssetLibraryConfigCommand", "InitFactoryVaultCommand" }, sites.Select(s => s.Commands.Single().Id));
+#else
+            Assert.Equal(new[] { "FactoryAssetLibraryConfigCommand" }, sites.Select(s => s.Commands.Single().Id));
+#endif
 
             var other = new InMemoryVault();
             other.AddPropertyDefinition(SampleVault.LibraryRoot, "root", Autodesk.Connectivity.WebServices.DataType.Bool, false, true, true, new[] { "FLDR" });
