@@ -107,7 +107,15 @@ namespace VaultExplorerHost
             if (command == null)
                 throw new ArgumentException("no command " + commandId);
             Console.WriteLine("running " + commandId);
-            command.RaiseExecute();
+            try
+            {
+                command.RaiseExecute();
+            }
+            catch (Exception ex)
+            {
+                // A command whose handler can't be loaded (e.g. it opens a WPF window, which Mono lacks) is reported and the run goes on.
+                Console.WriteLine("command {0} not run: {1}", commandId, ex.Message);
+            }
         }
 
         /// <summary>Shows the entity on every tab made for its custom object definition, and prints the trees the tab shows.</summary>
@@ -117,6 +125,8 @@ namespace VaultExplorerHost
             if (entity == null)
                 throw new ArgumentException("no custom object " + entityId);
             var typeId = new SelectionTypeId(vault.CustomEntityDefinitions.First(d => d.Id == entity.CustEntDefId).Name);
+            if (!tabs.Any(t => t.SelectionType == typeId))
+                Console.WriteLine("selecting {0}: no detail tab for its type", entity.Name);
             foreach (var tab in tabs.Where(t => t.SelectionType == typeId))
             {
                 Console.WriteLine("selecting {0} on {1}", entity.Name, tab.Id);

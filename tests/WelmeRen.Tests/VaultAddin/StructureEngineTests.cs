@@ -1,6 +1,8 @@
 using System.Linq;
 using Autodesk.Connectivity.WebServices;
 using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
+using DevExpress.XtraTreeList;
+using DevExpress.XtraTreeList.Nodes;
 using VaultExplorerHost;
 using VaultStandIn;
 using WelmeRen.VaultExplorer.Addin;
@@ -70,6 +72,29 @@ namespace WelmeRen.Tests.VaultAddin
             Assert.Equal("Asset Conveyor x3 {AssetConfig Conveyor Length:2000 x2 {AssetInstance Conveyor x1 {Layout Hall A x1}, "
                          + "AssetInstance Conveyor x1 {Layout Hall B x1}}, AssetConfig Conveyor Length:3000 x1 {AssetInstance Conveyor x1 {Layout Hall A x1}}}",
                          Render(new DataNodeToViewNodeInstanceLevelConvertor().Convert(conveyor)));
+        }
+
+        // The tree list stand-in shows its nodes in a WinForms TreeView; it is read through dynamic, as this project
+        // has no WinForms reference.
+        private static string Rows(dynamic nodes)
+        {
+            string rows = "";
+            foreach (dynamic node in nodes)
+            {
+                TreeListNode row = node.Tag;
+                rows += "[" + row.ImageIndex + " " + string.Join("|", row.Values) + Rows(node.Nodes) + "]";
+            }
+            return rows;
+        }
+
+        [Fact]
+        public void TheTabTreeShowsKeyParametersFromConfigurationsDownAndTagsOnInstances()
+        {
+            object treeList = new TreeList();
+            new ViewNodeToViewVaultTabConvertor().Convert(new DataNodeToViewNodeInstanceLevelConvertor().Convert(DataNodes("Hall B")), treeList);
+            ((dynamic)treeList).ExpandAll();
+            Assert.Equal("[0 Hall B|1|||[1 Conveyor|1|||[2 Conveyor|1|Length:2000||[3 Conveyor|1|Length:2000|C-03|None]]]]",
+                         Rows(((dynamic)treeList).Controls[0].Nodes));
         }
 
         [Fact]
