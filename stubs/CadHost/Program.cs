@@ -1,0 +1,87 @@
+// Stands in for the CAD host: the core has no add-in class of its own, the host's side starts it.
+// This start does the host's part (Start), then loads the asset library folder named on the
+// command line through the core's asset data service and prints the families it found.
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using ConsumerHelpers.Identity;
+using Inventor;
+using WelmeRen.Core.AssetService.Objects;
+using WelmeRen.Core.Main;
+using WelmeRen.FactoryHost;
+
+namespace CadHost
+{
+    public static class Program
+    {
+        /// <summary>
+        /// The host's part of the start: creates the host application, hands it and the signed-in
+        /// identity to the core, and fills every slot of the host service registry.
+        /// </summary>
+        public static Application Start(IUserIdentity identity)
+        {
+            var application = new Application();
+            FactoryCore.InventorApplication = application;
+            FactoryCore.UserIdentity = identity;
+            Host.FactoryDocumentHandler = new FactoryDocumentUtility();
+            Host.StringValueConverter = new StringValueConverter(application);
+            Host.InstanceGeneratorHandler = new InstanceGenerator();
+            Host.FactoryAssetHandler = new AssetOperator();
+            try
+            {
+                AssignWpfSlots(application);
+            }
+            catch (Exception e) when (e is TypeLoadException || e is FileNotFoundException)
+            {
+                // A runtime without WPF (Mono) can't load these three interfaces: their slots stay empty there.
+            }
+            return application;
+        }
+
+        /// <summary>The slots whose interfaces name WPF types (Matrix3D, UIElement, Window).</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void AssignWpfSlots(Application application)
+        {
+            Host.FactoryDataModelHandler = new FactoryModelUtility();
+            Host.HostApplicationUtility = new HostApplicationUtility(application);
+            Host.PAViewHandler = new PAViewHandler();
+        }
+
+        /// <summary>
+        /// CadHost &lt;library folder&gt; [&lt;user id&gt; &lt;consumer key&gt; &lt;consumer secret&gt; &lt;token&gt; &lt;token secret&gt;]
+        /// With the user's credentials the identity signs in (its requests are signed with them).
+        /// </summary>
+        public static int Main(string[] args)
+        {
+            if (args.Length != 1 && args.Length != 6)
+            {
+                Console.Error.WriteLine("usage: CadHost <library folder> [<user id> <consumer key> <consumer secret> <token> <token secret>]");
+                return 2;
+            }
+            string folder = Path.GetFullPath(args[0]);
+            if (!Directory.Exists(folder))
+            {
+                Console.Error.WriteLine("No such library folder: " + folder);
+                return 1;
+            }
+            var identity = args.Length == 6
+                ? new SignedInIdentity(args[1], args[1], args[2], args[3], args[4], args[5], TimeSpan.FromHours(8))
+                : new SignedInIdentity(Environment.UserName, Environment.UserName, null, null, null, null, TimeSpan.Zero);
+            Start(identity);
+            if (args.Length == 6)
+                identity.Login();
+
+            FactoryCore.AssetDataService.LoadAPIDataSources(new[] { new LibraryInfo(Path.GetFileName(folder), folder) });
+            foreach (AssetDataSource source in FactoryCore.AssetDataService.AssetDataSources.ProjectDataSources)
+            {
+                foreach (Family family in source.RootCategory.AllContainingFamilies.OrderBy(f => f.DirectoryPath, StringComparer.OrdinalIgnoreCase))
+                {
+                    string category = Path.GetDirectoryName(family.DirectoryPath).Substring(folder.Length).Trim(Path.DirectorySeparatorChar);
+                    Console.WriteLine("{0}\t{1}\t{2}", category, family.Name, family.Id);
+                }
+            }
+            return 0;
+        }
+    }
+}
