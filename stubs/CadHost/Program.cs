@@ -28,14 +28,9 @@ namespace CadHost
             Host.StringValueConverter = new StringValueConverter(application);
             Host.InstanceGeneratorHandler = new InstanceGenerator();
             Host.FactoryAssetHandler = new AssetOperator();
-            try
-            {
+            // A runtime without WPF (Mono) can't load the three interfaces that name WPF types: their slots stay empty there.
+            if (Type.GetType("System.Windows.UIElement, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35") != null)
                 AssignWpfSlots(application);
-            }
-            catch (Exception e) when (e is TypeLoadException || e is FileNotFoundException)
-            {
-                // A runtime without WPF (Mono) can't load these three interfaces: their slots stay empty there.
-            }
             return application;
         }
 
