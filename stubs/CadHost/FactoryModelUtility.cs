@@ -79,6 +79,7 @@ namespace CadHost
 
         public void UpdateFromDataModel(object documentEntity, FactoryModel factoryMode)
         {
+            LayoutStore.Bound(factoryMode);
             LayoutStore.Save((Document)documentEntity, LayoutStore.Copy(factoryMode));
         }
 

@@ -2,8 +2,10 @@
 // The host's documents (stubs/Inventor) have no file format, so each layout's FactoryModel is kept
 // in memory per document and written next to its file as "<layout>.LayoutData", the file the
 // core's sub-layout loading reads.
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Windows.Media.Media3D;
 using Inventor;
 using WelmeRen.Core.Data.FactoryDataModel;
 using WelmeRen.Core.Main;
@@ -33,6 +35,7 @@ namespace CadHost
 
         public static void Save(Document document, FactoryModel model)
         {
+            Bound(model);
             lock (s_models)
             {
                 s_models.Remove(document);
@@ -51,14 +54,27 @@ namespace CadHost
                 LayoutFilePath = filePath,
                 LayoutName = Path.GetFileNameWithoutExtension(filePath),
                 DocumentUnit = document.UnitsOfMeasure.GetStringFromType(UnitsTypeEnum.kDefaultDisplayLengthUnits),
-                FactoryLayerList = new System.Collections.Generic.List<FactoryLayerModel>(),
-                FactoryFloorList = new System.Collections.Generic.List<FactoryFloor>(),
-                AssetInstanceList = new System.Collections.Generic.List<FactoryAssetInstanceModel>(),
-                SublayoutInstanceList = new System.Collections.Generic.List<FactorySublayoutInstanceModel>()
+                FactoryLayerList = new List<FactoryLayerModel>(),
+                FactoryFloorList = new List<FactoryFloor>(),
+                AssetInstanceList = new List<FactoryAssetInstanceModel>(),
+                SublayoutInstanceList = new List<FactorySublayoutInstanceModel>()
             };
             var model = new FactoryModel();
             model.Domains.Add(layout);
             return model;
+        }
+
+        /// <summary>
+        /// The host gives each placed instance its bounds. The stand-in's instances have no geometry:
+        /// an instance without bounds is bounded by the point it is placed at.
+        /// </summary>
+        public static void Bound(FactoryModel model)
+        {
+            foreach (FactoryAssetInstanceModel instance in model.GetLayoutModel()?.AssetInstanceList ?? new List<FactoryAssetInstanceModel>())
+            {
+                if (instance.BoundingBox.IsEmpty)
+                    instance.BoundingBox = new Rect3D(new Point3D(instance.Position.OffsetX, instance.Position.OffsetY, instance.Position.OffsetZ), new Size3D(0, 0, 0));
+            }
         }
 
         /// <summary>A deep copy, so callers may change what they get without changing the document.</summary>
