@@ -25,6 +25,7 @@ namespace WelmeRen.Tests.CoreHost
         public void TheCoreStartsOnTheHostsApplicationIdentityAndServices()
         {
             IUserIdentity previous = FactoryCore.UserIdentity;
+            var converter = Host.StringValueConverter;
             var identity = new SignedInIdentity("host-user", "Host User", "key", "secret", "token", "token-secret", TimeSpan.FromHours(1));
             try
             {
@@ -42,7 +43,7 @@ namespace WelmeRen.Tests.CoreHost
             finally
             {
                 FactoryCore.UserIdentity = previous;
-                Host.StringValueConverter = null;
+                Host.StringValueConverter = converter;
             }
         }
 
@@ -61,6 +62,7 @@ namespace WelmeRen.Tests.CoreHost
                     "<Family ID=\"" + family.Value + "\"><Name>" + name + "</Name><DisplayName>" + name + "</DisplayName></Family>");
             }
             IUserIdentity previous = FactoryCore.UserIdentity;
+            var converter = Host.StringValueConverter;
             TextWriter console = Console.Out;
             var output = new StringWriter();
             try
@@ -73,7 +75,7 @@ namespace WelmeRen.Tests.CoreHost
                 Console.SetOut(console);
                 FactoryCore.AssetDataService.UnloadAPIDataSources();
                 FactoryCore.UserIdentity = previous;
-                Host.StringValueConverter = null;
+                Host.StringValueConverter = converter;
                 Directory.Delete(library, true);
             }
             var lines = output.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
