@@ -44,14 +44,14 @@ namespace CadHost
         }
 
         /// <summary>
-        /// CadHost &lt;library folder&gt; [&lt;user id&gt; &lt;consumer key&gt; &lt;consumer secret&gt; &lt;token&gt; &lt;token secret&gt;]
-        /// With the user's credentials the identity signs in (its requests are signed with them).
+        /// CadHost &lt;library folder&gt;: the user is the one logged on to the machine, not signed in
+        /// to the servers (a host signs its user in with SignedInIdentity.Login).
         /// </summary>
         public static int Main(string[] args)
         {
-            if (args.Length != 1 && args.Length != 6)
+            if (args.Length != 1)
             {
-                Console.Error.WriteLine("usage: CadHost <library folder> [<user id> <consumer key> <consumer secret> <token> <token secret>]");
+                Console.Error.WriteLine("usage: CadHost <library folder>");
                 return 2;
             }
             string folder = Path.GetFullPath(args[0]);
@@ -60,12 +60,7 @@ namespace CadHost
                 Console.Error.WriteLine("No such library folder: " + folder);
                 return 1;
             }
-            var identity = args.Length == 6
-                ? new SignedInIdentity(args[1], args[1], args[2], args[3], args[4], args[5], TimeSpan.FromHours(8))
-                : new SignedInIdentity(Environment.UserName, Environment.UserName, null, null, null, null, TimeSpan.Zero);
-            Start(identity);
-            if (args.Length == 6)
-                identity.Login();
+            Start(new SignedInIdentity(Environment.UserName, Environment.UserName, null, null, null, null, TimeSpan.Zero));
 
             FactoryCore.AssetDataService.LoadAPIDataSources(new[] { new LibraryInfo(Path.GetFileName(folder), folder) });
             foreach (AssetDataSource source in FactoryCore.AssetDataService.AssetDataSources.ProjectDataSources)
