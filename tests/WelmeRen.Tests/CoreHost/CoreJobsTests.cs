@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using CadHost;
+using ConsumerHelpers.Identity;
+using WelmeRen.Core.AssetInstance;
+using WelmeRen.Core.AssetService.Objects;
+using WelmeRen.Core.AssetService.Utility;
+using WelmeRen.Core.AssetVariant.Utilities;
+using WelmeRen.Core.Main;
+using WelmeRen.Core.Misc;
+using WelmeRen.Core.Data.Interfaces;
+using WelmeRen.Core.Settings;
+using WelmeRen.FactoryHost;
+using WelmeRen.Web.Storage.CaaS;
+using Xunit;
+
+namespace WelmeRen.Tests.CoreHost
+{
+    /// <summary>
+    /// The core jobs that run under Mono without a Family.xml or a WPF type, each after the host's part
+    /// (Program.Start, as StartUpTests does it); the core's statics are restored afterwards.
+    /// </summary>
+    [Collection("FactoryServerStatics")]
+    public class CoreJobsTests : IDisposable
+    {
+        private readonly IUserIdentity _identity = FactoryCore.UserIdentity;
+        private readonly IStringValueConverter _converter = Host.StringValueConverter;
+        private readonly string _assetManagerHost = NitrogenService.AssetManagerHost;
+
+        public CoreJobsTests()
+        {
+            Program.Start(new SignedInIdentity("host-user", "Host User", "key", "secret", "token", "token-secret", TimeSpan.FromHours(1)));
+        }
+
+        public void Dispose()
+        {
+            NitrogenService.AssetManagerHost = _assetManagerHost;
+            FactoryCore.UserIdentity = _identity;
+            Host.StringValueConverter = _converter;
+        }
+
+        [Fact] // C2
+        public void SettingsNameTheVersionsFoldersAndKeysAndKeepTheUsersPreferences()
+        {
+            Assert.Equal("2020", FactoryCoreSettings.VersionName);
+            Assert.Equal(Path.Combine(FactoryCoreSettings.AppDataPath, "Autodesk", "Factory Design 2020"), FactoryCoreSettings.FactorySuiteAppDataPath);
+            Assert.Equal(Path.Combine(FactoryCoreSettings.CommonApplicationPath, "Autodesk", "Factory Design 2020", "Support\\AssetChaining\\Prefined_ISO.assetchaining"),
+                FactoryCoreSettings.AssetChainingStyleFilePathISO);
+            Assert.Equal(@"SOFTWARE\Autodesk\Factory Design\R24", FactoryCoreSettings.FactorySuiteRegistryKeyPath);
+
+            // No suite key on this machine: every data source is on, tasks by the thread pool, no release name.
+            Assert.Null(Microsoft.Win32.Registry.LocalMachine.OpenSubKey(FactoryCoreSettings.FactorySuiteRegistryKeyPath));
+            foreach (DataSourceType type in Enum.GetValues(typeof(DataSourceType)))
+                Assert.True(RegistrySettings.SupportedDatasources.HasFlag(type));
+            Assert.Equal(-1, RegistrySettings.CreateAssetInstanceParallelTaskCount());
+            Assert.Equal(string.Empty, RegistrySettings.ReleaseName);
+
+            // The host's install names its registry version; the user's preferences are kept under it.
+            const string hostKey = @"SOFTWARE\Autodesk\Factory Design\R22\AutoCAD";
+            bool installed = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(hostKey) != null;
+            try
+            {
+                using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(hostKey + @"\Current Version"))
+                    if (key.GetValue("RegistryVersion") == null)
+                        key.SetValue("RegistryVersion", "R1");
+                PropertyPaletteSettings.AlphabeticalSortEnabled = true;
+                Assert.True(PropertyPaletteSettings.AlphabeticalSortEnabled);
+                Assert.False(PropertyPaletteSettings.VariantEditingEnabled);
+                PropertyPaletteSettings.AlphabeticalSortEnabled = false;
+                Assert.False(PropertyPaletteSettings.AlphabeticalSortEnabled);
+            }
+            finally
+            {
+                if (!installed)
+                    Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(hostKey, false);
+            }
+        }
+
+        [Fact] // C10
+        public void InstancesGetLocalNamesAnOrderFreeHashAndTheirMatchingVariant()
+        {
+            Assert.Equal("Author", InstancePropertiesUtils.GetLocalizedPropertyName("Author"));
+            Assert.Equal("Shelf Color", InstancePropertiesUtils.GetLocalizedPropertyName("Shelf Color"));
+            var summary = new SerializableStringDictionary { { "Author", "me" }, { "Shelf Color", "red" } };
+            Assert.Equal(new KeyValuePair<string, string>("Author", "me"), Assert.Single(InstancePropertiesUtils.GetLocalizedSummaryProperties(summary)));
+            Assert.Equal(new[] { "Author" }, InstancePropertiesUtils.FilterSummaryProperties(new Dictionary<string, string> { { "Author", "me" }, { "Shelf Color", "red" } }).Keys);
+
+            string hash = AssetInstanceUtils.GetAssetInstanceHashString("family", "2", 24, new Dictionary<string, string> { { "Width", "1" }, { "Length", "2" } });
+            Assert.Equal(hash, AssetInstanceUtils.GetAssetInstanceHashString("family", "2", 24, new Dictionary<string, string> { { "Length", "2" }, { "Width", "1" } }));
+            Assert.NotEqual(hash, AssetInstanceUtils.GetAssetInstanceHashString("family", "2", 24, new Dictionary<string, string> { { "Length", "3" }, { "Width", "1" } }));
+            Assert.NotEqual(hash, AssetInstanceUtils.GetAssetInstanceHashString("family", "3", 24, new Dictionary<string, string> { { "Length", "2" }, { "Width", "1" } }));
+
+            var family = new Family { FamilyParameters = new Collection<InventorParameter> {
+                new InventorParameter { ParameterName = "Length", ParameterValue = "2", IsKey = true },
+                new InventorParameter { ParameterName = "Width", ParameterValue = "1", IsKey = true } } };
+            var wide = new Variant(Guid.NewGuid(), "Wide");
+            wide.Parameters["Width"] = new VariantParameterInfo { Value = "5" };
+            family.Variants.Add(wide);
+            Assert.Equal("Wide", VariantsUtilities.GetMatchedVariantName(family, new Dictionary<string, string> { { "Width", "5" }, { "Length", "2" } }));
+            // A hard match wants the parameters the variant leaves out at their defaults.
+            Assert.Equal(string.Empty, VariantsUtilities.GetMatchedVariantName(family, new Dictionary<string, string> { { "Width", "5" }, { "Length", "3" } }));
+            Assert.Equal("Wide", VariantsUtilities.GetMatchedVariantName(family, new Dictionary<string, string> { { "Width", "5" }, { "Length", "3" } }, false));
+            Assert.True(AssetInstanceUtils.SameAsDefaultParameters(family, new Dictionary<string, string> { { "Width", "1" } }));
+            Assert.False(AssetInstanceUtils.SameAsDefaultParameters(family, new Dictionary<string, string> { { "Width", "5" } }));
+        }
+
+        [Fact] // C13
+        public void TheWebAssetManagerIsOnTheEnvironmentsAssetManagerHost()
+        {
+            NitrogenService.AssetManagerHost = "assets.example:8080";
+            Assert.Equal(new Uri("http://assets.example:8080/"), FAWUtil.WebManagerUri);
+        }
+
+        [Fact] // C6
+        public void TheTermsOfUseCheckAsksTheAssetManagerForTheUser()
+        {
+            var socket = new TcpListener(IPAddress.Loopback, 0);
+            socket.Start();
+            int port = ((IPEndPoint)socket.LocalEndpoint).Port;
+            socket.Stop();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add("http://localhost:" + port + "/");
+                listener.Start();
+                Task.Run(() =>
+                {
+                    while (listener.IsListening)
+                    {
+                        HttpListenerContext context;
+                        try { context = listener.GetContext(); } catch (HttpListenerException) { return; } catch (ObjectDisposedException) { return; }
+                        bool accepted = context.Request.Url.PathAndQuery == "/TermsOfUse/UserInfo?userid=agreed";
+                        byte[] body = Encoding.UTF8.GetBytes("{\"UserId\":\"x\",\"Accepted\":" + (accepted ? "true" : "false") + ",\"Lang\":\"en\"}");
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                });
+                NitrogenService.AssetManagerHost = "localhost:" + port;
+                Assert.True(TermsOfUseUtil.IsTermsOfUseAccepted("agreed"));
+                Assert.False(TermsOfUseUtil.IsTermsOfUseAccepted("someone"));
+                listener.Stop();
+            }
+            // An unreachable asset manager counts as not accepted.
+            Assert.False(TermsOfUseUtil.IsTermsOfUseAccepted("agreed"));
+        }
+    }
+}
