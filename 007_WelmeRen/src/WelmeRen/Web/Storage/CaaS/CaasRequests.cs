@@ -1725,6 +1725,7 @@ namespace WelmeRen.Web.Storage.CaaS
             private int blockIndex;
             private int numActiveSearchTasks;
             private ManualResetEvent resultsWaitHandle;
+            private readonly List<Task> resultHandlerTasks = new List<Task>();
             private int _numParallelSearchTasks = Math.Min(Environment.ProcessorCount * 2, 5);
             private readonly object _sync = new object();
             private readonly object _resultsSync = new object();
@@ -1795,7 +1796,7 @@ namespace WelmeRen.Web.Storage.CaaS
                 numActiveSearchTasks--;
 
                 var results = response.CaaSObjects ?? new CaaSContent[0];
-                Task.Factory.StartNew(resultHandler, results, CancellationToken.None, TaskCreationOptions.None, resultHandlerScheduler);
+                resultHandlerTasks.Add(Task.Factory.StartNew(resultHandler, results, CancellationToken.None, TaskCreationOptions.None, resultHandlerScheduler));
 
                 if (response.itemsPerPage >= MaxResults)
                 {
@@ -1814,6 +1815,8 @@ namespace WelmeRen.Web.Storage.CaaS
 
                     if (resultsWaitHandle != null)
                     {
+                        // A caller waiting for the results gets them all handled first.
+                        Task.WaitAll(resultHandlerTasks.ToArray());
                         resultsWaitHandle.Set();
                     }
                 }
