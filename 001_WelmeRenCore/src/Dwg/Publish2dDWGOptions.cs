@@ -82,7 +82,7 @@ namespace WelmeRen.Core.Dwg
             // happens.
             if (!string.IsNullOrEmpty(family.ComponentDirectoryPath))
             {
-                string publishOptionsXmlFilePath = System.IO.Path.Combine(family.ComponentDirectoryPath, "publishsettings.xml");
+                string publishOptionsXmlFilePath = System.IO.Path.Combine(family.ComponentDirectoryPath, "PublishSettings.xml");
                 System.IO.FileInfo publishOpitonsXmlFileInfo = new System.IO.FileInfo(publishOptionsXmlFilePath);
                 if (publishOpitonsXmlFileInfo.Exists)
                 {
