@@ -294,7 +294,8 @@ namespace WelmeRen.Core.AssetService.Adapters
                 var cloudFamily = (CloudFamily)family;
                 Directory.CreateDirectory(family.DirectoryPath);
                 FactoryServerRequests.DownloadFamily(cloudFamily.CloudFamilyUrl, family.DirectoryPath, cloudFamily.Availability,
-                    cloudFamily.RepresentationFormats, cloudFamily.UnitTypes, arg);
+                    CloudFamilyDownloadSettings.FindRepresentationFormatToDownload(cloudFamily.RepresentationFormats).ToList(),
+                    CloudFamilyDownloadSettings.FindMeasureTypesToDownload(cloudFamily.UnitTypes).ToList(), arg);
             }
 
             public override void DownloadFamilyInfo(ServerFamily family)
