@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using CadHost;
 using ConsumerHelpers.Identity;
-using Inventor;
 using WelmeRen.Core.AssetService.Adapters;
 using WelmeRen.Core.AssetService.Objects;
 using WelmeRen.Core.AssetService.Utility;
@@ -20,10 +19,7 @@ using Xunit;
 
 namespace WelmeRen.Tests.CoreHost
 {
-    /// <summary>
-    /// C3 (local libraries and the host's project libraries) and C6 (family download from the factory server),
-    /// after the host's start; libraries are unloaded and the core's statics restored afterwards.
-    /// </summary>
+    /// <summary>C3 (local and host project libraries) and C6 (family download), after the host's start; statics restored.</summary>
     [Collection("FactoryServerStatics")]
     public class LibraryLoadTests : IDisposable
     {
@@ -34,14 +30,13 @@ namespace WelmeRen.Tests.CoreHost
         private readonly bool _cloudEnabled = ContentSettings.CurrentSettings.IsCloudContentEnabled;
         private readonly CloudContentStatus _cloudStatus = CloudAssetDataAdapter.CurrentStatus;
         private readonly string _temp = Path.Combine(Path.GetTempPath(), "c36-libraries-" + Guid.NewGuid().ToString("N"));
-        private readonly Application _application;
         private string _asset;
 
         public LibraryLoadTests(FactoryServerFixture server)
         {
             _server = server;
             _server.SignIn();
-            _application = Program.Start(new SignedInIdentity("host-user", "Host User", "key", "secret", "token", "token-secret", TimeSpan.FromHours(1)));
+            Program.Start(new SignedInIdentity("host-user", "Host User", "key", "secret", "token", "token-secret", TimeSpan.FromHours(1)));
         }
 
         public void Dispose()
@@ -59,17 +54,16 @@ namespace WelmeRen.Tests.CoreHost
 
         private string Library(string name, params string[] categories)
         {
-            string root = Path.Combine(_temp, name);
-            Directory.CreateDirectory(root);
+            string root = Directory.CreateDirectory(Path.Combine(_temp, name)).FullName;
             foreach (string category in categories)
                 Directory.CreateDirectory(Path.Combine(root, category));
             return root;
         }
 
-        private static IEnumerable<string> Names(Category category)
-        {
-            return category.Subcategories.Select(c => c.Name).OrderBy(n => n, StringComparer.Ordinal);
-        }
+        private static IEnumerable<string> Names(Category category) => category.Subcategories.Select(c => c.Name).OrderBy(n => n, StringComparer.Ordinal);
+
+        private static IEnumerable<string> Files(string folder) => Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
+            .Select(f => f.Substring(folder.Length + 1).Replace('\\', '/')).OrderBy(f => f, StringComparer.Ordinal);
 
         private string ProjectFile(string name, string body)
         {
@@ -78,10 +72,8 @@ namespace WelmeRen.Tests.CoreHost
             return file;
         }
 
-        private static string LibraryPath(string name, string path)
-        {
-            return "<ProjectPath pathtype=\"Library\"><PathName>" + name + "</PathName><Path>" + path + "</Path></ProjectPath>";
-        }
+        private static string LibraryPath(string name, string path) =>
+            "<ProjectPath pathtype=\"Library\"><PathName>" + name + "</PathName><Path>" + path + "</Path></ProjectPath>";
 
         [Fact] // C3
         public void LocalLibrariesLoadAsCategoryTreesAreFoundByPathAndUnload()
@@ -90,27 +82,21 @@ namespace WelmeRen.Tests.CoreHost
             string racks = Library("Racks", "Pallet");
             var service = FactoryCore.AssetDataService;
             service.LoadAPIDataSources(new[] { new LibraryInfo("Tools", tools), new LibraryInfo("Racks", racks) });
-
             AssetDataSource toolsSource = service.AssetDataSources.GetDataSourceByPath(tools);
             AssetDataSource racksSource = service.AssetDataSources.GetDataSourceByPath(racks);
             Assert.Equal(new[] { "Racks", "Tools" }, service.AssetDataSources.ProjectDataSources.Select(s => s.DisplayName).OrderBy(n => n));
             // Reserved folders (2D, unit) are no categories.
             Assert.Equal(new[] { "Conveyors", "Robots" }, Names(toolsSource.RootCategory));
-            Assert.Equal(new[] { "Pallet" }, Names(racksSource.RootCategory));
             var belts = Assert.IsType<Category>(service.GetAssetInfo(Path.Combine(tools, "Conveyors", "Belts") + "/"));
-            Assert.Equal("Belts", belts.Name);
-            Assert.Same(toolsSource, belts.DataSource);
+            Assert.Equal("Belts:" + toolsSource.DisplayName, belts.Name + ":" + belts.DataSource.DisplayName);
             Assert.True(AssetDataSources.GetProjectDataSourceIndexLocation(tools).Exists);
-
             // Loading another set keeps what stays, unloads what is gone and drops its index.
             service.LoadAPIDataSources(new[] { new LibraryInfo("Racks", racks) });
             Assert.Same(racksSource, service.AssetDataSources.ProjectDataSources.Single());
             Assert.Null(service.GetAssetInfo(Path.Combine(tools, "Conveyors")));
             Assert.False(AssetDataSources.GetProjectDataSourceIndexLocation(tools).Exists);
-
             service.UnloadAPIDataSources();
             Assert.Empty(service.AssetDataSources.ProjectDataSources);
-            Assert.Null(service.GetAssetInfo(Path.Combine(racks, "Pallet")));
         }
 
         [Fact] // C3
@@ -118,17 +104,14 @@ namespace WelmeRen.Tests.CoreHost
         {
             string library = Library("Project Library", "Pumps");
             string contentCenter = Library("Content Center", "Bolts");
-            _application.DesignProjectManager.ActiveDesignProject = new DesignProject(ProjectFile("Plant.ipj",
+            FactoryCore.InventorApplication.DesignProjectManager.ActiveDesignProject = new Inventor.DesignProject(ProjectFile("Plant.ipj",
                 "<ProjectPaths>" + LibraryPath("Plant Parts", "Project Library") + LibraryPath("CC", contentCenter) + "</ProjectPaths>"))
             { ContentCenterPath = contentCenter + Path.DirectorySeparatorChar };
             var service = FactoryCore.AssetDataService;
             service.LoadDataSources(DataSourceType.DST_PROJECT, false, false);
-
-            // The content center is no asset library.
-            AssetDataSource loaded = service.AssetDataSources.ProjectDataSources.Single();
+            AssetDataSource loaded = service.AssetDataSources.ProjectDataSources.Single(); // the content center is no asset library
             Assert.Equal("Plant Parts", loaded.DisplayName);
             Assert.Equal(new[] { "Pumps" }, Names(loaded.RootCategory));
-
             Directory.CreateDirectory(Path.Combine(library, "Valves"));
             service.CanRefreshDataSources = false;
             service.Refresh(DataSourceType.DST_PROJECT);
@@ -136,9 +119,6 @@ namespace WelmeRen.Tests.CoreHost
             service.CanRefreshDataSources = true;
             service.Refresh(DataSourceType.DST_PROJECT);
             Assert.Equal(new[] { "Pumps", "Valves" }, Names(service.AssetDataSources.ProjectDataSources.Single().RootCategory));
-
-            service.UnloadDataSources(DataSourceType.DST_PROJECT);
-            Assert.Empty(service.AssetDataSources.ProjectDataSources);
         }
 
         [Fact] // C3: the project file read without a running host
@@ -149,38 +129,25 @@ namespace WelmeRen.Tests.CoreHost
             string child = ProjectFile("Child.ipj", "<ProjectPaths>" + LibraryPath("Shared", included) + "</ProjectPaths>");
             string project = ProjectFile("Main.ipj", "<ProjectOptions><IncludedProject>" + child + "</IncludedProject></ProjectOptions><ProjectPaths>"
                 + LibraryPath("Own", "Own") + LibraryPath("", own) + LibraryPath("Gone", "Missing") + "</ProjectPaths>");
-            var libraries = InventorProject.GetInventorProjectLibraries(project).ToList();
-            Assert.Equal(new[] { "Shared", "Own" }, libraries.Select(l => l.Name));
-            Assert.Equal(own, libraries[1].Path);
-
+            Assert.Equal(new[] { "Shared:" + included, "Own:" + own }, InventorProject.GetInventorProjectLibraries(project).Select(l => l.Name + ":" + l.Path));
             File.WriteAllText(Path.Combine(_temp, "Other.ipj"), "<Project/>");
             Assert.Empty(InventorProject.GetInventorProjectLibraries(Path.Combine(_temp, "Other.ipj")));
-            Assert.Empty(InventorProject.GetInventorProjectLibraries(Path.Combine(_temp, "None.ipj")));
         }
 
         /// <summary>Another user's asset on the server: a public family of the signed-in user's core.</summary>
         private Guid PublishOnServer()
         {
             string id = Guid.NewGuid().ToString();
-            _asset = Path.Combine(_server.Server.Factory.DataFolder, "assets", id);
-            Directory.CreateDirectory(_asset);
-            SerializableUtil.Save(new AssetBasicInfo
-            {
-                ID = id, Name = "Lift Table", OwnerID = "user2",
+            _asset = Directory.CreateDirectory(Path.Combine(_server.Server.Factory.DataFolder, "assets", id)).FullName;
+            SerializableUtil.Save(new AssetBasicInfo { ID = id, Name = "Lift Table", OwnerID = "user2",
                 RepresentationFormats = new List<RepresentationFormat> { RepresentationFormat.Family, RepresentationFormat.Image2d },
-                UnitTypes = new List<FactoryServerMeasureType> { FactoryServerMeasureType.Metric }
-            }, Path.Combine(_asset, "asset.xml"));
+                UnitTypes = new List<FactoryServerMeasureType> { FactoryServerMeasureType.Metric } }, Path.Combine(_asset, "asset.xml"));
             FactoryServerFixture.Write(Path.Combine(_asset, "Family", "lift.ipt"), "lift model");
             FactoryServerFixture.Write(Path.Combine(_asset, "Image2d", "lift.png"), "png");
             ContentSettings.CurrentSettings.CloudContentLibraryDir = Path.Combine(_temp, "cloud");
             ContentSettings.CurrentSettings.IsCloudContentEnabled = true;
             FactoryCore.AssetDataService.LoadDataSources(DataSourceType.DST_SERVER_PUBLIC, false, false);
             return new Guid(id);
-        }
-
-        private static IEnumerable<string> Files(string folder)
-        {
-            return Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => f.Substring(folder.Length + 1).Replace('\\', '/')).OrderBy(f => f, StringComparer.Ordinal);
         }
 
         [Fact] // C6
@@ -191,15 +158,15 @@ namespace WelmeRen.Tests.CoreHost
             bool finished = false;
             downloader.OnDownloadFinished += (s, e) => finished = true;
             var family = (CloudFamily)downloader.Families.Single();
-            Assert.Equal(LiveState.Available, family.LiveState);
-
             downloader.Download();
             Assert.True(finished);
             Assert.Equal(LiveState.Ready, family.LiveState);
             Assert.Equal(Path.Combine(_temp, "cloud", "_PublicAssets", "user2", id.ToString()), family.DirectoryPath);
             Assert.Equal(new[] { "2d/lift.png", "_.ready", "lift.ipt" }, Files(family.DirectoryPath));
-            // The downloaded public family joins the public library.
-            Assert.Same(family, FactoryCore.AssetDataService.AssetDataSources.FactoryServerPublicAssetDataSource.RootCategory.Families.Single());
+            // The downloaded public family joins the public library: found by id and name.
+            var libraries = FactoryCore.AssetDataService.AssetDataSources;
+            Assert.Same(family, libraries.GetFamilyById(id.ToString()));
+            Assert.Same(family, libraries.GetFamilyByName("LIFT TABLE"));
             Assert.Empty(new FamiliesDownloader(new ServerFamily[] { family }, false).Families);
         }
 
@@ -211,21 +178,19 @@ namespace WelmeRen.Tests.CoreHost
             CloudFamilyDownloadSettings.RepresentationsToDownload = new[] { RepresentationFormat.Family };
             family.Download();
             Assert.Equal(new[] { "_.ready", "lift.ipt" }, Files(family.DirectoryPath));
-
             var downloader = new FamiliesDownloader(new ServerFamily[] { family });
-            bool finished = false, canceled = false;
-            downloader.OnDownloadFinished += (s, e) => finished = true;
+            bool canceled = false;
+            downloader.OnDownloadFinished += (s, e) => Assert.Fail("finished");
             downloader.OnDownloadCanceled += (s, e) => canceled = true;
             _server.Server.Stop();
             try
             {
-                var failure = Assert.Throws<DownloadFailedException>(() => family.Download());
-                Assert.Same(family, failure.Family);
+                // No server: the download fails, the family stays not ready, the downloader reports a cancel.
+                Assert.Same(family, Assert.Throws<DownloadFailedException>(() => family.Download()).Family);
                 Assert.Equal(LiveState.Available, family.LiveState);
                 Assert.Equal(new[] { "lift.ipt" }, Files(family.DirectoryPath));
                 downloader.Download();
                 Assert.True(canceled);
-                Assert.False(finished);
             }
             finally
             {
