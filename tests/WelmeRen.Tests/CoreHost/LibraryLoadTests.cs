@@ -41,7 +41,7 @@ namespace WelmeRen.Tests.CoreHost
 
         public void Dispose()
         {
-            FactoryCore.AssetDataService.UnloadDataSources(DataSourceType.DST_PROJECT | DataSourceType.DST_SERVER_PUBLIC);
+            FactoryCore.AssetDataService.UnloadDataSources(DataSourceType.DST_PROJECT | DataSourceType.DST_SERVER_PUBLIC | DataSourceType.DST_SERVER_SYSTEM);
             CloudFamilyDownloadSettings.SetFullDownloadModel();
             ContentSettings.CurrentSettings.CloudContentLibraryDir = _cloudDir;
             ContentSettings.CurrentSettings.IsCloudContentEnabled = _cloudEnabled;
@@ -134,12 +134,12 @@ namespace WelmeRen.Tests.CoreHost
             Assert.Empty(InventorProject.GetInventorProjectLibraries(Path.Combine(_temp, "Other.ipj")));
         }
 
-        /// <summary>Another user's asset on the server: a public family of the signed-in user's core.</summary>
-        private Guid PublishOnServer()
+        /// <summary>Another owner's asset on the server: a public (or system) family of the signed-in user's core.</summary>
+        private Guid PublishOnServer(string owner = "user2")
         {
             string id = Guid.NewGuid().ToString();
             _asset = Directory.CreateDirectory(Path.Combine(_server.Server.Factory.DataFolder, "assets", id)).FullName;
-            SerializableUtil.Save(new AssetBasicInfo { ID = id, Name = "Lift Table", OwnerID = "user2",
+            SerializableUtil.Save(new AssetBasicInfo { ID = id, Name = "Lift Table", OwnerID = owner,
                 RepresentationFormats = new List<RepresentationFormat> { RepresentationFormat.Family, RepresentationFormat.Image2d },
                 UnitTypes = new List<FactoryServerMeasureType> { FactoryServerMeasureType.Metric } }, Path.Combine(_asset, "asset.xml"));
             FactoryServerFixture.Write(Path.Combine(_asset, "Family", "lift.ipt"), "lift model");
@@ -168,6 +168,19 @@ namespace WelmeRen.Tests.CoreHost
             Assert.Same(family, libraries.GetFamilyById(id.ToString()));
             Assert.Same(family, libraries.GetFamilyByName("LIFT TABLE"));
             Assert.Empty(new FamiliesDownloader(new ServerFamily[] { family }, false).Families);
+        }
+
+        [Fact] // C6: the download's end hands a system family on to the public library, where its files are
+        public void ADownloadedSystemFamilyStaysReadyInThePublicLibrary()
+        {
+            Guid id = PublishOnServer(FactoryServerConstants.SystemAssetsOwnerId);
+            FactoryCore.AssetDataService.LoadDataSources(DataSourceType.DST_SERVER_SYSTEM, false, false);
+            var family = (CloudFamily)FactoryCore.AssetDataService.SearchResult(id);
+            Assert.Same(FactoryServerAssetDataAdapter.SystemAssetsDataAdapter, family.DataAdapter);
+            family.Download();
+            Assert.Same(FactoryServerAssetDataAdapter.PublicAssetsDataAdapter, family.DataAdapter);
+            Assert.Equal(LiveState.Ready, family.LiveState);
+            Assert.Equal(new[] { "2d/lift.png", "_.ready", "lift.ipt" }, Files(family.DirectoryPath));
         }
 
         [Fact] // C6

@@ -236,6 +236,15 @@ namespace WelmeRen.Core.AssetService.Adapters
                 get { return true; }
             }
 
+            /// <summary>
+            /// Cached by owner and id like another owner's family: the download's end hands a system
+            /// family on to the public library (AssetDataService.OnFamilyDownloadFinished).
+            /// </summary>
+            public override string GetFamilyLocalPath(Family family)
+            {
+                return PublicAssetsDataAdapter.GetFamilyLocalPath(family);
+            }
+
             protected override void BuildCategories(CloudCategory rootCategory)
             {
                 BuildCategoryHierarchy(rootCategory, FactoryServerRequests.DownloadSystemCategories(AssetConfiguration.LanguageName));
