@@ -115,9 +115,9 @@ namespace WelmeRen.Core.AssetService.Adapters
             }
             string categoryPath = Path.Combine(parentCategory.DirectoryPath, categoryName);
             Directory.CreateDirectory(categoryPath);
-            // The new category gets no data source here, unlike categories created in
-            // UpdateHierarchy.
-            Category newCategory = new Category(this, null);
+            // The new category belongs to its parent's data source, as categories created in
+            // UpdateHierarchy do.
+            Category newCategory = new Category(this, parentCategory.DataSource);
 
             _BuildHierarchyFromLocal(categoryPath, newCategory);
             parentCategory.AddCategory(newCategory, true);

@@ -840,8 +840,8 @@ namespace WelmeRen.Core.AssetService.Objects
         }
 
         /// <summary>
-        /// Returns an empty string when no library holds the class. The path is rebuilt from the
-        /// library root and the given name, not taken from FilePath.
+        /// Returns an empty string when no library holds the class, else the file found, which
+        /// may sit in a subfolder of the library's ConnectorClasses folder.
         /// </summary>
         public static string GetConnectorClassFilePath(string connectorClassName)
         {
@@ -849,7 +849,7 @@ namespace WelmeRen.Core.AssetService.Objects
             var connectorInfo = FindConnectorClass(connectorClassName);
             if (connectorInfo.IsValid)
             {
-                path = GetConnectorClassFilePath(connectorInfo.LibraryPath, connectorClassName);
+                path = connectorInfo.FilePath;
             }
             return path;
         }

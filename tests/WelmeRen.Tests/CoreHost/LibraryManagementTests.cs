@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using CadHost;
+using ConsumerHelpers.Identity;
+using WelmeRen.Core.AssetService.Objects;
+using WelmeRen.Core.AssetService.Utility;
+using WelmeRen.Core.Data.Interfaces;
+using WelmeRen.Core.Main;
+using WelmeRen.Core.Settings;
+using WelmeRen.FactoryHost;
+using Xunit;
+
+namespace WelmeRen.Tests.CoreHost
+{
+    // C5 library management after the host's start, none of it through a Family.xml; user files, folders made and statics are restored.
+    [Collection("FactoryServerStatics")]
+    public class LibraryManagementTests : IDisposable
+    {
+        private readonly IUserIdentity _identity = FactoryCore.UserIdentity;
+        private readonly IStringValueConverter _converter = Host.StringValueConverter;
+        private readonly string _appType = ActiveVariants.CurrentAppType;
+        private readonly string _projectFile = ContentSettings.CurrentSettings.InventorProjectForLibraries;
+        private readonly string _cloudDir = ContentSettings.CurrentSettings.CloudContentLibraryDir;
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "c5-" + Guid.NewGuid().ToString("N"));
+        private readonly Dictionary<string, byte[]> _files;
+        private readonly string[] _newDirs;
+        private string Library => Path.Combine(_root, "Library");
+
+        public LibraryManagementTests()
+        {
+            _files = new[] { Path.Combine(FactoryCoreSettings.FactorySuiteAppDataPath, "ActiveVariants.xml"),
+                Path.Combine(FactoryCoreSettings.FactorySuiteAppDataPathNoVersion, "FavoriteAssets.xml") }.ToDictionary(f => f, f => File.Exists(f) ? File.ReadAllBytes(f) : null);
+            _newDirs = new[] { FactoryCoreSettings.FactorySuiteAppDataPathNoVersion,
+                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Factory Library") }.Where(d => !Directory.Exists(d)).ToArray();
+            Program.Start(new SignedInIdentity("host-user", "Host User", "key", "secret", "token", "token-secret", TimeSpan.FromHours(1)));
+            Directory.CreateDirectory(Path.Combine(Library, "Pumps"));
+            FavoriteAssets.ReloadFavoriteAssets();
+        }
+
+        public void Dispose()
+        {
+            FactoryCore.AssetDataService.UnloadAPIDataSources();
+            ContentSettings.CurrentSettings.InventorProjectForLibraries = _projectFile;
+            ContentSettings.CurrentSettings.CloudContentLibraryDir = _cloudDir;
+            ActiveVariants.CurrentAppType = _appType;
+            FactoryCore.UserIdentity = _identity;
+            Host.StringValueConverter = _converter;
+            foreach (var file in _files)
+                if (file.Value != null) File.WriteAllBytes(file.Key, file.Value); else File.Delete(file.Key);
+            foreach (string dir in _newDirs.Where(d => Directory.Exists(d) && !Directory.EnumerateFileSystemEntries(d).Any()))
+                Directory.Delete(dir);
+            FavoriteAssets.ReloadFavoriteAssets();
+            Directory.Delete(_root, true);
+        }
+
+        private AssetDataSource LoadLibrary()
+        {
+            FactoryCore.AssetDataService.LoadAPIDataSources(new[] { new LibraryInfo("Library", Library) });
+            return FactoryCore.AssetDataService.AssetDataSources.ProjectDataSources.Single(s => s.RootPath == Library);
+        }
+
+        [Fact] // C5 categories
+        public void CategoriesAreCreatedRenamedAndDeletedInALoadedLibrary()
+        {
+            AssetDataSource source = LoadLibrary();
+            Category root = source.RootCategory;
+            Category conveyors = root.DataAdapter.CreateCategory("Conveyors", root);
+            Category rollers = root.DataAdapter.CreateCategory("Rollers", conveyors);
+            Assert.True(Directory.Exists(Path.Combine(Library, "Conveyors", "Rollers")) && rollers.DataSource == source);
+            // A renamed folder is read again from its new place.
+            Assert.True(root.DataAdapter.RenameCategory(conveyors, "Belts") && !Directory.Exists(Path.Combine(Library, "Conveyors")));
+            Assert.Same(conveyors, FactoryCore.AssetDataService.GetAssetInfo(Path.Combine(Library, "Belts")));
+            Assert.Equal(Path.Combine(Library, "Belts", "Rollers"), Assert.Single(conveyors.Subcategories).DirectoryPath);
+
+            Assert.True(root.DataAdapter.DeleteCategory(conveyors) && !Directory.Exists(Path.Combine(Library, "Belts")));
+            Assert.Equal("Pumps", Assert.Single(root.Subcategories).Name);
+        }
+
+        [Fact]
+        public void CategoryNamesAndFoldersFollowTheLibrarysRules()
+        {
+            Category root = LoadLibrary().RootCategory;
+            // A name taken by a folder is refused by the disk and the tree keeps the category as it was.
+            Assert.ThrowsAny<IOException>(() => root.DataAdapter.RenameCategory(root.DataAdapter.CreateCategory("Fans", root), "Pumps"));
+            Assert.Equal(new[] { "Fans", "Pumps" }, root.Subcategories.Select(c => c.Name).OrderBy(n => n));
+            // A parent whose folder is gone gets no new category.
+            Directory.Delete(Path.Combine(Library, "Fans"));
+            Assert.Null(root.DataAdapter.CreateCategory("Axial", root.Subcategories.Single(c => c.Name == "Fans")));
+            Assert.Equal(Path.Combine(Library, "New Folder"), CategoryUtil.CreateNewSubFolder(Library));
+            Assert.Equal(Path.Combine(Library, "New Folder (2)"), CategoryUtil.CreateNewSubFolder(Library));
+            Assert.True(CategoryUtil.IsValidFolderName(Library, "Robots"));
+            Assert.All(new[] { "Pumps", "a/b", "", new string('x', 257) }, name => Assert.False(CategoryUtil.IsValidFolderName(Library, name)));
+        }
+
+        [Fact] // C5 favorites
+        public void FavoritesAreKeptInFoldersAcrossReloads()
+        {
+            var pump = new Family { Id = Guid.NewGuid(), DisplayName = "Pump" };
+            LoadLibrary().RootCategory.AddFamily(pump, false);
+            var mine = new FavoriteFolder { DisplayName = "Mine" };
+            FavoriteAssets.AddSubFavoriteFolder(FavoriteAssets.Instance, mine);
+            FavoriteAssets.AddAsset(pump, mine);
+            FavoriteAssets.RenameFavoriteFolder(mine, "Pumps");
+            FavoriteAssets.ReloadFavoriteAssets();
+            Assert.True(FavoriteAssets.Contains(pump));
+            FavoriteFolder folder = Assert.Single(FavoriteAssets.RootFolders);
+            Category built = FavoriteAssets.BuildCategory(folder);
+            Assert.Equal("Pumps", built.Name);
+            Assert.Same(pump, Assert.Single(built.Families));
+            Assert.Same(folder, FavoriteAssets.RemoveAsset(pump));
+            FavoriteAssets.RemoveFolder(FavoriteAssets.Instance, folder);
+            FavoriteAssets.ReloadFavoriteAssets();
+            Assert.False(FavoriteAssets.Contains(pump) || FavoriteAssets.RootFolders.Any());
+        }
+
+        [Fact]
+        public void AFavoriteLivesInOneFolderAndBadNamesOrFilesAreRefused()
+        {
+            var pump = new Family { Id = Guid.NewGuid(), DisplayName = "Pump" };
+            FavoriteFolder outer = new FavoriteFolder { DisplayName = "Outer" }, inner = new FavoriteFolder { DisplayName = "Inner" };
+            FavoriteAssets.AddSubFavoriteFolder(FavoriteAssets.Instance, outer);
+            FavoriteAssets.AddSubFavoriteFolder(outer, inner);
+            FavoriteAssets.AddAsset(pump, inner);
+            FavoriteAssets.AddAsset(pump, FavoriteAssets.Instance);
+            Assert.Empty(inner.Assets);
+            Assert.Same(FavoriteAssets.Instance, FavoriteAssets.RemoveAsset(pump));
+            Assert.Null(FavoriteAssets.RemoveAsset(pump)); // no longer a favorite
+            Assert.Throws<InvalidOperationException>(() => FavoriteAssets.RenameFavoriteFolder(outer, ""));
+            FavoriteAssets.RemoveFolder(FavoriteAssets.Instance, inner); // not a direct child: kept
+            Assert.Same(inner, Assert.Single(outer.SubFavoriteFolders));
+            string file = _files.Keys.Single(f => f.EndsWith("FavoriteAssets.xml"));
+            File.WriteAllText(file, "<Favorites><FavoriteAsset Id=\"" + pump.Id + "\" /></Favorites>");
+            FavoriteAssets.ReloadFavoriteAssets();
+            Assert.False(FavoriteAssets.Contains(pump) || FavoriteAssets.RootFolders.Any()); // another format: ignored
+        }
+
+        [Fact] // C5 active variants
+        public void TheActiveVariantIsRememberedPerHostAndDroppedWhenItsVariantIsGone()
+        {
+            var standard = new Variant(Guid.NewGuid(), "Standard") { IsDefault = true };
+            var wide = new Variant(Guid.NewGuid(), "Wide");
+            var family = new Family { Id = Guid.NewGuid(), Variants = { standard, wide } };
+            ActiveVariants.CurrentAppType = ActiveVariants.APP_TYPE_INVENTOR;
+            Assert.Same(standard, family.GetActiveVariant());
+            ActiveVariants.UpdateActiveVariant(family.Id, wide.ID);
+            Assert.Same(wide, family.GetActiveVariant());
+
+            // Each host has its own choice for the family.
+            ActiveVariants.CurrentAppType = ActiveVariants.APP_TYPE_AUTOCAD;
+            Assert.Same(standard, family.GetActiveVariant());
+            ActiveVariants.UpdateActiveVariant(family.Id, standard.ID);
+            ActiveVariants.CurrentAppType = ActiveVariants.APP_TYPE_INVENTOR;
+            Assert.Equal(wide.ID, ActiveVariants.GetActiveVariantID(family.Id));
+            // A remembered variant the family no longer has falls back to the default and is forgotten for every host.
+            family.Variants.Remove(wide);
+            Assert.Same(standard, family.GetActiveVariant());
+            ActiveVariants.CurrentAppType = ActiveVariants.APP_TYPE_AUTOCAD;
+            Assert.Null(ActiveVariants.GetActiveVariantID(family.Id));
+        }
+
+        [Fact] // C5 connector classes
+        public void ConnectorClassesAreFoundInTheLibrariesInTheirOrder()
+        {
+            string cloud = Path.Combine(_root, "Cloud");
+            foreach (string file in new[] { "Library/ConnectorClasses/Conveyor", "Library/ConnectorClasses/Belts/Belt",
+                "Cloud/ConnectorClasses/Belt", "Cloud/ConnectorClasses/host-user/Hook" })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(_root, file)));
+                File.WriteAllText(Path.Combine(_root, file + AssetDataService.ConnectorClassExtension), "<ConnectorClass/>");
+            }
+            string project = Path.Combine(_root, "Factory.ipj");
+            File.WriteAllText(project, "<InventorProject><ProjectPaths><ProjectPath pathtype=\"Library\"><PathName>Plant</PathName><Path>"
+                + Library + "</Path></ProjectPath></ProjectPaths></InventorProject>");
+            ContentSettings.CurrentSettings.InventorProjectForLibraries = project;
+            ContentSettings.CurrentSettings.CloudContentLibraryDir = cloud;
+
+            // The project's library comes before the cloud's, and classes in subfolders count.
+            Assert.Equal("Plant", AssetDataService.FindConnectorClass("Belt").LibraryName);
+            Assert.Equal(Path.Combine(Library, "ConnectorClasses", "Belts", "Belt.connectorclass"), AssetDataService.GetConnectorClassFilePath("Belt"));
+            Assert.Equal(string.Empty, AssetDataService.GetConnectorClassFilePath("Pipe"));
+
+            // In a system library only the classes right in its ConnectorClasses folder are system ones.
+            var groups = AssetDataService.GetAllConnectorClasses().ToDictionary(g => g.Key.Path, g => g.ToDictionary(c => c.Name, c => c.IsSystem));
+            Assert.Equal(new Dictionary<string, bool> { { "Conveyor", false }, { "Belt", false } }, groups[Library]);
+            Assert.Equal(new Dictionary<string, bool> { { "Belt", true }, { "Hook", false } }, groups[cloud]);
+        }
+    }
+}
