@@ -24,6 +24,7 @@ namespace CadHost
             var application = new Application();
             FactoryCore.InventorApplication = application;
             FactoryCore.UserIdentity = identity;
+            ActiveVariants.CurrentAppType = ActiveVariants.APP_TYPE_INVENTOR;
             Host.FactoryDocumentHandler = new FactoryDocumentUtility();
             Host.StringValueConverter = new StringValueConverter(application);
             Host.InstanceGeneratorHandler = new InstanceGenerator();

@@ -21,7 +21,6 @@ namespace WelmeRen.Tests.CoreHost
         private readonly IUserIdentity _identity = FactoryCore.UserIdentity;
         private readonly IStringValueConverter _converter = Host.StringValueConverter;
         private readonly string _appType = ActiveVariants.CurrentAppType;
-        private readonly string _projectFile = ContentSettings.CurrentSettings.InventorProjectForLibraries;
         private readonly string _cloudDir = ContentSettings.CurrentSettings.CloudContentLibraryDir;
         private readonly string _root = Path.Combine(Path.GetTempPath(), "c5-" + Guid.NewGuid().ToString("N"));
         private readonly Dictionary<string, byte[]> _files;
@@ -42,7 +41,6 @@ namespace WelmeRen.Tests.CoreHost
         public void Dispose()
         {
             FactoryCore.AssetDataService.UnloadAPIDataSources();
-            ContentSettings.CurrentSettings.InventorProjectForLibraries = _projectFile;
             ContentSettings.CurrentSettings.CloudContentLibraryDir = _cloudDir;
             ActiveVariants.CurrentAppType = _appType;
             FactoryCore.UserIdentity = _identity;
@@ -173,7 +171,7 @@ namespace WelmeRen.Tests.CoreHost
             string project = Path.Combine(_root, "Factory.ipj");
             File.WriteAllText(project, "<InventorProject><ProjectPaths><ProjectPath pathtype=\"Library\"><PathName>Plant</PathName><Path>"
                 + Library + "</Path></ProjectPath></ProjectPaths></InventorProject>");
-            ContentSettings.CurrentSettings.InventorProjectForLibraries = project;
+            FactoryCore.InventorApplication.DesignProjectManager.ActiveDesignProject = new Inventor.DesignProject(project);
             ContentSettings.CurrentSettings.CloudContentLibraryDir = cloud;
 
             // The project's library comes before the cloud's, and classes in subfolders count.
