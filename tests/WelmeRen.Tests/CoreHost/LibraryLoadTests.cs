@@ -170,6 +170,18 @@ namespace WelmeRen.Tests.CoreHost
             Assert.Empty(new FamiliesDownloader(new ServerFamily[] { family }, false).Families);
         }
 
+        [Fact] // C4: the auto-suggest list of the search box
+        public void AutoSuggestionGivesTheServersWordsForTheKeyword()
+        {
+            PublishOnServer();
+            var source = new AutoSuggestionSource();
+            var retrieved = new System.Threading.Tasks.TaskCompletionSource<string[]>();
+            source.SuggestionRetrieved += (s, e) => retrieved.TrySetResult(e.Results.ToArray());
+            source.AutoSuggestion("lif");
+            Assert.True(retrieved.Task.Wait(10000));
+            Assert.Equal(new[] { "Lift" }, retrieved.Task.Result);
+        }
+
         [Fact] // C6: the download's end hands a system family on to the public library, where its files are
         public void ADownloadedSystemFamilyStaysReadyInThePublicLibrary()
         {
