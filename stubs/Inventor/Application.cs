@@ -9,23 +9,14 @@ using System.Xml.XPath;
 namespace Inventor
 {
     /// <summary>The running application also answers as the server object (its options, projects and file locations).</summary>
-    public class Application : InventorServerObject
+    public class Application : InventorServer
     {
         public Application()
         {
             Documents = new Documents(this);
             TransientGeometry = new TransientGeometry();
             TransientObjects = new TransientObjects();
-            GeneralOptions = new GeneralOptions();
-            DesignProjectManager = new DesignProjectManager();
-            FileLocations = new FileLocations(DesignProjectManager);
         }
-
-        public GeneralOptions GeneralOptions { get; }
-
-        public DesignProjectManager DesignProjectManager { get; }
-
-        public FileLocations FileLocations { get; }
 
         public Documents Documents { get; }
 
