@@ -6,17 +6,13 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
-using CadHost;
-using ConsumerHelpers.Identity;
 using WelmeRen.Core.AssetInstance;
 using WelmeRen.Core.AssetService.Objects;
 using WelmeRen.Core.AssetService.Utility;
 using WelmeRen.Core.AssetVariant.Utilities;
 using WelmeRen.Core.Main;
 using WelmeRen.Core.Misc;
-using WelmeRen.Core.Data.Interfaces;
 using WelmeRen.Core.Settings;
-using WelmeRen.FactoryHost;
 using WelmeRen.Web.Storage.CaaS;
 using Xunit;
 
@@ -27,22 +23,14 @@ namespace WelmeRen.Tests.CoreHost
     /// (Program.Start, as StartUpTests does it); the core's statics are restored afterwards.
     /// </summary>
     [Collection("FactoryServerStatics")]
-    public class CoreJobsTests : IDisposable
+    public class CoreJobsTests : HostStartedTests
     {
-        private readonly IUserIdentity _identity = FactoryCore.UserIdentity;
-        private readonly IStringValueConverter _converter = Host.StringValueConverter;
         private readonly string _assetManagerHost = NitrogenService.AssetManagerHost;
 
-        public CoreJobsTests()
-        {
-            Program.Start(new SignedInIdentity("host-user", "Host User", "key", "secret", "token", "token-secret", TimeSpan.FromHours(1)));
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             NitrogenService.AssetManagerHost = _assetManagerHost;
-            FactoryCore.UserIdentity = _identity;
-            Host.StringValueConverter = _converter;
+            base.Dispose();
         }
 
         [Fact] // C2

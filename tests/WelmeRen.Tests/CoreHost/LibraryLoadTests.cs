@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using CadHost;
-using ConsumerHelpers.Identity;
 using WelmeRen.Core.AssetService.Adapters;
 using WelmeRen.Core.AssetService.Objects;
 using WelmeRen.Core.AssetService.Utility;
 using WelmeRen.Core.Main;
-using WelmeRen.Core.Data.Interfaces;
 using WelmeRen.Core.Settings;
-using WelmeRen.FactoryHost;
 using WelmeRen.Server.CoreData.Assets;
 using WelmeRen.Server.Storage;
 using WelmeRen.Tests.ServerStorage;
@@ -21,11 +17,9 @@ namespace WelmeRen.Tests.CoreHost
 {
     /// <summary>C3 (local and host project libraries) and C6 (family download), after the host's start; statics restored.</summary>
     [Collection("FactoryServerStatics")]
-    public class LibraryLoadTests : IDisposable
+    public class LibraryLoadTests : HostStartedTests
     {
         private readonly FactoryServerFixture _server;
-        private readonly IUserIdentity _identity = FactoryCore.UserIdentity;
-        private readonly IStringValueConverter _converter = Host.StringValueConverter;
         private readonly string _cloudDir = ContentSettings.CurrentSettings.CloudContentLibraryDir;
         private readonly bool _cloudEnabled = ContentSettings.CurrentSettings.IsCloudContentEnabled;
         private readonly CloudContentStatus _cloudStatus = CloudAssetDataAdapter.CurrentStatus;
@@ -36,18 +30,16 @@ namespace WelmeRen.Tests.CoreHost
         {
             _server = server;
             _server.SignIn();
-            Program.Start(new SignedInIdentity("host-user", "Host User", "key", "secret", "token", "token-secret", TimeSpan.FromHours(1)));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             FactoryCore.AssetDataService.UnloadDataSources(DataSourceType.DST_PROJECT | DataSourceType.DST_SERVER_PUBLIC | DataSourceType.DST_SERVER_SYSTEM);
             CloudFamilyDownloadSettings.SetFullDownloadModel();
             ContentSettings.CurrentSettings.CloudContentLibraryDir = _cloudDir;
             ContentSettings.CurrentSettings.IsCloudContentEnabled = _cloudEnabled;
             CloudAssetDataAdapter.CurrentStatus = _cloudStatus;
-            FactoryCore.UserIdentity = _identity;
-            Host.StringValueConverter = _converter;
+            base.Dispose();
             if (_asset != null) Directory.Delete(_asset, true);
             if (Directory.Exists(_temp)) Directory.Delete(_temp, true);
         }

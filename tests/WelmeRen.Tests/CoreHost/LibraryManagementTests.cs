@@ -2,49 +2,40 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using CadHost;
-using ConsumerHelpers.Identity;
 using WelmeRen.Core.AssetService.Objects;
 using WelmeRen.Core.AssetService.Utility;
-using WelmeRen.Core.Data.Interfaces;
 using WelmeRen.Core.Main;
 using WelmeRen.Core.Settings;
-using WelmeRen.FactoryHost;
 using Xunit;
 
 namespace WelmeRen.Tests.CoreHost
 {
     // C5 library management after the host's start, none of it through a Family.xml; user files, folders made and statics are restored.
     [Collection("FactoryServerStatics")]
-    public class LibraryManagementTests : IDisposable
+    public class LibraryManagementTests : HostStartedTests
     {
-        private readonly IUserIdentity _identity = FactoryCore.UserIdentity;
-        private readonly IStringValueConverter _converter = Host.StringValueConverter;
         private readonly string _appType = ActiveVariants.CurrentAppType;
         private readonly string _cloudDir = ContentSettings.CurrentSettings.CloudContentLibraryDir;
         private readonly string _root = Path.Combine(Path.GetTempPath(), "c5-" + Guid.NewGuid().ToString("N"));
-        private readonly Dictionary<string, byte[]> _files;
-        private readonly string[] _newDirs;
+        // Taken before the host's start (field initializers run before the base constructor).
+        private readonly Dictionary<string, byte[]> _files = new[] { Path.Combine(FactoryCoreSettings.FactorySuiteAppDataPath, "ActiveVariants.xml"),
+            Path.Combine(FactoryCoreSettings.FactorySuiteAppDataPathNoVersion, "FavoriteAssets.xml") }.ToDictionary(f => f, f => File.Exists(f) ? File.ReadAllBytes(f) : null);
+        private readonly string[] _newDirs = new[] { FactoryCoreSettings.FactorySuiteAppDataPathNoVersion,
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Factory Library") }.Where(d => !Directory.Exists(d)).ToArray();
         private string Library => Path.Combine(_root, "Library");
 
         public LibraryManagementTests()
         {
-            _files = new[] { Path.Combine(FactoryCoreSettings.FactorySuiteAppDataPath, "ActiveVariants.xml"),
-                Path.Combine(FactoryCoreSettings.FactorySuiteAppDataPathNoVersion, "FavoriteAssets.xml") }.ToDictionary(f => f, f => File.Exists(f) ? File.ReadAllBytes(f) : null);
-            _newDirs = new[] { FactoryCoreSettings.FactorySuiteAppDataPathNoVersion,
-                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Factory Library") }.Where(d => !Directory.Exists(d)).ToArray();
-            Program.Start(new SignedInIdentity("host-user", "Host User", "key", "secret", "token", "token-secret", TimeSpan.FromHours(1)));
             Directory.CreateDirectory(Path.Combine(Library, "Pumps"));
             FavoriteAssets.ReloadFavoriteAssets();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             FactoryCore.AssetDataService.UnloadAPIDataSources();
             ContentSettings.CurrentSettings.CloudContentLibraryDir = _cloudDir;
             ActiveVariants.CurrentAppType = _appType;
-            FactoryCore.UserIdentity = _identity;
-            Host.StringValueConverter = _converter;
+            base.Dispose();
             foreach (var file in _files)
                 if (file.Value != null) File.WriteAllBytes(file.Key, file.Value); else File.Delete(file.Key);
             foreach (string dir in _newDirs.Where(d => Directory.Exists(d) && !Directory.EnumerateFileSystemEntries(d).Any()))

@@ -1,18 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
-using CadHost;
-using ConsumerHelpers.Identity;
 using WelmeRen.Core.AssetPublish.Objects;
 using WelmeRen.Core.AssetService.Adapters;
 using WelmeRen.Core.AssetService.Objects;
 using WelmeRen.Core.Data.AssetService.Objects;
 using WelmeRen.Core.Data.FactoryDataModel;
-using WelmeRen.Core.Data.Interfaces;
 using WelmeRen.Core.Dwg;
 using WelmeRen.Core.Main;
 using WelmeRen.Core.Utilities;
-using WelmeRen.FactoryHost;
 using WelmeRen.Utils;
 using WelmeRen.Web.Storage.IO;
 using Xunit;
@@ -25,22 +21,18 @@ namespace WelmeRen.Tests.CoreHost
     /// transcript, the 2D DWG options and a republish into a local library, after the host's start.
     /// </summary>
     [Collection("FactoryServerStatics")]
-    public class PublishIOTests : IDisposable
+    public class PublishIOTests : HostStartedTests
     {
-        private readonly IUserIdentity _identity = FactoryCore.UserIdentity;
-        private readonly IStringValueConverter _converter = Host.StringValueConverter;
         private readonly string _root = Path.Combine(Path.GetTempPath(), "publish-" + Guid.NewGuid().ToString("N"));
 
         public PublishIOTests()
         {
-            Program.Start(new SignedInIdentity("host-user", "Host User", "key", "secret", "token", "token-secret", TimeSpan.FromHours(1)));
             Directory.CreateDirectory(_root);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            FactoryCore.UserIdentity = _identity;
-            Host.StringValueConverter = _converter;
+            base.Dispose();
             Directory.Delete(_root, true);
         }
 
