@@ -8,6 +8,7 @@ using System.Runtime.CompilerServices;
 using ConsumerHelpers.Identity;
 using Inventor;
 using WelmeRen.Core.AssetService.Objects;
+using WelmeRen.Core.DataModel;
 using WelmeRen.Core.Main;
 using WelmeRen.FactoryHost;
 
@@ -29,19 +30,23 @@ namespace CadHost
             Host.StringValueConverter = new StringValueConverter(application);
             Host.InstanceGeneratorHandler = new InstanceGenerator();
             Host.FactoryAssetHandler = new AssetOperator();
-            // A runtime without WPF (Mono) can't load the three interfaces that name WPF types: their slots stay empty there.
+            // A runtime without WPF (Mono) can't load the three interfaces that name WPF types, nor the entity types: their slots stay empty there.
             if (Type.GetType("System.Windows.UIElement, PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35") != null)
                 AssignWpfSlots(application);
             return application;
         }
 
-        /// <summary>The slots whose interfaces name WPF types (Matrix3D, UIElement, Window).</summary>
+        /// <summary>
+        /// The slots whose interfaces name WPF types (Matrix3D, UIElement, Window), and the host's entity
+        /// handlers, whose entity types hold Media3D values.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void AssignWpfSlots(Application application)
         {
             Host.FactoryDataModelHandler = new FactoryModelUtility();
             Host.HostApplicationUtility = new HostApplicationUtility(application);
             Host.PAViewHandler = new PAViewHandler();
+            EntityHandlerRegistry.CurrentHostHandlerRegistry = LayoutEntityHandler.CreateRegistry();
         }
 
         /// <summary>

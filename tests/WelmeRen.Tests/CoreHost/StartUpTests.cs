@@ -59,7 +59,8 @@ namespace WelmeRen.Tests.CoreHost
                 Directory.CreateDirectory(folder);
                 string name = Path.GetFileName(folder);
                 File.WriteAllText(Path.Combine(folder, "Family.xml"),
-                    "<Family ID=\"" + family.Value + "\"><Name>" + name + "</Name><DisplayName>" + name + "</DisplayName></Family>");
+                    "<Family ID=\"" + family.Value + "\"><Name>" + name + "</Name><DisplayName>" + name + "</DisplayName>" +
+                    "<SavedByVersion>2020</SavedByVersion><FamilyParameters /></Family>");
             }
             IUserIdentity previous = FactoryCore.UserIdentity;
             var converter = Host.StringValueConverter;
