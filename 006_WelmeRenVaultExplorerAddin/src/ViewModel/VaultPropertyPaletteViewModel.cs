@@ -27,9 +27,10 @@ namespace WelmeRen.VaultExplorer.Addin.ViewModel {
         private List<ExpandablePropertyControlCategoryViewModel> BuildPropertyCategoryViewModel() {
             List<ExpandablePropertyControlCategoryViewModel> propertyCategories = new List<ExpandablePropertyControlCategoryViewModel>();
 
-            // This sorts the node's own list in place with NodeProperty's default comparison.
-            // Properties appear within each category in this order.
-            this._viewNode.Properties.Sort();              // Display it in default sort order.
+            // ViewNode.Properties builds a new list on each read, so it is read once and that copy is
+            // sorted with NodeProperty's default comparison. Properties appear within each category in this order.
+            List<NodeProperty> properties = this._viewNode.Properties;
+            properties.Sort();              // Display it in default sort order.
 
             ExpandablePropertyControlCategoryViewModel propertyCategory_Description = null;
             ExpandablePropertyControlCategoryViewModel propertyCategory_Project = null;
@@ -39,7 +40,7 @@ namespace WelmeRen.VaultExplorer.Addin.ViewModel {
             ExpandablePropertyControlCategoryViewModel propertyCategory_Unknown = null;
 
             // Displayed category name.
-            foreach (NodeProperty property in this._viewNode.Properties) {
+            foreach (NodeProperty property in properties) {
                 // The last category used is cached. A run of consecutive properties with the same
                 // display name skips the lookup. Grouping is by display name and uses exact,
                 // case-sensitive string equality.
