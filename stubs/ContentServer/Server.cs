@@ -1,6 +1,6 @@
 // Stands in for the content servers the web storage clients call: one small HTTP server on 127.0.0.1 that serves
-// storage v1 (and the content library kept on it), the content service, the drawing service and the factory API v3
-// from a data folder.
+// storage v1 (and the content library kept on it), the content service, the drawing service, the factory API v3,
+// the sign-in (OAuth 1.0a token) endpoints and the web asset manager's terms-of-use check from a data folder.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -29,6 +29,7 @@ namespace ContentServer
         private readonly StorageService _storage;
         private readonly ContentService _content;
         private readonly DrawingService _drawing;
+        private readonly SignInService _signIn;
 
         private Server(int port, string dataFolder, string consumerSecret)
         {
@@ -42,6 +43,7 @@ namespace ContentServer
             _content = new ContentService(this);
             _drawing = new DrawingService(this);
             Factory = new FactoryApiService(this);
+            _signIn = new SignInService(this);
             _thread = new Thread(Listen) { IsBackground = true, Name = "ContentServer" };
             _thread.Start();
         }
@@ -159,6 +161,14 @@ namespace ContentServer
                 {
                     _storage.HandleShared(request);
                 }
+                else if (path.StartsWith("/OAuth/", StringComparison.Ordinal))
+                {
+                    _signIn.Handle(request, signed);
+                }
+                else if (path == "/TermsOfUse/UserInfo" && request.Method == "GET")
+                {
+                    TermsOfUse(request);
+                }
                 else if (path.StartsWith(FactoryApiService.BasePath, StringComparison.Ordinal))
                 {
                     Factory.Handle(request, signed);
@@ -196,7 +206,21 @@ namespace ContentServer
             }
         }
 
-        private static void RequireSigned(bool signed)
+        /// <summary>
+        /// The web asset manager's TermsOfUse/UserInfo?userid=X: whether X is one of the user ids listed (one a line)
+        /// in the data folder's termsofuse.accepted.txt.
+        /// </summary>
+        private void TermsOfUse(Request request)
+        {
+            string file = Path.Combine(DataFolder, "termsofuse.accepted.txt");
+            string user = request.QueryValue("userid") ?? string.Empty;
+            bool accepted = File.Exists(file) && File.ReadAllLines(file).Any(l => l.Trim() == user);
+            byte[] json = Encoding.UTF8.GetBytes("{\"Accepted\":" + (accepted ? "true" : "false") + ",\"UserId\":\"" + user.Replace("\"", string.Empty) + "\"}");
+            request.Response.ContentType = "application/json";
+            request.ReplyBytes(json, 0);
+        }
+
+        internal static void RequireSigned(bool signed)
         {
             if (!signed)
             {
@@ -207,22 +231,10 @@ namespace ContentServer
         /// <summary>Recomputes the HMAC-SHA1 signature over the request as received (RFC 5849 3.4).</summary>
         private bool CheckSignature(Request request)
         {
-            string header = request.Headers["Authorization"];
-            if (!header.StartsWith("OAuth ", StringComparison.OrdinalIgnoreCase))
+            var parameters = OAuthParameters(request);
+            if (parameters == null)
             {
                 return false;
-            }
-            var parameters = new List<KeyValuePair<string, string>>();
-            foreach (string part in header.Substring(6).Split(','))
-            {
-                string item = part.Trim();
-                int eq = item.IndexOf('=');
-                if (eq <= 0)
-                {
-                    continue;
-                }
-                string value = item.Substring(eq + 1).Trim('"');
-                parameters.Add(new KeyValuePair<string, string>(Uri.UnescapeDataString(item.Substring(0, eq)), Uri.UnescapeDataString(value)));
             }
             string signature = parameters.FirstOrDefault(p => p.Key == "oauth_signature").Value;
             string method = parameters.FirstOrDefault(p => p.Key == "oauth_signature_method").Value;
@@ -245,6 +257,29 @@ namespace ContentServer
             var url = new Uri("http://" + (request.Headers["Host"] ?? "127.0.0.1:" + Port) + request.RawUrl);
             string baseString = OAuthSignature.BaseString(request.Method, url, parameters);
             return new HmacSha1SigningBindingElement().GetSignature(baseString, _consumerSecret, tokenSecret) == signature;
+        }
+
+        /// <summary>The parameters of the request's "Authorization: OAuth ..." header; null without one.</summary>
+        internal static List<KeyValuePair<string, string>> OAuthParameters(Request request)
+        {
+            string header = request.Headers["Authorization"];
+            if (header == null || !header.StartsWith("OAuth ", StringComparison.OrdinalIgnoreCase))
+            {
+                return null;
+            }
+            var parameters = new List<KeyValuePair<string, string>>();
+            foreach (string part in header.Substring(6).Split(','))
+            {
+                string item = part.Trim();
+                int eq = item.IndexOf('=');
+                if (eq <= 0)
+                {
+                    continue;
+                }
+                string value = item.Substring(eq + 1).Trim('"');
+                parameters.Add(new KeyValuePair<string, string>(Uri.UnescapeDataString(item.Substring(0, eq)), Uri.UnescapeDataString(value)));
+            }
+            return parameters;
         }
     }
 

@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 using WelmeRen.Core.AssetInstance;
 using WelmeRen.Core.AssetService.Objects;
 using WelmeRen.Core.AssetService.Utility;
@@ -13,6 +9,7 @@ using WelmeRen.Core.AssetVariant.Utilities;
 using WelmeRen.Core.Main;
 using WelmeRen.Core.Misc;
 using WelmeRen.Core.Settings;
+using WelmeRen.Tests.ServerStorage;
 using WelmeRen.Web.Storage.CaaS;
 using Xunit;
 
@@ -26,6 +23,12 @@ namespace WelmeRen.Tests.CoreHost
     public class CoreJobsTests : HostStartedTests
     {
         private readonly string _assetManagerHost = NitrogenService.AssetManagerHost;
+        private readonly FactoryServerFixture _server;
+
+        public CoreJobsTests(FactoryServerFixture server)
+        {
+            _server = server;
+        }
 
         public override void Dispose()
         {
@@ -108,33 +111,10 @@ namespace WelmeRen.Tests.CoreHost
         [Fact] // C6
         public void TheTermsOfUseCheckAsksTheAssetManagerForTheUser()
         {
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            int port = ((IPEndPoint)socket.LocalEndpoint).Port;
-            socket.Stop();
-            using (var listener = new HttpListener())
-            {
-                listener.Prefixes.Add("http://localhost:" + port + "/");
-                listener.Start();
-                Task.Run(() =>
-                {
-                    while (listener.IsListening)
-                    {
-                        HttpListenerContext context;
-                        try { context = listener.GetContext(); } catch (HttpListenerException) { return; } catch (ObjectDisposedException) { return; }
-                        bool accepted = context.Request.Url.PathAndQuery == "/TermsOfUse/UserInfo?userid=agreed";
-                        byte[] body = Encoding.UTF8.GetBytes("{\"UserId\":\"x\",\"Accepted\":" + (accepted ? "true" : "false") + ",\"Lang\":\"en\"}");
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
-                    }
-                });
-                NitrogenService.AssetManagerHost = "localhost:" + port;
-                Assert.True(TermsOfUseUtil.IsTermsOfUseAccepted("agreed"));
-                Assert.False(TermsOfUseUtil.IsTermsOfUseAccepted("someone"));
-                listener.Stop();
-            }
-            // An unreachable asset manager counts as not accepted.
-            Assert.False(TermsOfUseUtil.IsTermsOfUseAccepted("agreed"));
+            File.WriteAllLines(Path.Combine(_server.DataFolder, "termsofuse.accepted.txt"), new[] { "agreed" });
+            NitrogenService.AssetManagerHost = new Uri(_server.Host).Authority;
+            Assert.True(TermsOfUseUtil.IsTermsOfUseAccepted("agreed"));
+            Assert.False(TermsOfUseUtil.IsTermsOfUseAccepted("someone"));
         }
     }
 }

@@ -23,8 +23,8 @@ namespace WelmeRen.Tests.ServerStorage
 
     public sealed class FactoryServerFixture : IDisposable
     {
-        public const string UserId = "user1";
-        private const string ConsumerKey = "factory-key", ConsumerSecret = "factory-secret", Token = "user1-token", TokenSecret = "user1-token-secret";
+        public const string UserId = "user1", ConsumerKey = "factory-key", ConsumerSecret = "factory-secret";
+        private const string Token = "user1-token", TokenSecret = "user1-token-secret";
 
         public FactoryServerFixture()
         {

@@ -1,64 +1,52 @@
-using System.Collections.Generic;
+using System;
+using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
+using CadHost;
 using ConsumerHelpers.Identity;
 using ConsumerHelpers.Storage;
+using WelmeRen.Server.Storage;
+using WelmeRen.Tests.ServerStorage;
 using Xunit;
 
 namespace WelmeRen.Tests.WebStorage
 {
+    /// <summary>W3 against the server stand-in's sign-in endpoints.</summary>
+    [Collection("FactoryServerStatics")]
     public class SignInTests
     {
         [Fact]
-        public void TheVerifierTheUserBringsBackIsSentForTheAccessToken()
+        public void AUserSignedInWithTheVerifierHasTheirRequestsAcceptedAsThemselves()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string baseUrl = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add(baseUrl + "/");
-            listener.Start();
-            var authorizations = new List<string>();
-            Task identity = Task.Run(() =>
+            string host = FactoryServerRequests.ServerHostUrl;
+            var consumer = new DesktopStorageConsumer(new ConsumerSettings
             {
-                for (int i = 0; i < 2; i++)
-                {
-                    HttpListenerContext context = listener.GetContext();
-                    authorizations.Add(context.Request.Headers["Authorization"]);
-                    byte[] reply = Encoding.ASCII.GetBytes(i == 0
-                        ? "oauth_token=request-1&oauth_token_secret=rs&oauth_callback_confirmed=true"
-                        : "oauth_token=access-1&oauth_token_secret=as&x_oauth_user_name=ann");
-                    context.Response.OutputStream.Write(reply, 0, reply.Length);
-                    context.Response.Close();
-                }
-            });
+                ConsumerKey = FactoryServerFixture.ConsumerKey,
+                ConsumerSecret = FactoryServerFixture.ConsumerSecret,
+                UseVersion10A = true,
+                RequestTokenStr = host + "/OAuth/RequestToken",
+                UserAuthStr = host + "/OAuth/Authorize",
+                AccessTokenStr = host + "/OAuth/AccessToken",
+            }, host);
+
+            Uri authorize = consumer.RequestUserAuthorization(out string requestToken);
+            // The user approves in the browser; the page shows the verifier they bring back.
+            string page = new WebClient().DownloadString(authorize + "&user=ann");
+            var access = consumer.ProcessUserAuthorization(requestToken, page.Substring(page.IndexOf("oauth_verifier=") + 15));
+            Assert.Equal("ann", access.ExtraData["x_oauth_user_name"]);
+
+            // The host hands the token over: the factory server takes "@me" for the signed-in user, storage accepts it.
+            var identity = new SignedInIdentity("ann", "Ann", FactoryServerFixture.ConsumerKey, FactoryServerFixture.ConsumerSecret, access.AccessToken, access.TokenSecret, TimeSpan.FromHours(1));
+            identity.Login();
             try
             {
-                var consumer = new DesktopStorageConsumer(new ConsumerSettings
-                {
-                    ConsumerKey = "factory-key",
-                    ConsumerSecret = "factory-secret",
-                    UseVersion10A = true,
-                    RequestTokenStr = baseUrl + "/OAuth/RequestToken",
-                    UserAuthStr = baseUrl + "/OAuth/Authorize",
-                    AccessTokenStr = baseUrl + "/OAuth/AccessToken",
-                }, baseUrl);
-
-                string requestToken;
-                Assert.Contains("oauth_token=request-1", consumer.RequestUserAuthorization(out requestToken).Query);
-                var access = consumer.ProcessUserAuthorization(requestToken, "v-4711");
-
-                identity.Wait(5000);
-                Assert.Equal("access-1", access.AccessToken);
-                Assert.Contains("oauth_verifier=\"v-4711\"", authorizations[1]);
-                Assert.Contains("oauth_token=\"request-1\"", authorizations[1]);
+                FactoryServerRequests.PublishCollection("ann", "Ann's hall");
+                Assert.Equal("Ann's hall", FactoryServerRequests.SearchCollections("@me").Single().Name);
+                Assert.NotNull(StorageRestClient.List(new UserIdentityAuthorizedRequestCreator(), host, "my", "@me", "@root", 0).Response.Folders);
             }
             finally
             {
-                listener.Close();
+                identity.Logout();
+                FactoryWebClient.AuthorizedRequestCreator = null;
             }
         }
     }
