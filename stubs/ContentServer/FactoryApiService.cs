@@ -1,9 +1,11 @@
 // Stands in for the factory API v3 server that WelmeRen.Server.Storage (FactoryServerRequests, FactoryWebClient) calls:
-// assets (search, representation files, comments), search suggestions, system categories, connector classes and
-// collections, kept under <data folder>/factory and answered in the XML of the WelmeRen.Server.CoreData classes:
-//   assets/{id}/asset.xml                    AssetBasicInfo
+// assets (search, get, create, update, delete, upload of their files, representation files, comments), search
+// suggestions, system categories, connector classes and collections, kept under <data folder>/factory and answered
+// in the XML of the WelmeRen.Server.CoreData classes:
+//   assets/{id}/asset.xml                    AssetBasicInfo (or AssetFullInfo once the asset is published)
 //   assets/{id}/comments.xml                 AssetComment[]
-//   assets/{id}/{format}/[{unit}/]{file}     the files of a representation (unit: Metric or Imperial)
+//   assets/{id}/{format}/[{unit}/]{file}     the files of a representation (unit: Metric or Imperial); the files
+//                                            uploaded for an asset's recipe are its Family representation
 //   categories/{name}/{name}/...             the system category tree, one folder a category
 //   connectorclasses/{owner}.{name}.xml      ConnectorClass
 //   collections/{id}.xml                     CollectionFullInfo
@@ -14,6 +16,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Xml.Linq;
 using WelmeRen.Core.Misc;
 using WelmeRen.Server.CoreData;
 using WelmeRen.Server.CoreData.Assets;
@@ -28,6 +31,8 @@ namespace ContentServer
 
         private readonly object _lock = new object();
         private readonly string _root;
+        // The upload URLs handed out, each by its key: the relative path its file is written to.
+        private readonly Dictionary<string, string> _uploads = new Dictionary<string, string>();
 
         internal FactoryApiService(Server server)
         {
@@ -44,13 +49,14 @@ namespace ContentServer
         /// <summary>The user id of each access token: the owner of what a signed request creates, and "@me".</summary>
         public IDictionary<string, string> TokenUsers { get; } = new Dictionary<string, string>();
 
-        /// <summary>/API/factory/v3/{assets|assetcomments|autosuggestions|systemcategories|connectorclasses|collections|files}/...</summary>
+        /// <summary>/API/factory/v3/{assets|assetcomments|autosuggestions|systemcategories|connectorclasses|collections|files|uploads}/...</summary>
         internal void Handle(Request request, bool signed)
         {
             string[] s = request.Segments;
             string part = s.Length > 3 ? s[3] : null;
             string id = s.Length > 4 ? s[4] : null;
-            if (request.Method != "GET" && request.Method != "HEAD" && !signed)
+            // An upload URL carries its own key, as a handed-out upload URL does.
+            if (request.Method != "GET" && request.Method != "HEAD" && part != "uploads" && !signed)
             {
                 throw new HttpError(HttpStatusCode.Unauthorized, "The request is not signed");
             }
@@ -61,7 +67,22 @@ namespace ContentServer
                     case "GET assets":
                         if (id == null) Reply(request, new ResultList<AssetBasicInfo> { ResultData = SearchAssets(request) });
                         else if (s.Length == 7 && s[5] == "Representations") Reply(request, Representation(request, id, s[6]));
+                        else if (s.Length == 5) Reply(request, As<AssetFullInfo>(AssetXml(request, id)));
                         else throw NotFound(request);
+                        return;
+                    case "POST assets":
+                        if (s.Length == 7 && s[5] == "storage" && s[6] == "uploadurls") Reply(request, UploadUrls(request, id));
+                        else if (id == null) Reply(request, SaveAsset(request, null));
+                        else throw NotFound(request);
+                        return;
+                    case "PUT assets":
+                        Reply(request, SaveAsset(request, id));
+                        return;
+                    case "DELETE assets":
+                        DeleteAsset(request, id, s.Length == 6 && s[5] == "storage");
+                        return;
+                    case "PUT uploads":
+                        Reply(request, Upload(request, id));
                         return;
                     case "GET assetcomments":
                         LoadAsset(request, id);
@@ -137,15 +158,114 @@ namespace ContentServer
         /// <summary>The stored asset, its AbsolutePath the URL its representations are below.</summary>
         private AssetBasicInfo LoadAsset(Request request, string id)
         {
-            string file = Path.Combine(_root, "assets", id ?? string.Empty, "asset.xml");
-            if (string.IsNullOrEmpty(id) || id.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || !File.Exists(file))
+            return As<AssetBasicInfo>(AssetXml(request, id));
+        }
+
+        private XElement AssetXml(Request request, string id)
+        {
+            string file = AssetFile(id);
+            if (!File.Exists(file))
             {
                 throw new HttpError(HttpStatusCode.NotFound, "No asset " + id);
             }
-            var asset = SerializableUtil.Load<AssetBasicInfo>(file);
-            asset.ID = id;
-            asset.AbsolutePath = BaseUrl(request) + BasePath + "assets/" + id;
+            var xml = XElement.Load(file);
+            xml.SetElementValue("ID", id);
+            xml.SetElementValue("AbsolutePath", BaseUrl(request) + BasePath + "assets/" + id);
+            return xml;
+        }
+
+        private string AssetFile(string id)
+        {
+            if (string.IsNullOrEmpty(id) || id.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+            {
+                throw new HttpError(HttpStatusCode.NotFound, "No asset " + id);
+            }
+            return Path.Combine(_root, "assets", id, "asset.xml");
+        }
+
+        /// <summary>
+        /// The asset classes extend one another: their XML differs in the root name, and a reader skips the
+        /// members its class lacks.
+        /// </summary>
+        private static T As<T>(XElement xml)
+        {
+            xml.Name = typeof(T).Name;
+            return SerializableUtil.Load<T>(xml.CreateReader());
+        }
+
+        /// <summary>
+        /// POST assets/ creates the asset the AssetCreateInfo names, PUT assets/{id} replaces it; the signed-in
+        /// user owns it, "x-ads-acl-allow: public get" makes it public, its representations are the folders it has.
+        /// </summary>
+        private AssetFullInfo SaveAsset(Request request, string id)
+        {
+            byte[] body = request.ReadBody() ?? throw new HttpError(HttpStatusCode.BadRequest, "AssetCreateInfo missing");
+            var asset = As<AssetFullInfo>(XElement.Parse(Encoding.UTF8.GetString(body).TrimStart('\uFEFF')));
+            asset.ID = id ?? asset.ID;
+            string file = AssetFile(asset.ID);
+            asset.OwnerID = User(request);
+            asset.ExtraInfo = new AssetExtraInfo { IsPublic = request.Headers["x-ads-acl-allow"] == "public get" };
+            asset.UpdatedUTC = DateTime.UtcNow;
+            asset.RepresentationFormats = Enum.GetValues(typeof(RepresentationFormat)).Cast<RepresentationFormat>()
+                .Where(f => Directory.Exists(Path.Combine(_root, "assets", asset.ID, f.ToString()))).ToList();
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            SerializableUtil.Save(asset, file);
+            asset.AbsolutePath = BaseUrl(request) + BasePath + "assets/" + asset.ID;
             return asset;
+        }
+
+        /// <summary>DELETE assets/{id} deletes the asset, DELETE assets/{id}/storage/ its files.</summary>
+        private void DeleteAsset(Request request, string id, bool files)
+        {
+            string file = AssetFile(id);
+            string folder = Path.GetDirectoryName(file);
+            if (!files)
+            {
+                File.Delete(File.Exists(file) ? file : throw NotFound(request));
+            }
+            else if (Directory.Exists(folder))
+            {
+                foreach (string representation in Directory.GetDirectories(folder))
+                {
+                    Directory.Delete(representation, true);
+                }
+            }
+            if (Directory.Exists(folder) && !Directory.EnumerateFileSystemEntries(folder).Any())
+            {
+                Directory.Delete(folder);
+            }
+            request.Reply(HttpStatusCode.OK);
+        }
+
+        /// <summary>An upload URL for each file: a PUT there stores it in the asset's Family representation.</summary>
+        private FactoryFileUploadUrlInfo UploadUrls(Request request, string id)
+        {
+            AssetFile(id);
+            var files = Body<FactoryFileUploadUrlsRequestInfo>(request)?.FactoryFileInfos ?? new List<FactoryFileInfo>();
+            return new FactoryFileUploadUrlInfo
+            {
+                UploadUrlInfos = files.Select(f =>
+                {
+                    string key = Guid.NewGuid().ToString("N");
+                    _uploads[key] = "assets/" + id + "/" + RepresentationFormat.Family + "/" + Path.GetFileName(f.FileName);
+                    return new FileUploadUrlInfo { FileName = f.FileName, AbsoluteUrl = BaseUrl(request) + BasePath + "uploads/" + key, HttpMethod = "PUT" };
+                }).ToList()
+            };
+        }
+
+        /// <summary>PUT uploads/{key}: the file's bytes, answered with the stored piece.</summary>
+        private AssetRepresentationContentPiece Upload(Request request, string key)
+        {
+            if (key == null || !_uploads.TryGetValue(key, out string relative))
+            {
+                throw NotFound(request);
+            }
+            _uploads.Remove(key);
+            var file = new FileInfo(FilePath(relative));
+            Directory.CreateDirectory(file.DirectoryName);
+            File.WriteAllBytes(file.FullName, request.ReadBody() ?? new byte[0]);
+            file.Refresh();
+            return new AssetRepresentationContentPiece { Name = file.Name, AbsolutePath = BaseUrl(request) + BasePath + "files/" + relative, Size = file.Length, CRC = CrcUtil.CalcCrc(file) };
         }
 
         /// <summary>The files of assets/{id}/{format}[/{unit}] (none when the asset has no such representation).</summary>
