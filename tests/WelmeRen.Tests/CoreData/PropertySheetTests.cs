@@ -1,6 +1,7 @@
+using CadHost;
+using Inventor;
 using WelmeRen.Core.AssetService.Objects;
 using WelmeRen.Core.Data.FactoryDataModel;
-using WelmeRen.Core.Data.Interfaces;
 using WelmeRen.FactoryHost;
 using WelmeRen.Utils;
 using WelmeRen.Utils.Misc;
@@ -10,22 +11,12 @@ namespace WelmeRen.Tests.CoreData
 {
     public class PropertySheetTests
     {
-        /// <summary>
-        /// The CAD host's value converter: a model in millimetres shown in a document of the given unit.
-        /// </summary>
-        private class DocumentConverter : IStringValueConverter
+        /// <summary>The CAD host's value converter over an active document in the given length unit.</summary>
+        private static StringValueConverter DocumentConverter(UnitsTypeEnum lengthUnits)
         {
-            private readonly DocUnitInfo m_units;
-
-            public DocumentConverter(string lengthUnit, double factor)
-            {
-                m_units = new DocUnitInfo { DocLengthUnitString = lengthUnit, DocLengthUnitFactor = factor };
-            }
-
-            public string ValueAsString(object nativeObject, string stringValue, string unitsType, bool dataModelToDocument, bool includeUnits)
-            {
-                return FDMUtils.GetValueStringByUnitType(stringValue, unitsType, dataModelToDocument, includeUnits, m_units);
-            }
+            var application = new Application();
+            application.Documents.Add(DocumentTypeEnum.kAssemblyDocumentObject).UnitsOfMeasure.LengthUnits = lengthUnits;
+            return new StringValueConverter(application);
         }
 
         private static InventorParameter Length(string value)
@@ -42,7 +33,7 @@ namespace WelmeRen.Tests.CoreData
             custom.AddProperty("Missing", "=<Width>", string.Empty, PropertyDataType.String);
             custom.AddProperty("Plain", "Conveyor", string.Empty, PropertyDataType.String);
 
-            data.InitPropertiesEvaluator(new[] { Length("1200") }, new DocumentConverter("mm", 1.0));
+            data.InitPropertiesEvaluator(new[] { Length("1200") }, DocumentConverter(UnitsTypeEnum.kMillimeterLengthUnits));
 
             var sheet = data.InstancePropertiesDataModel;
             Assert.Equal("Conveyor 1200mm", sheet.GetPropertyByName("Label").ExpressionResult);
@@ -96,7 +87,7 @@ namespace WelmeRen.Tests.CoreData
         public void TheConverterTheHostRegistersIsTheOneExpressionsUse()
         {
             var previous = Host.StringValueConverter;
-            Host.StringValueConverter = new DocumentConverter("in", 25.4);
+            Host.StringValueConverter = DocumentConverter(UnitsTypeEnum.kInchLengthUnits);
             try
             {
                 var data = new AssetPropertiesDataModel();
