@@ -115,6 +115,9 @@ namespace WelmeRen.Tests.CoreHost
             NitrogenService.AssetManagerHost = new Uri(_server.Host).Authority;
             Assert.True(TermsOfUseUtil.IsTermsOfUseAccepted("agreed"));
             Assert.False(TermsOfUseUtil.IsTermsOfUseAccepted("someone"));
+            // An unreachable asset manager counts as not accepted.
+            NitrogenService.AssetManagerHost = "127.0.0.1:9";
+            Assert.False(TermsOfUseUtil.IsTermsOfUseAccepted("agreed"));
         }
     }
 }
