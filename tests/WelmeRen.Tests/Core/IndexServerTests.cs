@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using WelmeRen.Core.AssetService.Adapters;
 using WelmeRen.Core.AssetService.Objects;
 using WelmeRen.Core.AssetService.Utility;
 using Xunit;
@@ -13,11 +14,12 @@ namespace WelmeRen.Tests.Core
         public void LibraryIndexIsSearchedByKeywordAndPrefix()
         {
             string indexDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            string library = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             var id = Guid.NewGuid();
-            var root = new Category { Name = "Root" };
-            root.AddFamily(new Family { Id = id, Name = "Roller Conveyor", DisplayName = "Roller Conveyor", FilePath = "Roller Conveyor" }, false);
-            using (var dataSource = new LibraryInMemory(root))
+            using (var dataSource = new AssetDataSource(DataSourceType.DST_USER, new LocalAssetDataAdapter(library), true))
             {
+                dataSource.Initialize();
+                dataSource.RootCategory.AddFamily(new Family { Id = id, Name = "Roller Conveyor", DisplayName = "Roller Conveyor", FilePath = "Roller Conveyor" }, false);
                 var server = new IndexServer();
                 server.IndexDataSource(dataSource, new DirectoryInfo(indexDir), false);
 
@@ -29,15 +31,7 @@ namespace WelmeRen.Tests.Core
                 Assert.False(Directory.Exists(indexDir));
                 Assert.Empty(server.SearchByTextResult("roll"));
             }
-        }
-
-        private sealed class LibraryInMemory : AssetDataSource
-        {
-            public LibraryInMemory(Category root)
-                : base(DataSourceType.DST_USER, null, true)
-            {
-                RootCategory = root;
-            }
+            Directory.Delete(library);
         }
     }
 }
