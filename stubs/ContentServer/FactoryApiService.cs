@@ -8,6 +8,7 @@
 //                                            uploaded for an asset's recipe are its Family representation
 //   categories/{name}/{name}/...             the system category tree, one folder a category
 //   connectorclasses/{owner}.{name}.xml      ConnectorClass
+//   connectorclasses/{owner}.{name}/{file}   the file uploaded for a user's connector class
 //   collections/{id}.xml                     CollectionFullInfo
 // Every file below that folder is served at /API/factory/v3/files/{relative path}.
 using System;
@@ -71,7 +72,7 @@ namespace ContentServer
                         else throw NotFound(request);
                         return;
                     case "POST assets":
-                        if (s.Length == 7 && s[5] == "storage" && s[6] == "uploadurls") Reply(request, UploadUrls(request, id));
+                        if (s.Length == 7 && s[5] == "storage" && s[6] == "uploadurls") Reply(request, UploadUrls(request, "assets/" + id + "/" + RepresentationFormat.Family));
                         else if (id == null) Reply(request, SaveAsset(request, null));
                         else throw NotFound(request);
                         return;
@@ -98,6 +99,9 @@ namespace ContentServer
                         return;
                     case "GET connectorclasses":
                         Reply(request, FindConnectorClasses(request).ToArray());
+                        return;
+                    case "POST connectorclasses" when s.Length == 7 && s[5] == "storage" && s[6] == "uploadurls":
+                        Reply(request, UploadUrls(request, "connectorclasses/" + id));
                         return;
                     case "POST connectorclasses":
                     case "PUT connectorclasses":
@@ -237,17 +241,19 @@ namespace ContentServer
             request.Reply(HttpStatusCode.OK);
         }
 
-        /// <summary>An upload URL for each file: a PUT there stores it in the asset's Family representation.</summary>
-        private FactoryFileUploadUrlInfo UploadUrls(Request request, string id)
+        /// <summary>
+        /// An upload URL for each file: a PUT there stores it in the folder (relative to the data folder): an asset's
+        /// Family representation, or connectorclasses/{owner}.{name} for a connector class's file.
+        /// </summary>
+        private FactoryFileUploadUrlInfo UploadUrls(Request request, string folder)
         {
-            AssetFile(id);
             var files = Body<FactoryFileUploadUrlsRequestInfo>(request)?.FactoryFileInfos ?? new List<FactoryFileInfo>();
             return new FactoryFileUploadUrlInfo
             {
                 UploadUrlInfos = files.Select(f =>
                 {
                     string key = Guid.NewGuid().ToString("N");
-                    _uploads[key] = "assets/" + id + "/" + RepresentationFormat.Family + "/" + Path.GetFileName(f.FileName);
+                    _uploads[key] = folder + "/" + Path.GetFileName(f.FileName);
                     return new FileUploadUrlInfo { FileName = f.FileName, AbsoluteUrl = BaseUrl(request) + BasePath + "uploads/" + key, HttpMethod = "PUT" };
                 }).ToList()
             };

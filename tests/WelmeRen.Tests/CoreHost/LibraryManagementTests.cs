@@ -2,10 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using WelmeRen.Core.AssetService.Adapters;
 using WelmeRen.Core.AssetService.Objects;
 using WelmeRen.Core.AssetService.Utility;
 using WelmeRen.Core.Main;
 using WelmeRen.Core.Settings;
+using WelmeRen.Server.Storage;
+using WelmeRen.Tests.ServerStorage;
+using WelmeRen.Web.Storage.IO;
 using Xunit;
 
 namespace WelmeRen.Tests.CoreHost
@@ -24,8 +28,9 @@ namespace WelmeRen.Tests.CoreHost
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Factory Library") }.Where(d => !Directory.Exists(d)).ToArray();
         private string Library => Path.Combine(_root, "Library");
 
-        public LibraryManagementTests()
+        public LibraryManagementTests(FactoryServerFixture server)
         {
+            server.SignIn();
             Directory.CreateDirectory(Path.Combine(Library, "Pumps"));
             FavoriteAssets.ReloadFavoriteAssets();
         }
@@ -149,6 +154,31 @@ namespace WelmeRen.Tests.CoreHost
             Assert.Null(ActiveVariants.GetActiveVariantID(family.Id));
         }
 
+        /// <summary>The host's active design project has the library as its library "Plant".</summary>
+        private void UsePlantProject()
+        {
+            string project = Path.Combine(_root, "Factory.ipj");
+            File.WriteAllText(project, "<InventorProject><ProjectPaths><ProjectPath pathtype=\"Library\"><PathName>Plant</PathName><Path>"
+                + Library + "</Path></ProjectPath></ProjectPaths></InventorProject>");
+            FactoryCore.InventorApplication.DesignProjectManager.ActiveDesignProject = new Inventor.DesignProject(project);
+        }
+
+        [Fact] // C7 with W2: a user's connector class goes to the server with the family that uses it
+        public void RepublishingAFamilyPublishesTheUsersConnectorClassItNames()
+        {
+            string connectorClass = Path.Combine(Library, "ConnectorClasses", "Chute" + AssetDataService.ConnectorClassExtension);
+            FactoryServerFixture.Write(connectorClass, "<ConnectorClass name=\"Chute\"/>");
+            FactoryServerFixture.Write(Path.Combine(_root, "Stamp", "stamp.ipt"), "stamp model");
+            UsePlantProject();
+            var library = new FactoryServerPrivateAssetDataAdapter("User One", FactoryServerFixture.UserId);
+            var stamp = new CloudFamily(library) { Id = Guid.NewGuid(), Name = "Stamping Unit" };
+
+            Assert.True(library.RepublishFamily(stamp, Path.Combine(_root, "Stamp"), new PublishOptions { ProductVersions = new[] { "2020" }, ConnectorClassPath = connectorClass }, new PublishProcessArg()));
+
+            FactoryServerRequests.DownloadConnectorClass(FactoryServerFixture.UserId, "Chute", Path.Combine(_root, "Downloaded"));
+            Assert.Equal("<ConnectorClass name=\"Chute\"/>", File.ReadAllText(Path.Combine(_root, "Downloaded", "Chute" + AssetDataService.ConnectorClassExtension)));
+        }
+
         [Fact] // C5 connector classes
         public void ConnectorClassesAreFoundInTheLibrariesInTheirOrder()
         {
@@ -159,10 +189,7 @@ namespace WelmeRen.Tests.CoreHost
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(_root, file)));
                 File.WriteAllText(Path.Combine(_root, file + AssetDataService.ConnectorClassExtension), "<ConnectorClass/>");
             }
-            string project = Path.Combine(_root, "Factory.ipj");
-            File.WriteAllText(project, "<InventorProject><ProjectPaths><ProjectPath pathtype=\"Library\"><PathName>Plant</PathName><Path>"
-                + Library + "</Path></ProjectPath></ProjectPaths></InventorProject>");
-            FactoryCore.InventorApplication.DesignProjectManager.ActiveDesignProject = new Inventor.DesignProject(project);
+            UsePlantProject();
             ContentSettings.CurrentSettings.CloudContentLibraryDir = cloud;
 
             // The project's library comes before the cloud's, and classes in subfolders count.
