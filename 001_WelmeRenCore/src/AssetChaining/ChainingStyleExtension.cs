@@ -55,9 +55,12 @@ namespace WelmeRen.Core.AssetChaining
 
 			if (arcSegments != null && !arcSegments.IsEmpty())
 			{
-				// Because the lookup matches subclasses, an extended arc alone also lands here and
-				// is then compared with itself below.
-				minAngle = arcSegments[0].AngleParameter.InternalMinValue;
+				// Because the lookup matches subclasses, take the first template that is a plain arc.
+				ArcTurnSegment plainArc = arcSegments.FirstOrDefault(s => !(s is ExtendedArcTurnSegment));
+				if (plainArc != null)
+				{
+					minAngle = plainArc.AngleParameter.InternalMinValue;
+				}
 			}
 
 			ExtendedArcTurnSegment[] extendedArcSegments = chainStyle.GetTurnSegmentTemplate<ExtendedArcTurnSegment>();
@@ -92,7 +95,12 @@ namespace WelmeRen.Core.AssetChaining
 
 			if (arcSegments != null && !arcSegments.IsEmpty())
 			{
-				maxAngle = arcSegments[0].AngleParameter.InternalMaxValue;
+				// Because the lookup matches subclasses, take the first template that is a plain arc.
+				ArcTurnSegment plainArc = arcSegments.FirstOrDefault(s => !(s is ExtendedArcTurnSegment));
+				if (plainArc != null)
+				{
+					maxAngle = plainArc.AngleParameter.InternalMaxValue;
+				}
 			}
 
 			ExtendedArcTurnSegment[] extendedArcSegments = chainStyle.GetTurnSegmentTemplate<ExtendedArcTurnSegment>();
@@ -128,7 +136,7 @@ namespace WelmeRen.Core.AssetChaining
 			if (arcSegments != null && !arcSegments.IsEmpty())
 			{
 				// A plain arc template's radius takes precedence over any extended arc radius.
-				radius = arcSegments[0].Radius;
+				radius = (arcSegments.FirstOrDefault(s => !(s is ExtendedArcTurnSegment)) ?? arcSegments[0]).Radius;
 			}
 			else
 			{
