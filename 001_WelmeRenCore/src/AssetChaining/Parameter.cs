@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Serialization;
 using WelmeRen.Core.AssetService.Objects;
 using WelmeRen.Core.Utilities;
@@ -177,10 +178,10 @@ namespace WelmeRen.Core.AssetChaining
 			if (variant != null)
 			{
 				var variantParameters = GetVariantParametersForResolution (variant);
-				foreach (var currentParameter in variantParameters)
+				foreach (var currentParameter in variantParameters.OrderByDescending (p => p.Key.Length))
 				{
-					// Plain substring replacement, so a key that is a prefix of another key can
-					// rewrite part of the longer name, depending on dictionary order.
+					// Plain substring replacement; longer keys go first so a key that is a prefix
+					// of another key cannot rewrite part of the longer name.
 					expression = expression.Replace (
 						currentParameter.Key,
 						currentParameter.Value);
