@@ -97,10 +97,8 @@ namespace WelmeRen.Core.AssetChaining
 
 					AssetVariant assetVariant = m_chainRoute.AssetVariants.FirstOrDefault(v => v.FamilyId == familyId);
 
-					if (assetVariant != null)
+					if (assetVariant != null && family != null)
 					{
-						// Assumes SearchResult found the family; a missing family with a listed
-						// variant throws here.
 						chainSegment.Variant = family.GetVariantWithID(assetVariant.VariantId);
 					}
 				}

@@ -71,9 +71,9 @@ namespace WelmeRen.Core.AssetChaining.Utils
                 }
 
                 var layer = assetChain.DefaultLayer;
-                // This reads Family before its null check further down, so the check below only
-                // guards partName and Version.
-                if (enableAutomaticLayering && item.Family.HasLayerProperty)
+                // An unresolved Family keeps the default layer; the checks below guard partName
+                // and Version.
+                if (enableAutomaticLayering && item.Family != null && item.Family.HasLayerProperty)
                 {
                     layer = item.Family.LayerProperty.LayerName;
                     // add layer

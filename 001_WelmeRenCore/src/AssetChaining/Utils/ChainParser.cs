@@ -545,7 +545,7 @@ namespace WelmeRen.Core.AssetChaining.Utils
                 }
             }
 
-            if (!hasFound)
+            if (!hasFound && family != null)
             {
                 // Browse the variant of the turn family definition
                 foreach (WelmeRen.Core.AssetService.Objects.Variant v in family.Variants)
@@ -654,7 +654,7 @@ namespace WelmeRen.Core.AssetChaining.Utils
                 }
             }
 
-            if (!hasFound)
+            if (!hasFound && family != null)
             {
                 // Browse the variant of the turn family definition
                 foreach (WelmeRen.Core.AssetService.Objects.Variant v in family.Variants)
