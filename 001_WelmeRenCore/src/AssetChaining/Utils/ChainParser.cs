@@ -504,7 +504,7 @@ namespace WelmeRen.Core.AssetChaining.Utils
             Vector3D tangent2 = nextLineSegment.Direction;
             // Matrix3D class works with radians
             double angleRad = Vector3D.AngleBetween(tangent1, tangent2) * DegreeToRadiansRatio;
-            if (angleRad.EqualsWithTolerance(0))
+            if (Vector3D.AngleBetween(tangent1, tangent2).EqualsWithTolerance(0))
             {
                 return null;
             }
@@ -643,11 +643,11 @@ namespace WelmeRen.Core.AssetChaining.Utils
                 standardTurn = ConstructArcTurnSegment(turn);
                 standardTurn.IsStandard = true;
                 standardTurn.Variant = turn.Variant;
-                // Unlike at corners, the variant loop and the base family also require the drawn
-                // radius to match. The template-variant check does not require it.
+                // Unlike at corners, every check here also requires the drawn radius to match.
                 if (standardTurn.Angle.EqualsWithTolerance(Math.Abs(lineSegment.Angle)) &&
                     standardTurn.Width.EqualsWithTolerance(straightSegment.Width) &&
-                    standardTurn.Height.EqualsWithTolerance(straightSegment.Height)
+                    standardTurn.Height.EqualsWithTolerance(straightSegment.Height) &&
+                    standardTurn.Radius.EqualsWithTolerance(lineSegment.Radius)
                     )
                 {
                     hasFound = true;
