@@ -349,8 +349,8 @@ namespace WelmeRen.Core.AssetPublish.Objects
                 return false;
             }
             // Only the fields listed here count; 3D link, transform, extrusion flag and instance
-            // properties do not affect equality. Name must not be null.
-            return Name.Equals(other.Name)
+            // properties do not affect equality. Name may be null.
+            return string.Equals(Name, other.Name)
                 && InsertPoint.Equals(other.InsertPoint)
                 && Unit == other.Unit
                 && ExtrusionHeight == other.ExtrusionHeight
