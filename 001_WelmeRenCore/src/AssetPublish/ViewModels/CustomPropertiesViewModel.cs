@@ -781,6 +781,9 @@ namespace WelmeRen.Core.AssetPublish.ViewModels
                 foreach (PropertyGroup propertyGroup in this.CustomPropertyGroups)
                 {
                     bool created = false;
+                    string oldValue = null;
+                    string oldCategory = null;
+                    PropertyDataType oldDataType = PropertyDataType.String;
                     Property property = propertyGroup.GetProperty(this.Name);
                     if (property == null)
                     {
@@ -792,7 +795,10 @@ namespace WelmeRen.Core.AssetPublish.ViewModels
                     else
                     {
                         // An existing property is overwritten with the current editor value and
-                        // category just to read the result, before any add or modify is run.
+                        // category just to read the result, and restored afterwards.
+                        oldValue = property.Value;
+                        oldDataType = property.DataType;
+                        oldCategory = property.Category;
                         property = propertyGroup.UpdateProperty(this.Name, this.Value, this.Category, PropertyDataType.String);
                     }
 
@@ -805,6 +811,14 @@ namespace WelmeRen.Core.AssetPublish.ViewModels
                         // When the groups disagree, the result shows the localized "varies" text
                         // and is not replaced by later groups.
                         expResult = Properties.Resource.Resource_Property_Varies;
+                    }
+
+                    if (!created)
+                    {
+                        // The value goes back before the type, so an empty Enums value stays Enums.
+                        property.Value = oldValue;
+                        property.DataType = oldDataType;
+                        property.Category = oldCategory;
                     }
 
                     // The temporary property is removed only when it is not already in the custom
