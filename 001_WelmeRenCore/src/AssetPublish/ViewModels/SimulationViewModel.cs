@@ -102,6 +102,7 @@ namespace WelmeRen.Core.AssetPublish.ViewModels
 				CategoryViewModels.Add(child);
 			}
 
+			CurrentSimulationVieModel = other.CurrentSimulationVieModel;
 			CategoryType = other.CategoryType;
 			HasSimulationProperties = other.HasSimulationProperties;
 		}
