@@ -57,7 +57,7 @@ namespace WelmeRen.Core.AssetService.Objects
         {
             // The iterator holds this lock from the first MoveNext until enumeration ends or is
             // disposed. Entries are copied with ToList first.
-            lock (((ICollection)AllDataSources).SyncRoot)
+            lock (s_syncRoot)
             {
                 foreach (KeyValuePair<DataSourceType, List<AssetDataSource>> current in AllDataSources.ToList())
                 {
@@ -94,6 +94,8 @@ namespace WelmeRen.Core.AssetService.Objects
 
         private void Register()
         {
+            lock (s_syncRoot)
+            {
             List<AssetDataSource> sourceList;
 
             if (!AllDataSources.TryGetValue(DataSourceType, out sourceList))
@@ -108,6 +110,7 @@ namespace WelmeRen.Core.AssetService.Objects
             AllDataSources =
                 AllDataSources.OrderBy(t => t.Key)
                                           .ToDictionary(t => t.Key, t => t.Value);
+            }
         }
 
         /// <summary>
@@ -115,6 +118,8 @@ namespace WelmeRen.Core.AssetService.Objects
         /// </summary>
         private void Unregister()
         {
+            lock (s_syncRoot)
+            {
             // The indexer throws KeyNotFoundException if this type is not registered.
             List<AssetDataSource> sourceList = AllDataSources[DataSourceType];
             sourceList.Remove(this);
@@ -124,6 +129,7 @@ namespace WelmeRen.Core.AssetService.Objects
             if (sourceList.Count == 0)
             {
                 AllDataSources.Remove(DataSourceType);
+            }
             }
         }
 
@@ -358,12 +364,29 @@ namespace WelmeRen.Core.AssetService.Objects
             if (directoryExists)
             {
                 backupPath = originalFamily.DirectoryPath + "_Backup";
+                if (Directory.Exists(backupPath))
+                {
+                    Directory.Delete(backupPath, true);
+                }
                 // The old folder is moved aside so the adapter writes into an empty path. The
                 // backup is either restored on failure or deleted on success.
                 Directory.Move(originalFamily.DirectoryPath, backupPath);
             }
 
-            bool success = DataAdapter.RepublishFamily(originalFamily, sourceDirectory, options, arg);
+            bool success;
+            try
+            {
+                success = DataAdapter.RepublishFamily(originalFamily, sourceDirectory, options, arg);
+            }
+            catch
+            {
+                FileUtil.DeleteDirectory(originalFamily.DirectoryPath, true, true);
+                if (directoryExists)
+                {
+                    Directory.Move(backupPath, originalFamily.DirectoryPath);
+                }
+                throw;
+            }
             if (success)
             {
                 if (directoryExists)
@@ -428,6 +451,8 @@ namespace WelmeRen.Core.AssetService.Objects
 				}
 			}
 		}
+
+        private static readonly object s_syncRoot = new object();
 
         private static Dictionary<DataSourceType, List<AssetDataSource>> AllDataSources = new Dictionary<DataSourceType, List<AssetDataSource>>();
 
