@@ -112,7 +112,7 @@ namespace WelmeRen.Core.AssetService.Objects
 
             if (notifyColleagues && added.Any())
             {
-                FactoryCore.Messenger.NotifyColleagues("FamiliesAdded", null, families, this);
+                FactoryCore.Messenger.NotifyColleagues("FamiliesAdded", null, added, this);
             }
         }
 
@@ -209,7 +209,7 @@ namespace WelmeRen.Core.AssetService.Objects
 
             if (notifyColleague && added.Any())
             {
-                FactoryCore.Messenger.NotifyColleagues("CategoriesAdded", null, categories, this);
+                FactoryCore.Messenger.NotifyColleagues("CategoriesAdded", null, added, this);
             }
         }
 
