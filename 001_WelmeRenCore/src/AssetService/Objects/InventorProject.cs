@@ -11,6 +11,10 @@ namespace WelmeRen.Core.AssetService.Objects
 {
   public static class InventorProject
   {
+    // Project files currently being read on this thread, used to stop include cycles.
+    [ThreadStatic]
+    private static HashSet<string> visitingProjectPaths;
+
     /// <summary>
     /// True only if the file exists, parses as XML, and its first child node is an InventorProject
     /// element. IO errors such as access denied are not caught.
@@ -177,6 +181,15 @@ namespace WelmeRen.Core.AssetService.Objects
       {
         return paths;
       }
+      if (visitingProjectPaths == null)
+      {
+        visitingProjectPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+      }
+      string fullProjectFilePath = Path.GetFullPath(projectFilePath);
+      if (!visitingProjectPaths.Add(fullProjectFilePath))
+      {
+        return paths;
+      }
       try
       {
         var doc = GetProjectFileNavigator(projectFilePath);
@@ -233,6 +246,10 @@ namespace WelmeRen.Core.AssetService.Objects
         }
       }
       catch (XmlException) { } // fail quietly if we can't load an invalid Project file
+      finally
+      {
+        visitingProjectPaths.Remove(fullProjectFilePath);
+      }
       return paths;
     }
     /// <summary>
