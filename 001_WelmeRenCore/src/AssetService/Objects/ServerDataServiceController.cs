@@ -17,6 +17,7 @@ namespace WelmeRen.Core.AssetService.Objects
 		private readonly AssetDataService m_dataService;
 		private Task m_initializationTask;
 		private CancellationTokenSource m_initializationCancellationTokenSource;
+		private readonly AsyncLocal<CancellationTokenSource> m_runCancellationTokenSource = new AsyncLocal<CancellationTokenSource>();
 		public ServerDataServiceController( AssetDataService dataService )
 		{
 			m_dataService = dataService;
@@ -45,18 +46,23 @@ namespace WelmeRen.Core.AssetService.Objects
 		{
 			if( async )
 			{
-				m_initializationCancellationTokenSource = new CancellationTokenSource();
+				CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
+				m_initializationCancellationTokenSource = cancellationTokenSource;
 
 				// Create and start a task to asynchronously initiate all newely found datasources and cache their data locally.
-				m_initializationTask = Task.Factory.StartNew( () => InitializeServerAssets( cloudDataSources, forceFromCloud, async ), m_initializationCancellationTokenSource.Token );
+				Task initializationTask = Task.Factory.StartNew( () =>
+				{
+					m_runCancellationTokenSource.Value = cancellationTokenSource;
+					InitializeServerAssets( cloudDataSources, forceFromCloud, async );
+				}, cancellationTokenSource.Token );
+				m_initializationTask = initializationTask;
 
 				// Add a continuation to the initialization task to release reference and clean it up.
-				m_initializationTask.ContinueWith( ( task ) =>
+				initializationTask.ContinueWith( ( task ) =>
 				{
-					// Clears the fields even when a later call has already replaced them, so a
-					// newer task's references can be dropped by an older task's continuation.
-					m_initializationTask = null;
-					m_initializationCancellationTokenSource = null;
+					// Clears the fields only if a later call has not already replaced them.
+					Interlocked.CompareExchange( ref m_initializationTask, null, initializationTask );
+					Interlocked.CompareExchange( ref m_initializationCancellationTokenSource, null, cancellationTokenSource );
 				} );
 			}
 			else
@@ -67,10 +73,10 @@ namespace WelmeRen.Core.AssetService.Objects
 
 		private void CheckForInitializationCancellation()
 		{
-			// Null in synchronous mode or after the continuation has run, in which case no
-			// cancellation is ever observed.
-			if( m_initializationCancellationTokenSource != null )
-				m_initializationCancellationTokenSource.Token.ThrowIfCancellationRequested();
+			// Null in synchronous mode, in which case no cancellation is ever observed.
+			CancellationTokenSource cancellationTokenSource = m_runCancellationTokenSource.Value;
+			if( cancellationTokenSource != null )
+				cancellationTokenSource.Token.ThrowIfCancellationRequested();
 		}
 
 		private void InitializeServerAssets( ServerAssetDataSource[] dataSources, bool forceFromCloud, bool async = true )
@@ -306,6 +312,9 @@ namespace WelmeRen.Core.AssetService.Objects
 					if( hasCloudDataSoruce( succeededDataSources ) )
 						CloudAssetDataAdapter.ClearStatusFlag( CloudContentStatus.CloudContentInitializing );
 				}
+
+				if( hasCloudDataSource )
+					CloudAssetDataAdapter.ClearStatusFlag( CloudContentStatus.CloudContentInitializing );
 
 				// Perform the rest of the initialization, including merge
 				if( !succeededDataSources.IsEmpty() )
