@@ -342,23 +342,25 @@ namespace WelmeRen.Core.AssetService.Objects
             {
                 m_downloadCancelTokenSource.Dispose();
             }
-            m_downloadCancelTokenSource = new CancellationTokenSource();
+            CancellationTokenSource cts = new CancellationTokenSource();
+            CancellationToken token = cts.Token;
+            m_downloadCancelTokenSource = cts;
             // The download runs on a pool thread. The continuation below is scheduled on the
             // calling synchronization context, so the error dialog is shown on the UI thread that
             // started the download.
-            m_downloadTask = Task.Factory.StartNew(() => Download(m_downloadCancelTokenSource.Token));
+            Task task = Task.Factory.StartNew(() => Download(token));
+            m_downloadTask = task;
             // Only faulted tasks report failure. The second continuation runs whatever the
             // outcome, and it disposes the token source and clears the task so that a later
             // DownloadAsync starts fresh.
-            m_downloadTask.ContinueWith((t) => ReportDownloadAsyncFailure(t.Exception), CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext())
+            task.ContinueWith((t) => ReportDownloadAsyncFailure(t.Exception), CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext())
                           .ContinueWith((t) => 
                           {
-                              if (m_downloadCancelTokenSource != null)
+                              if (Interlocked.CompareExchange(ref m_downloadCancelTokenSource, null, cts) == cts)
                               {
-                                  m_downloadCancelTokenSource.Dispose();
-                                  m_downloadCancelTokenSource = null;
+                                  cts.Dispose();
                               }
-                              m_downloadTask = null;
+                              Interlocked.CompareExchange(ref m_downloadTask, null, task);
                           });
         }
 
