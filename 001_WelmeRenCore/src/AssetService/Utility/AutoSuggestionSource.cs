@@ -118,7 +118,7 @@ namespace WelmeRen.Core.AssetService.Utility
             m_executingTasks.TryAdd(keyword, cloudSearchTask);
 
             // The keyword captured here ties this completion to its own entry in m_executingTasks.
-            cloudSearchTask.ContinueWith((task) => { WebSearchingTaskCompleted(keyword, cloudSearchTask.Result); });
+            cloudSearchTask.ContinueWith((task) => { WebSearchingTaskCompleted(keyword, (task.Exception == null && !task.IsCanceled) ? task.Result : new string[0]); });
         }
 
         // already searched out the suggestions, that may be the answer.
