@@ -89,9 +89,13 @@ namespace WelmeRen.Core.AssetService.Utility
             }
             catch (IOException)
             {
+                if (!File.Exists(Path.Combine(directoryPath, NewFolderName(fileNameBase))))
+                {
+                    throw;
+                }
             }
-            // Advances both when the name exists and when creation throws IOException. Other
-            // exceptions propagate.
+            // Advances both when the name exists as a folder and when a file of that name blocks
+            // creation. Other exceptions propagate.
             fileNameBase++;
 
             return null;
