@@ -23,7 +23,7 @@ namespace WelmeRen.Core.AssetService.Utility
         /// </summary>
         public void BeginIndex(bool overwrite, DirectoryInfo indexDirInfo)
         {
-            Lucene.Net.Store.Directory indexDir = FSDirectory.GetDirectory(indexDirInfo, true);
+            Lucene.Net.Store.Directory indexDir = FSDirectory.GetDirectory(indexDirInfo, overwrite);
             Analyzer analyzer = new StandardAnalyzer();
             this.m_indexWriter = new IndexWriter(indexDir, analyzer, overwrite);
         }
@@ -38,7 +38,7 @@ namespace WelmeRen.Core.AssetService.Utility
             {
                 indexDirInfo = new DirectoryInfo(indexDirectory);
             }
-            Lucene.Net.Store.Directory indexDir = FSDirectory.GetDirectory(indexDirInfo, true);
+            Lucene.Net.Store.Directory indexDir = FSDirectory.GetDirectory(indexDirInfo, overwrite);
             Analyzer analyzer = new StandardAnalyzer(Lucene.Net.Util.Version.LUCENE_29);
             this.m_indexWriter = new IndexWriter(indexDir, analyzer, overwrite);
         }

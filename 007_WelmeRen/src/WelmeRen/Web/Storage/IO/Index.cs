@@ -31,7 +31,7 @@ namespace WelmeRen.Web.Storage.IO
 		{
 			var dirInfo = indexDirInfo;
 			// The second argument asks FSDirectory to create the directory when absent.
-			Directory dir = FSDirectory.GetDirectory(dirInfo, true);
+			Directory dir = FSDirectory.GetDirectory(dirInfo, overwrite);
 
 			Analyzer analyzer = new StandardAnalyzer();
 			// With overwrite true any existing index in the directory is replaced; with false
@@ -46,7 +46,7 @@ namespace WelmeRen.Web.Storage.IO
 				throw new ArgumentNullException("indexDirectory");
 
 			var dirInfo = new System.IO.DirectoryInfo(indexDirectory);
-			Directory dir = FSDirectory.GetDirectory(dirInfo, true);
+			Directory dir = FSDirectory.GetDirectory(dirInfo, overwrite);
 
 			Analyzer analyzer = new StandardAnalyzer();
 			m_indexWriter = new IndexWriter(dir, analyzer, overwrite);
