@@ -25,6 +25,7 @@ namespace WelmeRen.Core.AssetService.Utility
 		ManualResetEventSlim m_dialogReadyEvent;
 		double m_progress;
 		readonly object m_locker = new object();
+		readonly object m_dialogLocker = new object();
 		bool m_closing;
 
 		#endregion
@@ -151,17 +152,20 @@ namespace WelmeRen.Core.AssetService.Utility
 
                 // A close requested before the window exists skips creating it; the ready event is
                 // then never set.
-                if (m_closing) return;
-
-                m_progressDialog = new Window()
+                lock (m_dialogLocker)
                 {
-                    Title = HandlerDisplayName,
-                    Content = progressView,
-                    SizeToContent = SizeToContent.WidthAndHeight,
-                    ResizeMode = ResizeMode.NoResize,
-                    ShowInTaskbar = false,
-                    WindowStartupLocation = WindowStartupLocation.CenterScreen,
-                };
+                    if (m_closing) return;
+
+                    m_progressDialog = new Window()
+                    {
+                        Title = HandlerDisplayName,
+                        Content = progressView,
+                        SizeToContent = SizeToContent.WidthAndHeight,
+                        ResizeMode = ResizeMode.NoResize,
+                        ShowInTaskbar = false,
+                        WindowStartupLocation = WindowStartupLocation.CenterScreen,
+                    };
+                }
 
                 var helper = new WindowInteropHelper(m_progressDialog);
                 var topWindow = HostApplicationUtility.MainWindowHandle;
@@ -218,16 +222,18 @@ namespace WelmeRen.Core.AssetService.Utility
 			lock (m_locker)
 			{
 				// Set under the lock so a dialog still being built sees it and does not open.
-				m_closing = true;
+				lock (m_dialogLocker)
+				{
+					m_closing = true;
+				}
 
 				if (m_progressDialog != null)
 				{
 	                // The Closing handler cancels every close, so it is removed first or Close
 	                // would be ignored.
-	                m_progressDialog.Closing -= ProgressDialog_Closing;
-
                     InvokeToProgressDialog(() =>
                     {
+                        m_progressDialog.Closing -= ProgressDialog_Closing;
                         m_progressDialog.Close();
                     });
 					m_progressDialog = null;
