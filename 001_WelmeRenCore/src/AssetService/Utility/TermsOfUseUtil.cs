@@ -46,7 +46,7 @@ namespace WelmeRen.Core.AssetService.Utility
                     }
                     
                     // The value is the text after the name and one more character (the colon), up
-                    // to the next comma. For example, "Accepted":true, gives "true". Only
+                    // to the next comma or closing brace. For example, "Accepted":true, gives "true". Only
                     // WebException is caught here, so a FormatException from Parse reaches the
                     // caller.
                     return Boolean.Parse(GetTermFromJsonString(responseString, "\"Accepted\""));
@@ -159,7 +159,7 @@ namespace WelmeRen.Core.AssetService.Utility
             
             nameStartPosition = nameStartPosition + termName.Length + 1;
 
-            int nameEndPosition = jsonString.IndexOf(',' , nameStartPosition);
+            int nameEndPosition = jsonString.IndexOfAny(new[] { ',', '}' }, nameStartPosition);
 
             if (nameEndPosition < 0)
                 nameEndPosition = jsonString.Length;
