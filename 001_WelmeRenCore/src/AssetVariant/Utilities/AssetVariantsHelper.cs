@@ -900,7 +900,7 @@ namespace WelmeRen.Core.AssetVariant.Utilities
                     InventorParameter invpram = coumlist.FirstOrDefault();
                     if (invpram == null)
                     {
-                        return;
+                        continue;
                     }
 
                     // Boolean and text columns hold no unit values, so only numeric columns are
@@ -953,7 +953,7 @@ namespace WelmeRen.Core.AssetVariant.Utilities
                     // The cell is replaced only when the matched list entry differs from the typed
                     // text other than by case, so for example "1 cm" becomes the list entry "10
                     // mm" when that entry evaluates to the same value.
-                    if (string.Compare(correctExp, expressionValue, StringComparison.OrdinalIgnoreCase) != 0)
+                    if (correctExp != null && string.Compare(correctExp, expressionValue, StringComparison.OrdinalIgnoreCase) != 0)
                     {
                         item.Parameters[sKey] = correctExp;
                     }

@@ -577,7 +577,7 @@ namespace WelmeRen.Core.AssetVariant.ViewModels
                         }
                         else
                         {
-                            variant.Parameters[sKey] = AssetVariantsHelper.GetMatchedExpressionString(sKey, dValue);
+                            variant.Parameters[sKey] = AssetVariantsHelper.GetMatchedExpressionString(sKey, dValue) ?? AssetVariantsHelper.GetParameterExpressionFromDatabaseUnit(dValue, GetKeyParameterUnitType(sKey));
                         }
                     }
                 }
