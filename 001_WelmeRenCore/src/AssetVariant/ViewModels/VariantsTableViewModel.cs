@@ -560,10 +560,9 @@ namespace WelmeRen.Core.AssetVariant.ViewModels
                     // Only numeric columns whose stored value parses as a double are rewritten.
                     // For example, a stored "0.5" in a length column becomes a unit-aware
                     // expression built from that database value. Text and boolean values, and
-                    // numeric values that are already expressions, are left as stored. This lookup
-                    // assumes every key has a mapped column, because FirstOrDefault yields null
-                    // otherwise.
-                    if (_mappedParameters.FirstOrDefault(col => col.ColumnName == sKey).ColumnType == VariantsColumnType.NumericColumn &&
+                    // numeric values that are already expressions, are left as stored. Keys without
+                    // a mapped column are also left as stored.
+                    if (_mappedParameters.FirstOrDefault(col => col.ColumnName == sKey)?.ColumnType == VariantsColumnType.NumericColumn &&
                        Double.TryParse(variant.Parameters[sKey].ToString().ConvertDoubleStringToInvariantCulture(), NumberStyles.Float, CultureInfo.InvariantCulture, out dValue))
                     {
                         var inventorParameter = AssetVariantsHelper.GetInventorParameter(sKey);
