@@ -130,7 +130,15 @@ namespace WelmeRen.Core.ExportProperties
                             object dataRowValue = dr[customColumnName];
                             // Validation happens before assignment, so an invalid cell leaves this
                             // property unchanged. Rows already processed keep their updates.
-                            VerifyProperty(customColumnName, customProperty, dataRowValue);
+                            try
+                            {
+                                VerifyProperty(customColumnName, customProperty, dataRowValue);
+                            }
+                            catch (InvalidPropertyValueException)
+                            {
+                                Host.FactoryDataModelHandler.UpdateAssetInstanceProperties(model.NativeObject, propertyToUpdate);
+                                throw;
+                            }
 
                             customProperty.Value = dataRowValue.ToString();
                             propertyToUpdate.AddProperty("Custom", customProperty);
