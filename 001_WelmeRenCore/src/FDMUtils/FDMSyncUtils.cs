@@ -157,8 +157,8 @@ namespace WelmeRen.Core.FDMUtils
             if (downloadFailedServerFamilyIds.Count > 0 ||
                 missingFamilyIds.Count > 0)
             {
-                // If a refresh is not possible, unresolved GUID families are neither retried nor
-                // reported as missing.
+                // If a refresh is not possible, unresolved GUID families are reported as missing
+                // without a retry.
                 if (FactoryCore.AssetDataService.CanRefreshDataSources)
                 {
                     FactoryCore.AssetDataService.Refresh(DataSourceType.DST_USER |
@@ -179,6 +179,13 @@ namespace WelmeRen.Core.FDMUtils
                         {
                             toBeDownloadServerFamilies.Add(svrFamily);
                         }
+                    }
+                }
+                else
+                {
+                    foreach (Guid familyId in missingFamilyIds)
+                    {
+                        missingAssetIds.Add(familyId.ToString());
                     }
                 }
             }
