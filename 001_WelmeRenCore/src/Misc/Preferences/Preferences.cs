@@ -62,6 +62,21 @@ namespace WelmeRen.Core.Misc.Preferences
             {
                 // Replaces all values with the stored ones; defaults are left as they are.
                 values = readValues;
+                foreach (string key in new List<string>(readValues.Keys))
+                {
+                    object def;
+                    if (readValues[key] is string && defaults.TryGetValue(key, out def) && def is IConvertible && !(def is string))
+                    {
+                        try
+                        {
+                            // Stored as text by the registry; restore the type of the default.
+                            values[key] = Convert.ChangeType(readValues[key], def.GetType());
+                        }
+                        catch (FormatException) { }
+                        catch (InvalidCastException) { }
+                        catch (OverflowException) { }
+                    }
+                }
                 return true;
             }
         }
