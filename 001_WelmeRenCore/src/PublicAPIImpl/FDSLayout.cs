@@ -61,8 +61,14 @@ namespace WelmeRen.Core.PublicAPIImpl
         public void ReadXml(XmlReader reader)
         {
             // Expects the wrapper element to be named FDSLayout; any other root name throws.
+            reader.MoveToContent();
+            var isEmptyLayout = reader.IsEmptyElement;
             reader.ReadStartElement("FDSLayout");
             var assetInstList = new List<IFDSAssetInstance>();
+            if (isEmptyLayout) {
+                this.AssetInstanceList = assetInstList.ToArray();
+                return;
+            }
             // Stops at the first sibling that is not an IFDSAssetInstance element; the following
             // ReadEndElement then fails if anything else is left.
             while (reader.IsStartElement("IFDSAssetInstance")) {
