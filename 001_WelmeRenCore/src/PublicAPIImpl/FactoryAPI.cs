@@ -68,7 +68,7 @@ namespace WelmeRen.Core.PublicAPIImpl
                 modelInstance.EntityId = Guid.NewGuid().ToString();
                 modelInstances.Add(modelInstance);
 
-                if(string.IsNullOrWhiteSpace(modelInstance.LayerName) && needAutoAssign)
+                if(string.IsNullOrWhiteSpace(instance.LayerName) && needAutoAssign)
                 {
                     // Caches each asset ID's layer name so the asset service is queried once per
                     // ID; an empty entry records that the asset has no layer.
@@ -800,7 +800,7 @@ namespace WelmeRen.Core.PublicAPIImpl
                 prop = new Property()
                 {
                     InvariantName = propertyName,
-                    Value = propertyValue == null ? null : propertyValue.ToString(),
+                    Value = cultureInvariantValue,
                     DataType = this.PublicPropDatatypeToInternalDatatype(datatype),
                     Category = category ?? string.Empty,
                     ValueEditable = editableByUser ?? true
@@ -810,7 +810,7 @@ namespace WelmeRen.Core.PublicAPIImpl
             }
             else
             {
-                prop.Value = propertyValue == null ? null : propertyValue.ToString();
+                prop.Value = cultureInvariantValue;
                 if (category != null)
                 {
                     prop.Category = category;
