@@ -345,7 +345,7 @@ namespace WelmeRen.Core.Wpf.Controls
                 ObservableCollection<ExpandablePropertyControlPropertyViewModel> sortedCollection = new ObservableCollection<ExpandablePropertyControlPropertyViewModel>();
 
                 propertyList.AddRange(m_properties);
-                // Uses CompareTo: SortOrder first, then display name ignoring case.
+                // Uses CompareTo: SortOrder first, then sorting name ignoring case.
                 propertyList.Sort();
 
                 propertyList.ForEach(prop => sortedCollection.Add(prop));
@@ -488,7 +488,7 @@ namespace WelmeRen.Core.Wpf.Controls
         public string SortingName { get; set; }
 
         /// <summary>
-        /// Gets or sets the sort order, which takes precedence over the display name.
+        /// Gets or sets the sort order, which takes precedence over the sorting name.
         /// </summary>
         public int SortOrder
         {
@@ -507,15 +507,15 @@ namespace WelmeRen.Core.Wpf.Controls
         public int CompareTo(ExpandablePropertyControlPropertyViewModel other)
         {
             // An explicit SortOrder always comes before the name; equal orders, such as the
-            // default 0, fall back to the display name.
+            // default 0, fall back to the sorting name.
             int identifier = SortOrder.CompareTo(other.SortOrder);
             if (identifier != 0)
             {
                 return identifier;
             }
 
-            // Uses the display name, so the variant suffix takes part in the ordering.
-            identifier = String.Compare(DisplayName, other.DisplayName, StringComparison.CurrentCultureIgnoreCase);
+            // Uses the sorting name, which may differ from the localized display name.
+            identifier = String.Compare(SortingName, other.SortingName, StringComparison.CurrentCultureIgnoreCase);
             if (identifier != 0)
             {
                 return identifier;
