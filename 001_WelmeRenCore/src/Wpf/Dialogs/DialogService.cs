@@ -32,7 +32,7 @@ namespace WelmeRen.Core.Wpf.Dialogs
             // the application's main window.
             Window window = view as Window;
             if (window == null) window = Window.GetWindow(view);
-            if (window == null) window = Application.Current.MainWindow;
+            if (window == null) { view.Loaded += ViewLoaded; window = Application.Current.MainWindow; }
             if (window == null) throw new System.InvalidOperationException("View is not contained within a Window.");
 
             // unregister the view when its owner closes.
@@ -161,9 +161,9 @@ namespace WelmeRen.Core.Wpf.Dialogs
             Window window = owner as Window;
             if (window != null) return window;
 
-            // This throws InvalidOperationException when two registered views share the owner as
-            // DataContext. A null owner matches views whose DataContext is null.
-            var matchingView = views.SingleOrDefault(v => v.DataContext == owner);
+            // When several registered views share the owner as DataContext, the first one is used.
+            // A null owner matches views whose DataContext is null.
+            var matchingView = views.FirstOrDefault(v => v.DataContext == owner);
             if (matchingView == null) return null;
 
             window = matchingView as Window;
@@ -183,12 +183,20 @@ namespace WelmeRen.Core.Wpf.Dialogs
 	        }
 
 	        // ToArray takes a snapshot because Unregister changes the set during the loop. Views
-	        // that were registered through the main-window fallback have no containing window, so
-	        // they are not removed here.
+	        // that never end up inside a window are not removed here.
 	        foreach(var view in views.Where(v=> Window.GetWindow(v) == owner).ToArray())
 	        {
 		        Unregister(view);
 	        }
+        }
+
+        // hooks the containing window of a view that was registered before it was loaded
+        private void ViewLoaded(object sender, RoutedEventArgs e)
+        {
+            var view = (FrameworkElement)sender;
+            view.Loaded -= ViewLoaded;
+            Window owner = Window.GetWindow(view);
+            if (owner != null) owner.Closed += OwnerClosed;
         }
 
 
