@@ -175,12 +175,11 @@ namespace WelmeRen.Core.AssetService.Objects
 			}
 			set 
 			{
-				// The result of FindCurrentTask is discarded here, and m_currentTask keeps
-				// pointing at the task picked from the old list.
+				// The current task is looked up again in the new list.
 				m_DefaultTasks = value;
 				
                 //If the tasks changed we need to find the new current task
-                FindCurrentTask();
+                m_currentTask = FindCurrentTask();
             }
 		}
 
@@ -326,8 +325,8 @@ namespace WelmeRen.Core.AssetService.Objects
 
             }
 
-            // This throws if this processor has no current task.
-            if (!CurrentTask.Equals(tempProp.CurrentTask))
+            // Two processors without a current task are treated as matching on this point.
+            if (CurrentTask == null ? tempProp.CurrentTask != null : !CurrentTask.Equals(tempProp.CurrentTask))
                 return false;
 
             return true;
