@@ -279,7 +279,7 @@ namespace WelmeRen.Core.Data.AssetService.Objects
         public FactoryLayer(FactoryLayer other)
         {
             LayerName = other.LayerName;
-            LayerColor = other.LayerColor;
+            LayerColor = other.LayerColor != null ? new FactoryLayerColor(other.LayerColor) : null;
         }
 
         /// <summary>
