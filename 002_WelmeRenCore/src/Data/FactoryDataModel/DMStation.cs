@@ -312,6 +312,8 @@ namespace WelmeRen.Core.Data.FactoryDataModel
             this.Thumbnail = other.Thumbnail;
             this.TravelTimeUnit = other.TravelTimeUnit;
             this.StationOutput = other.StationOutput;
+            this.OperationPriorityTable = other.OperationPriorityTable == null ? null : new SerializableDictionary<string, int>(other.OperationPriorityTable);
+            this.ConnectorPriorityTable = other.ConnectorPriorityTable == null ? null : new SerializableDictionary<string, int>(other.ConnectorPriorityTable);
             // When operations are copied, each copy keeps its settings but gets a new id and no
             // connections, and is attached to this station.
             if (copyOperations)
