@@ -123,18 +123,23 @@ namespace WelmeRen.Core.Data.FactoryDataModel
                 return false;
             }
 
-            // Recipe must be non-null on both sides, or this throws.
-            if(this.Recipe.AssetID != other.Recipe.AssetID)
+            // A null Recipe only matches a null Recipe.
+            if ((this.Recipe == null) != (other.Recipe == null))
             {
                 return false;
             }
 
-            if (this.Recipe.Version != other.Recipe.Version)
+            if(this.Recipe != null && this.Recipe.AssetID != other.Recipe.AssetID)
             {
                 return false;
             }
 
-            if (this.Recipe.FamilyName != other.Recipe.FamilyName)
+            if (this.Recipe != null && this.Recipe.Version != other.Recipe.Version)
+            {
+                return false;
+            }
+
+            if (this.Recipe != null && this.Recipe.FamilyName != other.Recipe.FamilyName)
             {
                 return false;
             }
@@ -181,8 +186,8 @@ namespace WelmeRen.Core.Data.FactoryDataModel
                 return false;
             }
 
-            // InstanceProperties must be non-null on this side, or this throws.
-            if (!this.InstanceProperties.EqualsByDeepComparison(other.InstanceProperties))
+            // A null InstanceProperties only matches a null InstanceProperties.
+            if (this.InstanceProperties == null || other.InstanceProperties == null ? this.InstanceProperties != other.InstanceProperties : !this.InstanceProperties.EqualsByDeepComparison(other.InstanceProperties))
             {
                 return false;
             }
@@ -205,7 +210,12 @@ namespace WelmeRen.Core.Data.FactoryDataModel
                 return false;
             }
 
-            // Both KeyParameterList values must be non-null.
+            // A null KeyParameterList only matches a null KeyParameterList.
+            if (this.KeyParameterList == null || other.KeyParameterList == null)
+            {
+                return this.KeyParameterList == other.KeyParameterList;
+            }
+
             if (this.KeyParameterList.Count != other.KeyParameterList.Count)
             {
                 return false;
