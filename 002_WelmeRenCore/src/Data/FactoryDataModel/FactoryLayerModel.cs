@@ -32,7 +32,9 @@ namespace WelmeRen.Core.Data.FactoryDataModel
 
     public FactoryLayerModel(FactoryLayerModel other):base(other)
     {
-      LayerColor = other.LayerColor;
+      LayerColor = other.LayerColor != null ? new FactoryLayerColor(other.LayerColor) : null;
+      LayerOn = other.LayerOn;
+      ApplyColorTo3DAssets = other.ApplyColorTo3DAssets;
     }
 
     /// <summary>
