@@ -91,7 +91,7 @@ namespace WelmeRen.Core.Data.FactoryDataModel
       }
       else
       {
-        valueAndUnits = value.ToString();// Keep all the double precision
+        valueAndUnits = value.ToString(CultureInfo.InvariantCulture);// Keep all the double precision
       }
       // The unit string is appended directly, with no separator. For unitless values nothing is
       // added.
