@@ -120,6 +120,20 @@ namespace WelmeRen.Core.Data.FactoryDataModel
 
             if (connection != null)
             {
+                DMOperation fromOp = GetOperationById(connection.FromOperationId);
+
+                if (fromOp != null)
+                {
+                    fromOp.RemoveConnectionAndQuantityFromOperation(connection);
+                }
+
+                DMOperation toOp = GetOperationById(connection.ToOperationId);
+
+                if (toOp != null)
+                {
+                    toOp.RemoveConnectionAndQuantityFromOperation(connection);
+                }
+
                 OperationConnectionList.Remove(connection);
             }
         }
@@ -131,6 +145,7 @@ namespace WelmeRen.Core.Data.FactoryDataModel
         public void RemoveOperationConnectionsForOperation(DMOperation op)
         {
             var connectionsToRemove = new List<DMOperationConnection>();
+            int expectedCount = op.InputConnections.Count + op.OutputConnections.Count;
 
             foreach (DMOperationConnection oc in OperationConnectionList)
             {
@@ -163,9 +178,9 @@ namespace WelmeRen.Core.Data.FactoryDataModel
                     }
                 }
 
-                // Stops scanning once as many connections have been found as the operation lists
-                // in its inputs and outputs; a self connection is added twice and counts as two.
-                if (connectionsToRemove.Count == (op.InputConnections.Count + op.OutputConnections.Count))
+                // Stops scanning once as many connections have been found as the operation listed
+                // in its inputs and outputs before the scan; a self connection is added twice and counts as two.
+                if (connectionsToRemove.Count == expectedCount)
                 {
                     break;
                 }
