@@ -210,8 +210,9 @@ namespace WelmeRen.Core.Data.FactoryDataModel
             else if (dataType == PropertyDataType.Date)
             {
                 // Try to parse data from Invariant Culture
-                if (!DateTime.TryParse(valueInInvariantCulture, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date))
-                    DateTime.TryParse(valueInInvariantCulture, CultureInfo.CurrentCulture, DateTimeStyles.None, out date); //try to parse date from Current Culture
+                if (!DateTime.TryParse(valueInInvariantCulture, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date)
+                    && !DateTime.TryParse(valueInInvariantCulture, CultureInfo.CurrentCulture, DateTimeStyles.None, out date)) //try to parse date from Current Culture
+                    return null;
                 return date.ToString("d", CultureInfo.CurrentCulture);
             }
             else if (dataType == PropertyDataType.Number)
@@ -225,12 +226,12 @@ namespace WelmeRen.Core.Data.FactoryDataModel
             }
             else if (dataType == PropertyDataType.Boolean || dataType == PropertyDataType.Enums)
             {
-                // Throws if valueInInvariantCulture is null. Values not recognised as yes or no
+                // A null value is returned as null. Values not recognised as yes or no
                 // are returned unchanged.
                 bool isBooleanValue = bool.TryParse(valueInInvariantCulture, out bool booleanValue);
-                if (isBooleanValue && booleanValue || valueInInvariantCulture.Equals(BooleanTrueValue, StringComparison.InvariantCulture) || valueInInvariantCulture.Equals(YesValue, StringComparison.InvariantCulture))
+                if (isBooleanValue && booleanValue || string.Equals(valueInInvariantCulture, BooleanTrueValue, StringComparison.InvariantCulture) || string.Equals(valueInInvariantCulture, YesValue, StringComparison.InvariantCulture))
                     return Resources.AssetProperties_CustomProperty_Yes;
-                else if (isBooleanValue && !booleanValue || valueInInvariantCulture.Equals(BooleanFalseValue, StringComparison.InvariantCulture) || valueInInvariantCulture.Equals(NoValue, StringComparison.InvariantCulture))
+                else if (isBooleanValue && !booleanValue || string.Equals(valueInInvariantCulture, BooleanFalseValue, StringComparison.InvariantCulture) || string.Equals(valueInInvariantCulture, NoValue, StringComparison.InvariantCulture))
                     return Resources.AssetProperties_CustomProperty_No;
                 return valueInInvariantCulture;
             }
@@ -308,7 +309,7 @@ namespace WelmeRen.Core.Data.FactoryDataModel
         #endregion
 
         /// <summary>
-        /// Converts an Enums value to Boolean: "yes" in any case becomes "1", and every other
+        /// Converts an Enums value to Boolean: "yes" or "true" in any case, or "1", becomes "1", and every other
         /// non-empty value becomes "0". An empty or null value keeps the Enums type.
         /// </summary>
         public void ConvertEnumsToBooleans()
@@ -316,7 +317,7 @@ namespace WelmeRen.Core.Data.FactoryDataModel
             if (this.DataType == PropertyDataType.Enums && !string.IsNullOrEmpty(m_value))
             {
                 this.m_dataType = PropertyDataType.Boolean;
-                this.m_value = this.m_value.Equals(YesValue, StringComparison.OrdinalIgnoreCase) ? BooleanTrueValue : BooleanFalseValue;
+                this.m_value = this.m_value.Equals(YesValue, StringComparison.OrdinalIgnoreCase) || this.m_value.Equals(BooleanTrueValue, StringComparison.Ordinal) || this.m_value.Equals(bool.TrueString, StringComparison.OrdinalIgnoreCase) ? BooleanTrueValue : BooleanFalseValue;
             }
         }
     }
