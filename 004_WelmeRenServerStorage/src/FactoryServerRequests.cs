@@ -162,7 +162,7 @@ namespace WelmeRen.Server.Storage
                 // A config file next to the assembly takes precedence over the copy embedded in
                 // the assembly. If neither exists the dictionary stays null.
                 if (File.Exists(configFilePath))
-                    stream = new FileStream(configFilePath, FileMode.Open);
+                    stream = new FileStream(configFilePath, FileMode.Open, FileAccess.Read);
                 else
                 {
                     stream = Assembly.GetExecutingAssembly()
@@ -492,10 +492,10 @@ namespace WelmeRen.Server.Storage
                     case RepresentationFormat.Image3d:
                         var repData = DownloadRepresentationData(url,
                             format, availability);
-                        if (repData != null)
+                        if ((repData != null) && (repData.Contents != null))
                         {
-                            // A representation whose Contents is null throws here.
-                            // DownloadRepresentationFile checks for that case; this loop does not.
+                            // A representation whose Contents is null is skipped, as in
+                            // DownloadRepresentationFile.
                             foreach (var content in repData.Contents)
                             {
                                 var fileInfo = CreateAssetServerFileInfo(content, format,
@@ -511,7 +511,7 @@ namespace WelmeRen.Server.Storage
                         {
                             var unitRepData = DownloadRepresentationData(url,
                                 format, availability, unitType);
-                            if (unitRepData != null)
+                            if ((unitRepData != null) && (unitRepData.Contents != null))
                             {
                                 foreach (var unitContent in unitRepData.Contents)
                                 {
