@@ -63,6 +63,7 @@ namespace WelmeRen.Core.AssetChaining.Lightweight
 			m_width = source.m_width;
 			m_height = source.m_height;
 			IsStandard = source.IsStandard;
+			FamilyId = source.FamilyId;
 
 			m_segmentParameters = new Collection<Parameter>();
 			m_familyParameters = new Collection<FamilyParameter>();
