@@ -129,6 +129,8 @@ namespace WelmeRen.Core.AssetChaining.Lightweight
 		{
 			ExtendedArcTurnSegment other = new ExtendedArcTurnSegment(this);
 			other.ExchangeConnector();
+			other.m_extend1 = m_extend2;
+			other.m_extend2 = m_extend1;
 
 			// swap parameter names of extend1 and extend2, since connectors are exchanged.
 			var originalExtend1ParameterIndex = other.SegmentParameters.IndexOf(other.Extend1Parameter);
