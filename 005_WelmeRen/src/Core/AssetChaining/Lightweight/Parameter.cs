@@ -87,7 +87,8 @@ namespace WelmeRen.Core.AssetChaining.Lightweight
 		{
 			get
 			{
-				return Value;
+				GetValueAndUnit(out double value, out string unit);
+				return ConvertToInternalValue(value, Type, unit);
 			}
 		}
 
