@@ -134,6 +134,8 @@ namespace WelmeRen.Core.AssetChaining.Lightweight
 		{
 			StraightTurnSegment other = new StraightTurnSegment(this);
 			other.ExchangeConnector();
+			other.m_length1 = m_length2;
+			other.m_length2 = m_length1;
 
 			// swap parameter names of length1 and length2, since connectors are exchanged.
 			var originalLength1ParameterIndex = other.SegmentParameters.IndexOf(other.Length1Parameter);
