@@ -23,6 +23,7 @@ namespace WelmeRen.Core.AssetChaining
 		protected TurnSegment(TurnSegment source) : base(source)
 		{
 			this.m_angle = source.m_angle;
+			this.ClockWiseText = source.ClockWiseText;
 		}
 		#endregion
 		#region "Properties"

@@ -145,9 +145,10 @@ namespace WelmeRen.Core.AssetChaining.Lightweight
         protected TurnSegment(TurnSegment source)
             : base(source)
         {
-            // Only the angle override is copied here; a source with no override leaves the copy
+            // The angle override and the clockwise text are copied here; a source with no override leaves the copy
             // reading its angle from the parameters again.
             m_angle = source.m_angle;
+            ClockWiseText = source.ClockWiseText;
         }
         #endregion
     }
