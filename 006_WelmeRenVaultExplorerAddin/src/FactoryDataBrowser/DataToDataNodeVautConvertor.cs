@@ -22,6 +22,7 @@ namespace WelmeRen.VaultExplorer.Addin.FactoryDataBrowser
     internal class DataToDataNodeVautConvertor : IDataToDataNodeConvertor
     {
         private Dictionary<long, Image> _objectId2ImageCache = new Dictionary<long, Image>();
+        private HashSet<long> _usesPath = new HashSet<long>();
 
         private const string KEY_PARAMETERS_CATEGORY_NAME = "Model";
         private const string NAMEVALUESEPARATOR = ":";
@@ -42,6 +43,7 @@ namespace WelmeRen.VaultExplorer.Addin.FactoryDataBrowser
             // other entity type gives null.
             if (entity.CustEntDefId == VaultLibraryMgr.LayoutObjectDefId)
             {
+                _usesPath.Clear();
                 return ConvertUses(entity);
             }
             else if (entity.CustEntDefId == VaultLibraryMgr.AssetObjectDefId)
@@ -68,11 +70,13 @@ namespace WelmeRen.VaultExplorer.Addin.FactoryDataBrowser
             ret.KeyParamters = string.Empty;
             ret.Properties = new List<NodeProperty>();
             ret.Thumbnail = GetThumbnailWithCache(layoutObject.Id);
+            _usesPath.Add(layoutObject.Id);
 
             // DefinitionID is parsed back from the string just written from the entity ID.
             Lnk[] links = VaultLinkMgr.GetAllChildObjectLinks(long.Parse(ret.DefinitionID));
             if (links == null)
             {
+                _usesPath.Remove(layoutObject.Id);
                 return ret;
             }
             foreach (var link in links)
@@ -90,8 +94,11 @@ namespace WelmeRen.VaultExplorer.Addin.FactoryDataBrowser
                 }
                 if (childEntity.CustEntDefId == VaultLibraryMgr.LayoutObjectDefId)
                 {
-                    // Sub-layouts recurse without a visited set, so a layout that links back to an
-                    // ancestor would recurse without end.
+                    // Sub-layouts that link back to a layout on the current path are skipped.
+                    if (_usesPath.Contains(childEntity.Id))
+                    {
+                        continue;
+                    }
                     DataNode childDataNode = ConvertUses(childEntity);
                     childDataNode.Parent = ret;
                     ret.Children.Add(childDataNode);
@@ -125,6 +132,7 @@ namespace WelmeRen.VaultExplorer.Addin.FactoryDataBrowser
             }
             // Children are sorted with DataNode.CompareTo, by node type then name.
             ret.Children.Sort();
+            _usesPath.Remove(layoutObject.Id);
             return ret;
         }
 
