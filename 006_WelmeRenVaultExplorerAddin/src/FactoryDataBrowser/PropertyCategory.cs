@@ -62,12 +62,15 @@ namespace WelmeRen.VaultExplorer.Addin.FactoryDataBrowser
         }
 
         /// <summary>
-        /// The hash is reference based, so equal categories usually hash differently and hash-based
-        /// Distinct or dictionaries will not merge them.
+        /// The hash uses CategoryName and SortOrder, matching Equals, so hash-based
+        /// Distinct or dictionaries merge equal categories.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                return ((CategoryName == null ? 0 : CategoryName.GetHashCode()) * 397) ^ SortOrder;
+            }
         }
 
         /// <summary>
