@@ -74,13 +74,11 @@ namespace WelmeRen.VaultExplorer.Addin.ViewModel {
 
         private void RemoveSelectedLibrary(string folderPath) {
             // This match ignores case. A path never recorded in the map is only dropped from the
-            // list. The break must follow the write, because assigning through the indexer
-            // invalidates the dictionary's enumerator.
-            foreach (var item in this._affectedRootLibraries) {
-                var folder = item.Key;
+            // list. Every matching entry is flagged, and the loop runs over a copy of the keys,
+            // because assigning through the indexer invalidates the dictionary's enumerator.
+            foreach (var folder in new List<Folder>(this._affectedRootLibraries.Keys)) {
                 if (String.Compare(folderPath, folder.FullName, StringComparison.OrdinalIgnoreCase) == 0) {
                     this._affectedRootLibraries[folder] = false;
-                    break;
                 }
             }
 
