@@ -49,6 +49,8 @@ namespace WelmeRen.VaultExplorer.Addin.ViewModel {
                         (ExpandablePropertyControlCategoryViewModel cat) => {
                             return cat.CategoryName.Equals(property.Category.CategoryDisplayName);
                         }
+                    ) ?? new[] { propertyCategory_KeyParameter, propertyCategory_Project, propertyCategory_Summary, propertyCategory_Description, propertyCategory_AssetTag }.FirstOrDefault(
+                        (ExpandablePropertyControlCategoryViewModel cat) => (cat != null) && cat.CategoryName.Equals(property.Category.CategoryDisplayName)
                     );
 
                     if (foundCategory != null) {
