@@ -509,9 +509,9 @@ namespace ConsumerHelpers.Storage
                     queryString.Append("&filter=" + HttpUtility.UrlEncode(filter));
                 }
             }
-            // Format is added only when the URL has no "format" anywhere in it, so a URL that
-            // already carries a format keeps it.
-            if (!url.Contains("format"))
+            // Format is added only when the URL has no format parameter in its query, so a URL
+            // that already carries a format keeps it.
+            if (!url.Contains("?format=") && !url.Contains("&format="))
             {
                 if (queryString.ToString().Equals("?"))
                 {
