@@ -34,7 +34,7 @@ namespace ConsumerHelpers.Storage
 
             if (!string.IsNullOrEmpty(uri.Query))
             {
-                sigUrl = url.Replace(uri.Query, string.Empty);
+                sigUrl = url.Substring(0, url.IndexOf('?'));
                 string queryString = uri.Query.TrimStart(new char[] { '?' });
                 if (!string.IsNullOrEmpty(queryString))
                 {
@@ -55,7 +55,7 @@ namespace ConsumerHelpers.Storage
                         // signed in, so signature and request agree.
                         if (encoding)
                         {
-                            paramTuple.Add(Tuple.Create<string, string>(EncodeString(pair[0]), EncodeString(pair[1])));
+                            paramTuple.Add(Tuple.Create<string, string>(EncodeString(HttpUtility.UrlDecode(pair[0])), EncodeString(HttpUtility.UrlDecode(pair[1]))));
                         }
                         else
                         {
