@@ -75,8 +75,11 @@ namespace WelmeRen.Web.Storage.CaaS
 
                 _currentEnvironment = value;
                 // Dropping cached IO objects forces new ones bound to the new environment; this
-                // clear is not taken under g_monitorObj.
-                _ios.Clear();
+                // clear is taken under g_monitorObj.
+                lock (g_monitorObj)
+                {
+                    _ios.Clear();
+                }
             }
         }
 
@@ -101,27 +104,24 @@ namespace WelmeRen.Web.Storage.CaaS
         }
 
         /// <summary>
-        /// Double-checked creation: the first check avoids the lock on the usual path, the second
-        /// stops two threads both creating an IO for the same id.
+        /// Checks and creates under the lock, which stops two threads both creating an IO for the
+        /// same id.
         /// </summary>
         private static NitrogenIO GetIO(string serviceId)
         {
-            if (!_ios.ContainsKey(serviceId))
+            lock (g_monitorObj)
             {
-                lock (g_monitorObj)
+                NitrogenIO io;
+                if (!_ios.TryGetValue(serviceId, out io))
                 {
-                    if (!_ios.ContainsKey(serviceId))
-                    {
-                        _ios[serviceId] = new NitrogenIO(
-                            CurrentEnvironment,
-                            serviceId);
-                    }
+                    io = new NitrogenIO(
+                        CurrentEnvironment,
+                        serviceId);
+                    _ios[serviceId] = io;
                 }
-            }
 
-            // Reads outside the lock; if the cache is cleared between the check and this read, the
-            // lookup throws KeyNotFoundException.
-            return _ios[serviceId];
+                return io;
+            }
         }
 
 
