@@ -199,9 +199,11 @@ namespace WelmeRen.Web.Storage.IO
 
             try
             {
-                // This overload returns Null rather than throwing, so the catch only sees
-                // FileNotFoundException raised by the listing.
+                // This overload returns Null rather than throwing, so a Null id is raised here as
+                // FileNotFoundException.
                 fileId = _GetFileId(parentFolderId, fileName, out fileItem);
+                if (fileId.IsNull)
+                    throw new FileNotFoundException();
             }
             catch (FileNotFoundException)
             {
