@@ -1576,6 +1576,10 @@ namespace WelmeRen.Web.Storage.IO
                                                    serverFilePath, null /*format*/,
                                                    null /*metaData*/, true /*makePublic*/,
                                                    storageChangeRecorder);
+                        if (sucessFileItem == null)
+                        {
+                            return false;
+                        }
 
                         // Update toc entry, list entry and index need to remove from unupdatedFamilyItems
                         unupdatedFamilyItems.Remove(serverFilePath);
@@ -1588,6 +1592,11 @@ namespace WelmeRen.Web.Storage.IO
                                                 true /*replaceIfExist*/,
                                                 true, /* makePublic*/
                                                 storageChangeRecorder);
+                        if (sucessFileItem == null)
+                        {
+                            return false;
+                        }
+
                         addedItems.Add(serverFilePath, sucessFileItem);
                     }
 
@@ -1878,6 +1887,7 @@ namespace WelmeRen.Web.Storage.IO
                 bool updateListFile = false;
                 bool updateIndex = false;
                 bool updateTocFile = false;
+                bool succeed = true;
 
                 // The TOC and list are reloaded from storage before any change is applied. Edits
                 // are then made to the newest server state, not to a copy loaded earlier in this
@@ -2078,7 +2088,7 @@ namespace WelmeRen.Web.Storage.IO
                 // families are indexed and deleted ones are left out.
                 if (updateIndex)
                 {
-                    IndexAssets(storageChangeRecorder);
+                    succeed = IndexAssets(storageChangeRecorder) && succeed;
                 }
 
                 // Each of the three closing steps (index, list, TOC) adds one to the progress
@@ -2088,22 +2098,22 @@ namespace WelmeRen.Web.Storage.IO
                 this.NotifyUploadProgress(uploadFinished, total, uploadRatio, callbackData);
                 if (updateListFile)
                 {
-                    UpdateListFile(storageChangeRecorder);
+                    succeed = UpdateListFile(storageChangeRecorder) && succeed;
                 }
 
                 uploadFinished = uploadFinished + 1;
                 this.NotifyUploadProgress(uploadFinished, total, uploadRatio, callbackData);
                 if (updateTocFile)
                 {
-                    UpdateTOCFile(storageChangeRecorder);
+                    succeed = UpdateTOCFile(storageChangeRecorder) && succeed;
                 }
 
                 uploadFinished = uploadFinished + 1;
                 this.NotifyUploadProgress(uploadFinished, total, uploadRatio, callbackData);
 
-                // The result is always true. The boolean results of IndexAssets, UpdateListFile
-                // and UpdateTOCFile are not checked here.
-                return true;
+                // The result is false if any of IndexAssets, UpdateListFile or UpdateTOCFile
+                // fails.
+                return succeed;
             }
         }
 
