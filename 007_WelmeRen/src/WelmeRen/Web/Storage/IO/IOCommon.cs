@@ -181,10 +181,12 @@ namespace WelmeRen.Web.Storage.IO
 
 					startPosition += bytesRead;
 
-					// A stream that keeps yielding zero bytes before the size is reached loops
-					// without end; a zero-byte file stops after one pass.
+					// A stream that yields zero bytes before the size is reached ends the download with
+					// an error; a zero-byte file stops after one pass.
 					if (startPosition >= fileSize)
 						break;
+					if (bytesRead == 0)
+						throw new IOException(String.Format("Stream ended at offset {0} of {1} bytes.", startPosition, fileSize));
 				}
 			}
 		}

@@ -29,7 +29,7 @@ namespace WelmeRen.Web.Storage.IO
 			protected override WebRequest GetWebRequest(Uri address)
 			{
 				var httpReq = (HttpWebRequest)base.GetWebRequest(address);
-				httpReq.AddRange((int)this.m_startPos);
+				httpReq.AddRange(this.m_startPos);
 				return httpReq;
 			}
 		}
@@ -124,6 +124,8 @@ namespace WelmeRen.Web.Storage.IO
 					offset += readCount;
 					if (offset >= contentLength)
 						break;
+					if (readCount == 0)
+						throw new IOException(String.Format("Stream ended at offset {0} of {1} bytes.", offset, contentLength));
 				}
 			}
 		}
