@@ -61,6 +61,8 @@ namespace WelmeRen.Tests.CoreData
                 Assert.Equal("1,5", sheet.GetPropertyByName("Weight").ValueInCurrentCulture);
                 Assert.Equal(Property.BooleanTrueValue, sheet.GetPropertyByName("Active").Value);
                 Assert.Equal(WelmeRen.Core.Data.Properties.Resources.AssetProperties_CustomProperty_Yes, sheet.GetPropertyByName("Active").ValueInCurrentCulture);
+                // A yes/no property left empty shows no value.
+                Assert.Null(custom.AddProperty("Checked", null, string.Empty, PropertyDataType.Boolean).ValueInCurrentCulture);
             }
         }
 

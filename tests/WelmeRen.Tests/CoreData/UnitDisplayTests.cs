@@ -20,6 +20,8 @@ namespace WelmeRen.Tests.CoreData
             using (new CurrentCultureSwitcher("de-DE"))
             {
                 Assert.Equal("1,2346", FDMUtils.GetValueStringByUnitType("1.234567", FDMUtils.UNITSTYPE_UNITLESS, true, true, inches));
+                // The value for the model is stored invariant.
+                Assert.Equal("266.7", FDMUtils.GetValueStringByUnitType("10.5", FDMUtils.UNITSTYPE_LENGTH, false, false, inches));
             }
         }
 

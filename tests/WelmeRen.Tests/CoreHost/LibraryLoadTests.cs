@@ -122,6 +122,10 @@ namespace WelmeRen.Tests.CoreHost
             string project = ProjectFile("Main.ipj", "<ProjectOptions><IncludedProject>" + child + "</IncludedProject></ProjectOptions><ProjectPaths>"
                 + LibraryPath("Own", "Own") + LibraryPath("", own) + LibraryPath("Gone", "Missing") + "</ProjectPaths>");
             Assert.Equal(new[] { "Shared:" + included, "Own:" + own }, InventorProject.GetInventorProjectLibraries(project).Select(l => l.Name + ":" + l.Path));
+            // A project that includes itself is read once.
+            string self = Path.Combine(_temp, "Self.ipj");
+            ProjectFile("Self.ipj", "<ProjectOptions><IncludedProject>" + self + "</IncludedProject></ProjectOptions><ProjectPaths>" + LibraryPath("Own", own) + "</ProjectPaths>");
+            Assert.Equal(new[] { "Own" }, InventorProject.GetInventorProjectLibraries(self).Select(l => l.Name));
             File.WriteAllText(Path.Combine(_temp, "Other.ipj"), "<Project/>");
             Assert.Empty(InventorProject.GetInventorProjectLibraries(Path.Combine(_temp, "Other.ipj")));
         }
@@ -172,6 +176,22 @@ namespace WelmeRen.Tests.CoreHost
             source.AutoSuggestion("lif");
             Assert.True(retrieved.Task.Wait(10000));
             Assert.Equal(new[] { "Lift" }, retrieved.Task.Result);
+
+            // Without the server the suggestions still come, from the local libraries alone.
+            _server.Server.Stop();
+            try
+            {
+                var offline = new AutoSuggestionSource();
+                var offlineRetrieved = new System.Threading.Tasks.TaskCompletionSource<string[]>();
+                offline.SuggestionRetrieved += (s, e) => offlineRetrieved.TrySetResult(e.Results.ToArray());
+                offline.AutoSuggestion("lif");
+                Assert.True(offlineRetrieved.Task.Wait(10000));
+                Assert.Empty(offlineRetrieved.Task.Result);
+            }
+            finally
+            {
+                _server.Start();
+            }
         }
 
         [Fact] // C6: the download's end hands a system family on to the public library, where its files are

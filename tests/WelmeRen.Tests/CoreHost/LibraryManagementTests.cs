@@ -26,10 +26,12 @@ namespace WelmeRen.Tests.CoreHost
             Path.Combine(FactoryCoreSettings.FactorySuiteAppDataPathNoVersion, "FavoriteAssets.xml") }.ToDictionary(f => f, f => File.Exists(f) ? File.ReadAllBytes(f) : null);
         private readonly string[] _newDirs = new[] { FactoryCoreSettings.FactorySuiteAppDataPathNoVersion,
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Factory Library") }.Where(d => !Directory.Exists(d)).ToArray();
+        private readonly FactoryServerFixture _server;
         private string Library => Path.Combine(_root, "Library");
 
         public LibraryManagementTests(FactoryServerFixture server)
         {
+            _server = server;
             server.SignIn();
             Directory.CreateDirectory(Path.Combine(Library, "Pumps"));
             FavoriteAssets.ReloadFavoriteAssets();
@@ -177,6 +179,29 @@ namespace WelmeRen.Tests.CoreHost
 
             FactoryServerRequests.DownloadConnectorClass(FactoryServerFixture.UserId, "Chute", Path.Combine(_root, "Downloaded"));
             Assert.Equal("<ConnectorClass name=\"Chute\"/>", File.ReadAllText(Path.Combine(_root, "Downloaded", "Chute" + AssetDataService.ConnectorClassExtension)));
+        }
+
+        [Fact]
+        public void ARepublishThatFailsOnTheServerLeavesTheFamilyFolderAsItWas()
+        {
+            ContentSettings.CurrentSettings.CloudContentLibraryDir = Path.Combine(_root, "Cloud");
+            var library = new FactoryServerPrivateAssetDataAdapter("User One", FactoryServerFixture.UserId);
+            var stamp = new CloudFamily(library) { Id = Guid.NewGuid(), Name = "Stamping Unit" };
+            FactoryServerFixture.Write(Path.Combine(stamp.DirectoryPath, "stamp.ipt"), "old model");
+            FactoryServerFixture.Write(Path.Combine(_root, "Stamp", "stamp.ipt"), "new model");
+            var dataSource = new AssetDataSource(DataSourceType.DST_SERVER_PRIVATE, library, true);
+            _server.Server.Stop();
+            try
+            {
+                Assert.ThrowsAny<System.Net.WebException>(() => dataSource.RepublishAsset(stamp, Path.Combine(_root, "Stamp"), new PublishOptions(), new PublishProcessArg()));
+                Assert.Equal("old model", File.ReadAllText(Path.Combine(stamp.DirectoryPath, "stamp.ipt")));
+                Assert.False(Directory.Exists(stamp.DirectoryPath + "_Backup"));
+            }
+            finally
+            {
+                _server.Start();
+                dataSource.Dispose();
+            }
         }
 
         [Fact] // C5 connector classes

@@ -141,6 +141,8 @@ namespace WelmeRen.Tests.CoreHost
                 dataSource.CheckPublishDirectoryAccess(family, "Pump", Path.Combine(library, "Pumps"));
                 Assert.Equal(new[] { "Pump" }, Directory.GetDirectories(Path.Combine(library, "Pumps")).Select(Path.GetFileName));
 
+                // A backup left by an interrupted republish is no obstacle.
+                Directory.CreateDirectory(family.DirectoryPath + "_Backup");
                 Assert.True(dataSource.RepublishAsset(family, source, null, new PublishProcessArg(), preserve2D: true));
                 Assert.Equal("new 3d", File.ReadAllText(Path.Combine(family.DirectoryPath, "Pump.ipt")));
                 Assert.Equal("old 2d", File.ReadAllText(Path.Combine(family.DirectoryPath, "2d", "Pump.dwg")));

@@ -55,6 +55,8 @@ namespace WelmeRen.Tests.ServerStorage
         {
             var pumps = FactoryServerRequests.SearchAssets("pump", "en").ToList();
             Assert.Equal(105, pumps.Select(a => a.ID).Distinct().Count());
+            // Words with a space between them reach the server as typed.
+            Assert.Equal("Conveyor Belt", FactoryServerRequests.SearchAssets("conveyor belt", "en").Single().Name);
 
             // Public: the fixed owner's assets of this version or older (not the 2021 valve, not the user's).
             var publicAssets = FactoryServerRequests.SearchAllAssets(CaasAvailabilityType.Public, null, "en").ToList();

@@ -56,6 +56,16 @@ namespace WelmeRen.Tests.VaultAddin
         }
 
         [Fact]
+        public void ASubLayoutThatLinksBackToItsParentIsShownOnce()
+        {
+            long hallA = _vault.CustomEntities.Single(e => e.Name == "Hall A").Id;
+            long cell1 = _vault.CustomEntities.Single(e => e.Name == "Cell 1").Id;
+            _vault.AddLink("CUSTENT", cell1, "CUSTENT", hallA, "Layout-Layout Link");
+            Assert.Equal("Layout Hall A x3 {Asset Conveyor x2, Layout Cell 1 x1 {Asset Robot x1}}",
+                         Render(new DataNodeToViewNodeAssetLevelConvertor().Convert(DataNodes("Hall A"))));
+        }
+
+        [Fact]
         public void AnAssetUsedByTwoLayoutsGivesWhereItIsUsedAtEachDisplayLevel()
         {
             DataNode conveyor = DataNodes("Conveyor");

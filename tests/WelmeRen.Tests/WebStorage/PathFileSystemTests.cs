@@ -27,6 +27,9 @@ namespace WelmeRen.Tests.WebStorage
             Assert.Equal(doors, io.PathIdConverter.GetId(top + "Gates/"));
             Assert.True(io.PathIdConverter.GetId(top + "Doors/", false).IsNull);
             Assert.Throws<FileNotFoundException>(() => io.PathIdConverter.GetId(top + "Doors/"));
+            // So is a missing file in a folder that exists.
+            Assert.True(io.PathIdConverter.GetId(top + "Gates/missing.txt", false).IsNull);
+            Assert.Throws<FileNotFoundException>(() => io.PathIdConverter.GetId(top + "Gates/missing.txt"));
             Assert.Equal(top + "Gates/", io.PathIdConverter.GetPath(doors));
             Assert.Equal(new[] { top + "Gates/" }, io.List(assets, true).Keys);
             Assert.Throws<InvalidOperationException>(() => io.NewFolder(assets, "Gates", ref item));
