@@ -575,8 +575,8 @@ namespace WelmeRen.Core.AssetService.Adapters
 
         private IList<AssetRepresentationContentPiece> UploadFilesByUrlInfo(FactoryFileUploadUrlInfo uploadUrlInfo, IList<string> filePaths, Web.Storage.IO.PublishProcessArg processArgs, bool isParallel)
         {
-            // processArgs is dereferenced here without a check, so callers must pass a non-null
-            // progress object.
+            // processArgs may be null: PublishInfo is an extension method that checks for null and
+            // then reports nothing (the connector class upload passes null).
             processArgs.PublishInfo(@"UploadFilesByUrlInfo: # files= {0}", uploadUrlInfo.UploadUrlInfos.Count);
 
             IList<AssetRepresentationContentPiece> results = null;
