@@ -1579,7 +1579,7 @@ namespace WelmeRen.Core.Wpf.Controls
                     // Use the invariant culture so that we don't suffer (at this time) from different decimal
 
 
-                    // separator characters and grouping operators (detailed:CORE-1873). That also requires the
+                    // separator characters and grouping operators. That also requires the
 
 
                     // storage of Double values.
@@ -1595,7 +1595,7 @@ namespace WelmeRen.Core.Wpf.Controls
                 // ensure the value is parsed by the unit type.
 
 
-                //3D-1379: to Fix the issue that the unit is lost after "Update all" and reopen the project.
+                // To fix the issue that the unit is lost after "Update all" and reopen the project.
 
 
                 param.Value = StringValueConverter.ValueAsString(inst.NativeObject, param.Value,
@@ -3202,7 +3202,7 @@ namespace WelmeRen.Core.Wpf.Controls
                     }
 
 
-                    //3D-7668: remove the unit when edit icon parameter.
+                    // Remove the unit when edit icon parameter.
 
 
                     if (dataType == PropertyDataType.Number)
@@ -3662,7 +3662,7 @@ namespace WelmeRen.Core.Wpf.Controls
 
 
 
-                        if (headInfo.Key == Core.Properties.Resource.AssetProperty_Variant) //3D-7672
+                        if (headInfo.Key == Core.Properties.Resource.AssetProperty_Variant)
 
 
                         {
