@@ -177,9 +177,9 @@ namespace WelmeRen.Core.AssetService.Adapters
             bool ret = FileUtil.CopyDirectory(localDirectory, familyDir, true);
             // Reloads metadata from the family file after the copy so the in-memory family matches
             // what is now on disk; the copy result alone decides the return value.
-            var newfm = FamilySerializer.LoadFromFamilyXml(family.FilePath);
-            if (newfm != null)
-                family.CopyDataFrom(newfm);
+            var familyOnDisk = FamilySerializer.LoadFromFamilyXml(family.FilePath);
+            if (familyOnDisk != null)
+                family.CopyDataFrom(familyOnDisk);
             arg.StepForwardProgress();
             return ret;
         }

@@ -149,19 +149,19 @@ namespace WelmeRen.Core.AssetService.Objects
         {
             // Top-level entries are searched before the collections, and the collections in list
             // order. The first id match wins, and the result is null when there is none.
-            var rlt = FamilyEntries.FirstOrDefault(it => it.Id == familyId);
-            if (rlt == null)
+            var entry = FamilyEntries.FirstOrDefault(it => it.Id == familyId);
+            if (entry == null)
             {
                 foreach (var collection in Collections)
                 {
-                    rlt = collection.FamilyEntries.FirstOrDefault(it => it.Id == familyId);
-                    if (rlt != null)
+                    entry = collection.FamilyEntries.FirstOrDefault(it => it.Id == familyId);
+                    if (entry != null)
                     {
                         break;
                     }
                 }
             }
-            return rlt;
+            return entry;
         }
 
         public static UserCloudAssetStructure CreateFromRootCategory(Category rootCategory)
@@ -433,33 +433,33 @@ namespace WelmeRen.Core.AssetService.Objects
         /// </summary>
         internal static bool SatisfiesFilter(Family family)
         {
-            bool rlt = true;
+            bool satisfies = true;
 
             if (family.Flags.HasFlag(AssetFlags.AssetChain))
             {
-                rlt &= AssetFilter.HasFlag(AssetDataFilter.ShowAssetChain);
+                satisfies &= AssetFilter.HasFlag(AssetDataFilter.ShowAssetChain);
             }
             else
             {
                 // Check filter regardless of element type.
                 if (AssetFilter.HasFlag(AssetDataFilter.Require2D))
                 {                    
-                    rlt &= family.Has2DRepresentation;
+                    satisfies &= family.Has2DRepresentation;
                 }
                 if (AssetFilter.HasFlag(AssetDataFilter.RequireSimulation))
                 {                   
-                    rlt &= family.HasSimulationProperty;
+                    satisfies &= family.HasSimulationProperty;
                 }
             }
 
-            if (rlt && AssetFilter.HasFlag(AssetDataFilter.FilterByVersion))
+            if (satisfies && AssetFilter.HasFlag(AssetDataFilter.FilterByVersion))
             {
                 // When the current file format is UNKNOWN, every family passes. Otherwise the
                 // family's ConsumableByVersionEnum must not be higher than the current version.
-                rlt &= FactoryCore.CurrentFileFormatVersion == FactoryVersion.Unknown || FactoryCore.CurrentFileFormatVersion >= family.ConsumableByVersionEnum;
+                satisfies &= FactoryCore.CurrentFileFormatVersion == FactoryVersion.Unknown || FactoryCore.CurrentFileFormatVersion >= family.ConsumableByVersionEnum;
             }
 
-            return rlt;
+            return satisfies;
         }
         #endregion
 

@@ -721,10 +721,10 @@ namespace WelmeRen.Core.AssetService.Objects
 
             if (invalidPaths.Any() && File.Exists(logFilePath))
             {
-                WindowWrapper ww = new WindowWrapper(HostApplicationUtility.MainWindowHandle);
+                WindowWrapper ownerWindow = new WindowWrapper(HostApplicationUtility.MainWindowHandle);
                 // Shown on the UI thread as a modal warning owned by the host main window.
                 RunInUiThread.WrapperInvoke(
-                        () => MessageBox.Show(ww, string.Format(CultureInfo.CurrentCulture, Resource.AssetBrowserInitilization_InvalidAssetPath, logFilePath), Resource.AssetBrowserInitilization_InvalidAssetPath_Title, MessageBoxButtons.OK, MessageBoxIcon.Warning));
+                        () => MessageBox.Show(ownerWindow, string.Format(CultureInfo.CurrentCulture, Resource.AssetBrowserInitilization_InvalidAssetPath, logFilePath), Resource.AssetBrowserInitilization_InvalidAssetPath_Title, MessageBoxButtons.OK, MessageBoxIcon.Warning));
             }
         }
     }

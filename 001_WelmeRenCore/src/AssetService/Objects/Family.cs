@@ -90,18 +90,18 @@ namespace WelmeRen.Core.AssetService.Objects
             // state rather than the loaded copy.
             get
             {
-                var f2 = FamilySerializer.LoadFromFamilyXml(FamilyXMLFilePath);
+                var familyOnDisk = FamilySerializer.LoadFromFamilyXml(FamilyXMLFilePath);
                 // When the file cannot be loaded, the in-memory Version is returned, so
                 // IsVersionMatched then compares the value against itself.
-                if (f2 == null)
+                if (familyOnDisk == null)
                     return Version;
 
-                if (f2.IsVersionKnown)
-                    return f2.Version;
+                if (familyOnDisk.IsVersionKnown)
+                    return familyOnDisk.Version;
                  
                 if(FamilyType == FamilyType.Local)
-                    return f2.TimeLastModifiedUtc.ToString(CultureInfo.InvariantCulture);
-                return f2.Version;
+                    return familyOnDisk.TimeLastModifiedUtc.ToString(CultureInfo.InvariantCulture);
+                return familyOnDisk.Version;
             }
         }
 

@@ -125,9 +125,9 @@ namespace WelmeRen.Core.AssetService.Utility
         private void WebSearchingTaskCompleted(string keyword, IEnumerable<string> cloudResults)
         {
             Trace.WriteLine("** Keyword = " + keyword + ", searching is completed.");
-            Task task1 = null;
+            Task removedTask = null;
             // don't forget to remove itself from executing task
-            if (!m_executingTasks.TryRemove(keyword, out task1))
+            if (!m_executingTasks.TryRemove(keyword, out removedTask))
             {
                 Trace.WriteLine("** Keyword = " + keyword + "but failed to remove task from executing task dictionary.");
             }

@@ -784,7 +784,7 @@ namespace WelmeRen.Core.AssetVariant.Utilities
                 return false;
             }
 
-            double db1 = (double)dbvalue1;
+            double value1 = (double)dbvalue1;
 
             object dbvalue2 = GetParameterDatabaseValueFromExpression(expression2, invParam.Units, document);
             if (dbvalue2 == null)
@@ -792,9 +792,9 @@ namespace WelmeRen.Core.AssetVariant.Utilities
                 return false;
             }
 
-            double db2 = (double)dbvalue2;
+            double value2 = (double)dbvalue2;
 
-            return db1.EqualsWithTolerance(db2);
+            return value1.EqualsWithTolerance(value2);
         }
 
         /// <summary>
@@ -810,9 +810,9 @@ namespace WelmeRen.Core.AssetVariant.Utilities
                 return false;
             }
 
-            double db1 = (double)dbvalue1;
+            double expressionValue = (double)dbvalue1;
 
-            return dbValue.EqualsWithTolerance(db1);
+            return dbValue.EqualsWithTolerance(expressionValue);
         }
 
         /// <summary>
@@ -894,10 +894,10 @@ namespace WelmeRen.Core.AssetVariant.Utilities
                 // The keys are copied to a list first because cells are assigned inside the loop.
                 foreach (string sKey in _curVariant.Parameters.Keys.ToList())
                 {
-                    var coumlist = from b in activedocument_keyparams
+                    var matchingParameters = from b in activedocument_keyparams
                                    where b.ParameterName == sKey
                                    select b;
-                    InventorParameter invpram = coumlist.FirstOrDefault();
+                    InventorParameter invpram = matchingParameters.FirstOrDefault();
                     if (invpram == null)
                     {
                         continue;

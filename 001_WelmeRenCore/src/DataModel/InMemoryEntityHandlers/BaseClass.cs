@@ -60,10 +60,10 @@ namespace WelmeRen.Core.DataModel.InMemoryEntityHandlers
             {
                 // Matches by EntityId only, and removes just the first match; items with no match
                 // are ignored.
-                var fomeItem = entities.FirstOrDefault(x => x.EntityId == item.EntityId);
-                if (fomeItem != null)
+                var foundItem = entities.FirstOrDefault(x => x.EntityId == item.EntityId);
+                if (foundItem != null)
                 {
-                    entities.Remove(fomeItem);
+                    entities.Remove(foundItem);
                 }
             }
         }

@@ -1856,13 +1856,13 @@ namespace WelmeRen.Core.Wpf.Controls
             var model      = new EditAssetInstancePropertyViewModel(propertyListSelected, this.m_assetInstances, existingNames);
 
 
-            var viewInstar = new EditAssetInstancePropertyView(model);
+            var view = new EditAssetInstancePropertyView(model);
 
 
 
 
 
-            var dialogResult = viewInstar.ShowDialogWithinMainWindow();
+            var dialogResult = view.ShowDialogWithinMainWindow();
 
 
             if (dialogResult != null && dialogResult.Value)
@@ -2345,10 +2345,10 @@ namespace WelmeRen.Core.Wpf.Controls
                     {
 
 
-                        var tmp = new Property(groupMember, false);
+                        var property = new Property(groupMember, false);
 
 
-                        tmp.Value = Property.ConvertToCurrentCultureRepresentation(tmp.Value,
+                        property.Value = Property.ConvertToCurrentCultureRepresentation(property.Value,
 
 
                                                                                    propertyName ==
@@ -2366,7 +2366,7 @@ namespace WelmeRen.Core.Wpf.Controls
                                                                                        : PropertyDataType.Date);
 
 
-                        ret.Add(tmp);
+                        ret.Add(property);
                     }
 
 
@@ -3327,10 +3327,10 @@ namespace WelmeRen.Core.Wpf.Controls
                         // A parameter counts as variant-driven when the first variant of the
                         // family defines it. This assumes every variant of the family defines the
                         // same parameter names.
-                        Variant variantzero = aiFactoryFamilyInstance.Variants[0];
+                        Variant firstVariant = aiFactoryFamilyInstance.Variants[0];
 
 
-                        if (variantzero != null && variantzero.Parameters.Any(p => p.Key == invParam.ParameterName))
+                        if (firstVariant != null && firstVariant.Parameters.Any(p => p.Key == invParam.ParameterName))
 
 
                         {
