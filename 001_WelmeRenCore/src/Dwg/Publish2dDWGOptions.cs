@@ -116,9 +116,8 @@ namespace WelmeRen.Core.Dwg
                             {
                                 default2DDwgOption.ViewLODRepresentation = publishSettings.LevelOfDetailRepresentation;
                             }
-                            // The style is always taken from the file once 2D publishing is on,
-                            // through a direct cast of its numeric value.
-                            default2DDwgOption.ViewStyle = (DrawingViewStyleEnum)publishSettings.DrawingViewStyle;
+                            // The style is always taken from the file once 2D publishing is on.
+                            default2DDwgOption.ViewStyle = publishSettings.DrawingViewStyle;
                         }
                     }
                 }

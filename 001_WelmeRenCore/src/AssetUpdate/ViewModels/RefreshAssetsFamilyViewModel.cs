@@ -81,7 +81,7 @@ namespace WelmeRen.Core.AssetUpdate.ViewModels
                 var summarygroup = Family.InstanceProperties.SummaryPropertiesGroup(false);
                 if (summarygroup != null)
                 {
-                    var commentsProp = summarygroup.GetProperty(((SummaryProperty)SummaryProperty.Comments).ToString());
+                    var commentsProp = summarygroup.GetProperty(SummaryProperty.Comments.ToString());
                     if (commentsProp != null)
                         return commentsProp.ExpressionResult;
                 }

@@ -44,7 +44,7 @@ namespace WelmeRen.Core.AssetService.Objects
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
-            ((IDictionary<string, VariantParameterInfo>)this).ReadFromXml(reader);
+            this.ReadFromXml(reader);
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace WelmeRen.Core.AssetService.Objects
         /// </summary>
         public void WriteXml(XmlWriter writer)
         {
-            ((IDictionary<string, VariantParameterInfo>)this).WriteToXml(writer);
+            this.WriteToXml(writer);
         }
 
         #endregion IXmlSerializable Members

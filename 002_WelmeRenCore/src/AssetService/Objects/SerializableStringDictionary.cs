@@ -19,12 +19,12 @@ namespace WelmeRen.Core.AssetService.Objects
 
         public void ReadXml(XmlReader reader)
         {
-            ((IDictionary<string, string>)this).ReadFromXml(reader);
+            this.ReadFromXml(reader);
         }
 
         public void WriteXml(XmlWriter writer)
         {
-            ((IDictionary<string, string>)this).WriteToXml(writer);
+            this.WriteToXml(writer);
         }
 
         /// <summary>
