@@ -11,8 +11,7 @@ namespace WelmeRen.Core.Events {
         /// run twice.
         /// </summary>
         protected Delegate IncrementListeners(Delegate existingListeners, Delegate newListener) {
-            Delegate result = Delegate.Combine(existingListeners, newListener);
-            return result;
+            return Delegate.Combine(existingListeners, newListener);
         }
 
         /// <summary>

@@ -328,9 +328,7 @@ namespace WelmeRen.Core.AssetService.Adapters
             var indexOfFamilyNameStart = trimmedCloudFilePath.LastIndexOf('/');
             var familyName = trimmedCloudFilePath.Substring(indexOfFamilyNameStart + 1);
 
-            var localFamilyPath = Path.Combine(this.GetCategoryLocalPath(cloudFamily.CloudCategoryPath), familyName);
-
-            return localFamilyPath;
+            return Path.Combine(this.GetCategoryLocalPath(cloudFamily.CloudCategoryPath), familyName);
         }
 
         private static void UpdateCloudStatusUI()

@@ -634,8 +634,7 @@ namespace WelmeRen.Core.AssetService.Objects
 
         public IEnumerable<Family> SearchEditableResultInLibrary(IEnumerable<Guid> familyIds)
         {
-            IEnumerable<Family> inMemorySearchResult = m_assetDataSources.GetEditableFamiliesById(familyIds.ToArray());
-            return inMemorySearchResult;
+            return m_assetDataSources.GetEditableFamiliesById(familyIds.ToArray());
         }
 
         public Family SearchEditableResultInLibrary(Guid familyId)

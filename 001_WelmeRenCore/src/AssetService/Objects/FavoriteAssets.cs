@@ -351,9 +351,7 @@ namespace WelmeRen.Core.AssetService.Objects
         return null;
       }
 
-      var assets = SerializableUtil.Load<FavoriteAssets>(new XmlNodeReader(doc));
-      
-      return assets;
+      return SerializableUtil.Load<FavoriteAssets>(new XmlNodeReader(doc));
     }
 
     internal static void SaveToXml(string xmlFilePath)

@@ -108,9 +108,7 @@ namespace WelmeRen.Core.AssetVariant.Utilities
             // Size is max minus min on each axis; for example min (0,0,0) and max (10,5,2) give a
             // size of 10 × 5 × 2.
             Size3D size = new Size3D(xMax - xMin, yMax - yMin, zMax - zMin);
-            Rect3D box = new Rect3D(location, size);
-
-            return box;
+            return new Rect3D(location, size);
         }
 
         public static string GetInventorDocumentBoundingBoxString(Document document)

@@ -31,8 +31,7 @@ namespace WelmeRen.Core.DataModel.InMemoryEntityHandlers
         private IList<TRuntimeEntityType> GetTypedEntityList(object nativeDocument)
         {
             var layout = GetLayout(nativeDocument);
-            var entities = GetTypedEntityListMethod(layout);
-            return entities;
+            return GetTypedEntityListMethod(layout);
         }
 
 

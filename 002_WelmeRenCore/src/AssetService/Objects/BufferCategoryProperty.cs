@@ -113,8 +113,7 @@ namespace WelmeRen.Core.AssetService.Objects
        
         public override string SaveToString()
         {
-            var stream = SerializableUtil.SerializeToString(this, SerializableUtil.XmlSettings.SkipManifest,null);
-            return stream;
+            return SerializableUtil.SerializeToString(this, SerializableUtil.XmlSettings.SkipManifest,null);
         }
 
         /// <summary>

@@ -180,8 +180,7 @@ namespace WelmeRen.Core.AssetService.Objects
         {
             // The manifest is skipped through SkipManifest, and the third argument is passed as
             // null.
-            var stream = SerializableUtil.SerializeToString(this, SerializableUtil.XmlSettings.SkipManifest, null);
-            return stream;
+            return SerializableUtil.SerializeToString(this, SerializableUtil.XmlSettings.SkipManifest, null);
         }
 
         #endregion

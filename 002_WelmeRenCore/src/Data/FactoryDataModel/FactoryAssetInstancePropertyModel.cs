@@ -248,8 +248,7 @@ namespace WelmeRen.Core.Data.FactoryDataModel
         {
             if (create)
             {
-                var group = GetOrCreateGroup(InstancePropertiesConstants.ASSETTAG_PROPERTY_GROUP_NAME, false);
-                return group;
+                return GetOrCreateGroup(InstancePropertiesConstants.ASSETTAG_PROPERTY_GROUP_NAME, false);
             }
             else
             {
@@ -261,8 +260,7 @@ namespace WelmeRen.Core.Data.FactoryDataModel
         {
             if (create)
             {
-                var group = GetOrCreateGroup(InstancePropertiesConstants.PROCESS_GROUP_NAME, false);
-                return group;
+                return GetOrCreateGroup(InstancePropertiesConstants.PROCESS_GROUP_NAME, false);
             }
             else
             {
