@@ -91,7 +91,7 @@ namespace WelmeRen.Core.AssetService.Adapters
 
         protected override Family BuildFamilyFromLocal(string localDirectory)
         {
-            string readyFilePath = Path.Combine(localDirectory, "_.ready");
+            string readyFilePath = Path.Combine(localDirectory, ServerFamily.CLOUD_READY_FILE);
             string familyXmlFilePath = Path.Combine(localDirectory, "Family.xml");
 
             // A family folder counts only when both the ready marker and Family.xml are present.
@@ -1022,7 +1022,7 @@ namespace WelmeRen.Core.AssetService.Adapters
 
             // The ready marker is written only after the copy finishes. BuildFamilyFromLocal
             // ignores any folder without it, so a half-copied family is never loaded.
-            string readyFilePath = Path.Combine(targetDirectory, "_.ready");
+            string readyFilePath = Path.Combine(targetDirectory, ServerFamily.CLOUD_READY_FILE);
             using (File.Create(readyFilePath)) { };
 
             // Apply the date of the family in CaaS, in a way that sometimes the local family 

@@ -143,7 +143,7 @@ namespace WelmeRen.Core.AssetService.Adapters
                     }
                     // A folder without "_.ready" is skipped even if Family.xml exists, so only
                     // folders that carry the marker are listed.
-                    string readyPath = System.IO.Path.Combine(folder.FullName, "_.ready");
+                    string readyPath = System.IO.Path.Combine(folder.FullName, ServerFamily.CLOUD_READY_FILE);
                     if (!System.IO.File.Exists(readyPath))
                     {
                         continue;
