@@ -108,9 +108,7 @@ namespace WelmeRen.Core.AssetVariant.Utilities
             // Size is max minus min on each axis; for example min (0,0,0) and max (10,5,2) give a
             // size of 10 × 5 × 2.
             Size3D size = new Size3D(xMax - xMin, yMax - yMin, zMax - zMin);
-            Rect3D box = new Rect3D(location, size);
-
-            return box;
+            return new Rect3D(location, size);
         }
 
         public static string GetInventorDocumentBoundingBoxString(Document document)
@@ -784,7 +782,7 @@ namespace WelmeRen.Core.AssetVariant.Utilities
                 return false;
             }
 
-            double db1 = (double)dbvalue1;
+            double value1 = (double)dbvalue1;
 
             object dbvalue2 = GetParameterDatabaseValueFromExpression(expression2, invParam.Units, document);
             if (dbvalue2 == null)
@@ -792,9 +790,9 @@ namespace WelmeRen.Core.AssetVariant.Utilities
                 return false;
             }
 
-            double db2 = (double)dbvalue2;
+            double value2 = (double)dbvalue2;
 
-            return db1.EqualsWithTolerance(db2);
+            return value1.EqualsWithTolerance(value2);
         }
 
         /// <summary>
@@ -810,9 +808,9 @@ namespace WelmeRen.Core.AssetVariant.Utilities
                 return false;
             }
 
-            double db1 = (double)dbvalue1;
+            double expressionValue = (double)dbvalue1;
 
-            return dbValue.EqualsWithTolerance(db1);
+            return dbValue.EqualsWithTolerance(expressionValue);
         }
 
         /// <summary>
@@ -894,10 +892,10 @@ namespace WelmeRen.Core.AssetVariant.Utilities
                 // The keys are copied to a list first because cells are assigned inside the loop.
                 foreach (string sKey in _curVariant.Parameters.Keys.ToList())
                 {
-                    var coumlist = from b in activedocument_keyparams
+                    var matchingParameters = from b in activedocument_keyparams
                                    where b.ParameterName == sKey
                                    select b;
-                    InventorParameter invpram = coumlist.FirstOrDefault();
+                    InventorParameter invpram = matchingParameters.FirstOrDefault();
                     if (invpram == null)
                     {
                         continue;

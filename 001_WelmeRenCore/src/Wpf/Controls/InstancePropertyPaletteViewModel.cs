@@ -1579,7 +1579,7 @@ namespace WelmeRen.Core.Wpf.Controls
                     // Use the invariant culture so that we don't suffer (at this time) from different decimal
 
 
-                    // separator characters and grouping operators (detailed:CORE-1873). That also requires the
+                    // separator characters and grouping operators. That also requires the
 
 
                     // storage of Double values.
@@ -1595,7 +1595,7 @@ namespace WelmeRen.Core.Wpf.Controls
                 // ensure the value is parsed by the unit type.
 
 
-                //3D-1379: to Fix the issue that the unit is lost after "Update all" and reopen the project.
+                // To fix the issue that the unit is lost after "Update all" and reopen the project.
 
 
                 param.Value = StringValueConverter.ValueAsString(inst.NativeObject, param.Value,
@@ -1856,13 +1856,13 @@ namespace WelmeRen.Core.Wpf.Controls
             var model      = new EditAssetInstancePropertyViewModel(propertyListSelected, this.m_assetInstances, existingNames);
 
 
-            var viewInstar = new EditAssetInstancePropertyView(model);
+            var view = new EditAssetInstancePropertyView(model);
 
 
 
 
 
-            var dialogResult = viewInstar.ShowDialogWithinMainWindow();
+            var dialogResult = view.ShowDialogWithinMainWindow();
 
 
             if (dialogResult != null && dialogResult.Value)
@@ -2345,10 +2345,10 @@ namespace WelmeRen.Core.Wpf.Controls
                     {
 
 
-                        var tmp = new Property(groupMember, false);
+                        var property = new Property(groupMember, false);
 
 
-                        tmp.Value = Property.ConvertToCurrentCultureRepresentation(tmp.Value,
+                        property.Value = Property.ConvertToCurrentCultureRepresentation(property.Value,
 
 
                                                                                    propertyName ==
@@ -2366,7 +2366,7 @@ namespace WelmeRen.Core.Wpf.Controls
                                                                                        : PropertyDataType.Date);
 
 
-                        ret.Add(tmp);
+                        ret.Add(property);
                     }
 
 
@@ -3202,7 +3202,7 @@ namespace WelmeRen.Core.Wpf.Controls
                     }
 
 
-                    //3D-7668: remove the unit when edit icon parameter.
+                    // Remove the unit when edit icon parameter.
 
 
                     if (dataType == PropertyDataType.Number)
@@ -3327,10 +3327,10 @@ namespace WelmeRen.Core.Wpf.Controls
                         // A parameter counts as variant-driven when the first variant of the
                         // family defines it. This assumes every variant of the family defines the
                         // same parameter names.
-                        Variant variantzero = aiFactoryFamilyInstance.Variants[0];
+                        Variant firstVariant = aiFactoryFamilyInstance.Variants[0];
 
 
-                        if (variantzero != null && variantzero.Parameters.Any(p => p.Key == invParam.ParameterName))
+                        if (firstVariant != null && firstVariant.Parameters.Any(p => p.Key == invParam.ParameterName))
 
 
                         {
@@ -3662,7 +3662,7 @@ namespace WelmeRen.Core.Wpf.Controls
 
 
 
-                        if (headInfo.Key == Core.Properties.Resource.AssetProperty_Variant) //3D-7672
+                        if (headInfo.Key == Core.Properties.Resource.AssetProperty_Variant)
 
 
                         {
