@@ -381,7 +381,6 @@ namespace ConsumerHelpers.Storage
 
             HttpWebRequest req = requestCreator.PrepareAuthorizedRequest(url, "GET", true);
             req.Method = "GET";
-            System.Diagnostics.Stopwatch gradeXWatch = System.Diagnostics.Stopwatch.StartNew();
 
             try
             {
