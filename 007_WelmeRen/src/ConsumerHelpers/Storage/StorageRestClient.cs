@@ -386,8 +386,8 @@ namespace ConsumerHelpers.Storage
             {
                 using (WebResponse resp = req.GetResponse())
                 {
-                    var gradeXResponse = RestClientHelper.ExtractStorageResponse(resp);
-                    Response.XML.Response response = gradeXResponse.Response;
+                    var storageResponse = RestClientHelper.ExtractStorageResponse(resp);
+                    Response.XML.Response response = storageResponse.Response;
                     // The next page starts where this one ends: startIndex 0 with itemsPerPage 50
                     // and totalResults 120 requests 50, then 100, then stops because 150 is not
                     // below 120.
@@ -410,9 +410,9 @@ namespace ConsumerHelpers.Storage
                         response.Files = files.ToArray();
                     }
 
-                    // The merged arrays were written back into gradeXResponse.Response, so the
+                    // The merged arrays were written back into storageResponse.Response, so the
                     // first page's object carries every page's items.
-                    return gradeXResponse;
+                    return storageResponse;
                 }
             }
             catch (Exception)
