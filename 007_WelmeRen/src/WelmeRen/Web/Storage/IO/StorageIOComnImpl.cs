@@ -801,8 +801,8 @@ namespace WelmeRen.Web.Storage.IO
                 // First get all families of the category
                 IEnumerable<KeyValuePair<string, SimpleStoredItem>> deletedSimpleItems
                                                                   = this._GetAllItemsOfFolder(categoryFolderPath);
-                IEnumerable<TOCFamily> filesToDelete = this._GetAllFamiliesOfCategory(category);
-                IEnumerable<Guid> familiesToDelid = filesToDelete.Select(tocFam => tocFam.ID);
+                IEnumerable<TOCFamily> familiesToDelete = this._GetAllFamiliesOfCategory(category);
+                IEnumerable<Guid> familyIdsToDelete = familiesToDelete.Select(tocFam => tocFam.ID);
                 IDictionary<string, string> deletedCategories = new Dictionary<string, string>();
                 // The parent is the text before the last '/'. For example, "/A/B" gives "/A", and
                 // "/A" gives "", which IsRootCategoryPath treats as the root.
@@ -820,7 +820,7 @@ namespace WelmeRen.Web.Storage.IO
                             null, /*addCategories*/
                             deletedCategories,
                             null, /*addedFamilies*/
-                            familiesToDelid, /*deletedFamilies*/
+                            familyIdsToDelete, /*deletedFamilies*/
                             Guid.Empty, /*updateFamilyId*/
                             null,  /*addTocFiles*/
                             null, /*deleteTocFiles*/
