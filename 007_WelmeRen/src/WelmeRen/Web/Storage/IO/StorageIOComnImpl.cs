@@ -1329,10 +1329,10 @@ namespace WelmeRen.Web.Storage.IO
                     continue;
                 }
 
-                ConsumerHelpers.Storage.Response.XML.File sucessFileItem = null;
+                ConsumerHelpers.Storage.Response.XML.File uploadedFile = null;
                 try
                 {
-                    sucessFileItem = this._UploadFileToServer(fileInfo.FullName, newFolderId, newFolderServerPath,
+                    uploadedFile = this._UploadFileToServer(fileInfo.FullName, newFolderId, newFolderServerPath,
                                                               true, /*replaceIfExist*/
                                                               true, /*makePublic*/
                                                               storageChangeRecorder);
@@ -1342,13 +1342,13 @@ namespace WelmeRen.Web.Storage.IO
                     return false;
                 }
 
-                if (sucessFileItem == null)
+                if (uploadedFile == null)
                 {
                     return false;
                 }
 
                 string fileServerPath = ServerPath.Combine(newFolderServerPath, fileInfo.Name);
-                uploadItems.Add(fileServerPath, sucessFileItem);
+                uploadItems.Add(fileServerPath, uploadedFile);
                 uploadFinished = uploadFinished + 1;
                 this.NotifyUploadProgress(uploadFinished, total, uploadRatioHandler, callbackData);
             }
@@ -1486,12 +1486,12 @@ namespace WelmeRen.Web.Storage.IO
                 SimpleStoredItem storedItem = StoredItemMethods.CreateSimpleStoredItem(kvp.Value, kvp.Key);
                 persistedSimpleItems.Add(kvp.Key, storedItem);
 
-                ConsumerHelpers.Storage.Response.XML.File sucessFileItem = 
+                ConsumerHelpers.Storage.Response.XML.File uploadedFile = 
                                          kvp.Value as ConsumerHelpers.Storage.Response.XML.File;
-                if (sucessFileItem != null)
+                if (uploadedFile != null)
                 {
-                    TOCFile tocFile = new TOCFile(sucessFileItem.name);
-                    this.FeedTOCFileInfo(ref tocFile, kvp.Key, sucessFileItem);
+                    TOCFile tocFile = new TOCFile(uploadedFile.name);
+                    this.FeedTOCFileInfo(ref tocFile, kvp.Key, uploadedFile);
                     persistedTocFiles.Add(tocFile);
                 }
             }
@@ -1562,7 +1562,7 @@ namespace WelmeRen.Web.Storage.IO
 
                 try
                 {
-                    ConsumerHelpers.Storage.Response.XML.File sucessFileItem = null;
+                    ConsumerHelpers.Storage.Response.XML.File uploadedFile = null;
                     // A file that already exists is replaced in place, and its list entry keeps
                     // its path. Only new files and folders go into addedItems.
                     if (unupdatedFamilyItems.ContainsKey(serverFilePath))
@@ -1571,12 +1571,12 @@ namespace WelmeRen.Web.Storage.IO
                         SimpleStoredItem serverFileItem = unupdatedFamilyItems[serverFilePath];
 
                         ResourceId oldFileId = new ResourceId(serverFileItem.ResourceId);
-                        sucessFileItem = 
+                        uploadedFile = 
                             this._UpdateServerFile(fileInfo.FullName, parentFolderId, oldFileId,
                                                    serverFilePath, null /*format*/,
                                                    null /*metaData*/, true /*makePublic*/,
                                                    storageChangeRecorder);
-                        if (sucessFileItem == null)
+                        if (uploadedFile == null)
                         {
                             return false;
                         }
@@ -1587,17 +1587,17 @@ namespace WelmeRen.Web.Storage.IO
                     else
                     {
                         // New file path, we should add a new file on server.
-                        sucessFileItem =
+                        uploadedFile =
                             _UploadFileToServer(fileInfo.FullName, parentFolderId, serverFolder,
                                                 true /*replaceIfExist*/,
                                                 true, /* makePublic*/
                                                 storageChangeRecorder);
-                        if (sucessFileItem == null)
+                        if (uploadedFile == null)
                         {
                             return false;
                         }
 
-                        addedItems.Add(serverFilePath, sucessFileItem);
+                        addedItems.Add(serverFilePath, uploadedFile);
                     }
 
                     uploadFinished = uploadFinished + 1;
@@ -1744,11 +1744,11 @@ namespace WelmeRen.Web.Storage.IO
                 ServerPath.EnsureDirectoryTerminated(ref rootFolderServerPath);
                 ResourceId rootFolderId = GetId(rootFolderServerPath);
 
-                ConsumerHelpers.Storage.Response.XML.File sucessFileItem 
+                ConsumerHelpers.Storage.Response.XML.File uploadedFile 
                         = _writer.UploadFile(listfileInfo.FullName, rootFolderId,
                                              true /*replaceIfExist*/, true /*makePublic*/);
 
-                if (sucessFileItem != null)
+                if (uploadedFile != null)
                 {
                     UploadAssetLogUtils.OnAfterUpdateList(storageChangeRecorder);
                 }
@@ -1757,7 +1757,7 @@ namespace WelmeRen.Web.Storage.IO
                     UploadAssetLogUtils.OnAbortUpdateList(storageChangeRecorder);
                 }
                
-                return sucessFileItem != null;
+                return uploadedFile != null;
             }
             catch (WebException )
             {
@@ -1786,11 +1786,11 @@ namespace WelmeRen.Web.Storage.IO
                 ServerPath.EnsureDirectoryTerminated(ref rootFolderServerPath);
                 ResourceId rootFolderId = GetId(rootFolderServerPath);
 
-                ConsumerHelpers.Storage.Response.XML.File sucessFileItem 
+                ConsumerHelpers.Storage.Response.XML.File uploadedFile 
                         = _writer.UploadFile(tocfileInfo.FullName, rootFolderId, 
                                              true /*replaceIfExist*/, true /*makePublic*/);
 
-                if (sucessFileItem != null)
+                if (uploadedFile != null)
                 {
                     UploadAssetLogUtils.OnAfterUpdateToc(storageChangeRecorder);
                 }
@@ -1799,7 +1799,7 @@ namespace WelmeRen.Web.Storage.IO
                     UploadAssetLogUtils.OnAbortUpdateToc(storageChangeRecorder);
                 }
                
-                return sucessFileItem != null;
+                return uploadedFile != null;
             }
             catch
             {
@@ -2474,7 +2474,7 @@ namespace WelmeRen.Web.Storage.IO
                                                                               bool replaceIfExist, bool makePublic,
                                                                               IStorageChangeRecorder storageChangeRecorder)
         {
-            ConsumerHelpers.Storage.Response.XML.File sucessFileItem = null;
+            ConsumerHelpers.Storage.Response.XML.File uploadedFile = null;
 
             // For a file already uploaded in an interrupted run, its server item is looked up
             // again by name, because the old upload result is not kept. If it is missing, that is
@@ -2482,9 +2482,9 @@ namespace WelmeRen.Web.Storage.IO
             if (UploadAssetLogUtils.IsFileUploadedLastTime(storageChangeRecorder, filePath))
             {
                 var fileItems = _reader.List(parentFolderId, ListType.File);
-                sucessFileItem = fileItems.FirstOrDefault(it => it.name.Equals(Path.GetFileName(filePath), StringComparison.OrdinalIgnoreCase)) as ConsumerHelpers.Storage.Response.XML.File;
+                uploadedFile = fileItems.FirstOrDefault(it => it.name.Equals(Path.GetFileName(filePath), StringComparison.OrdinalIgnoreCase)) as ConsumerHelpers.Storage.Response.XML.File;
                 
-                if (sucessFileItem == null)
+                if (uploadedFile == null)
                 {
                     string msg = string.Format("Storage record indicate that {0} has been uploaded, but it doesn't exist on server.", filePath);
                     throw new InvalidOperationException(msg);
@@ -2495,19 +2495,19 @@ namespace WelmeRen.Web.Storage.IO
                 try
                 {
                     UploadAssetLogUtils.OnBeforeUploadFile(storageChangeRecorder, filePath);
-                    sucessFileItem = _writer.UploadFile(filePath, parentFolderId, replaceIfExist, makePublic);
+                    uploadedFile = _writer.UploadFile(filePath, parentFolderId, replaceIfExist, makePublic);
                     
 
-                    if (sucessFileItem != null)
+                    if (uploadedFile != null)
                     {
                         string serverFilePath = ServerPath.Combine(serverFolderPath, Path.GetFileName(filePath));
                         string cacheFilePath = this.GetCachePath(serverFilePath);
                         // The cache copy's write time is set to the server's modification time.
                         // Later GetFile calls then see the cache as current and do not download
                         // again.
-                        _cache.UpdateCacheFileWriteTime(cacheFilePath, sucessFileItem.modified);
+                        _cache.UpdateCacheFileWriteTime(cacheFilePath, uploadedFile.modified);
                         UploadAssetLogUtils.OnAfterUploadFile(storageChangeRecorder, filePath,
-                                                    new ResourceId((string)parentFolderId), new ResourceId(sucessFileItem.id));
+                                                    new ResourceId((string)parentFolderId), new ResourceId(uploadedFile.id));
                     }
                     else
                     {
@@ -2516,12 +2516,12 @@ namespace WelmeRen.Web.Storage.IO
                 }
                 catch
                 {
-                    sucessFileItem = null;
+                    uploadedFile = null;
                     UploadAssetLogUtils.OnAbortUploadFile(storageChangeRecorder, filePath);
                 }
             }
 
-            return sucessFileItem;
+            return uploadedFile;
         }
 
         private ConsumerHelpers.Storage.Response.XML.File _UpdateServerFile(string localFilePath, ResourceId parentFolderId,
@@ -2531,7 +2531,7 @@ namespace WelmeRen.Web.Storage.IO
                                                                             bool makePublic,
                                                                             IStorageChangeRecorder storageChangeRecorder)
         {
-            ConsumerHelpers.Storage.Response.XML.File sucessFileItem = null;
+            ConsumerHelpers.Storage.Response.XML.File uploadedFile = null;
 
             // As with uploads, a resumed update finds the server item by name instead of sending
             // it again.
@@ -2546,7 +2546,7 @@ namespace WelmeRen.Web.Storage.IO
                     throw new InvalidProgramException(msg);
                 }
 
-                sucessFileItem =  fileItems.FirstOrDefault(it => it.name.Equals(Path.GetFileName(localFilePath), StringComparison.OrdinalIgnoreCase)) as ConsumerHelpers.Storage.Response.XML.File ;
+                uploadedFile =  fileItems.FirstOrDefault(it => it.name.Equals(Path.GetFileName(localFilePath), StringComparison.OrdinalIgnoreCase)) as ConsumerHelpers.Storage.Response.XML.File ;
             }
             else
             {
@@ -2555,12 +2555,12 @@ namespace WelmeRen.Web.Storage.IO
                     UploadAssetLogUtils.OnBeforeUpdateFile(storageChangeRecorder, localFilePath,
                                                             parentFolderId, fileId);
 
-                    sucessFileItem = _writer.UpdateFile(localFilePath, parentFolderId, fileId,
+                    uploadedFile = _writer.UpdateFile(localFilePath, parentFolderId, fileId,
                                                          format, metaData, makePublic);
-                    if (sucessFileItem != null)
+                    if (uploadedFile != null)
                     {
                         string cacheFilePath = this.GetCachePath(serverFilePath);
-                        _cache.UpdateCacheFileWriteTime(cacheFilePath, sucessFileItem.modified);
+                        _cache.UpdateCacheFileWriteTime(cacheFilePath, uploadedFile.modified);
                         UploadAssetLogUtils.OnAfterUpdateFile(storageChangeRecorder, localFilePath,
                                                                parentFolderId, fileId);
                     }
@@ -2572,13 +2572,13 @@ namespace WelmeRen.Web.Storage.IO
                 }
                 catch
                 {
-                    sucessFileItem = null;
+                    uploadedFile = null;
                     UploadAssetLogUtils.OnAbortUpdateFile(storageChangeRecorder, localFilePath,
                                                           parentFolderId, fileId);
                 }
             }
 
-            return sucessFileItem;
+            return uploadedFile;
         }
 
         /// <summary>
