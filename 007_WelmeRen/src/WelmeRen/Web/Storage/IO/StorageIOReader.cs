@@ -274,9 +274,9 @@ namespace WelmeRen.Web.Storage.IO
             return StorageIOImpl.UpdateFamily(assetFolder, familyId, arg);
         }
 
-        public bool DeleteFamily(Guid familyId, IStorageChangeRecorder storageChagneRecorder)
+        public bool DeleteFamily(Guid familyId, IStorageChangeRecorder storageChangeRecorder)
         {
-            return StorageIOImpl.DeleteFamily(familyId, storageChagneRecorder);
+            return StorageIOImpl.DeleteFamily(familyId, storageChangeRecorder);
         }
 
         public bool AddConnectorClass(string localFilePath, IStorageChangeRecorder storageChangeRecorder)
