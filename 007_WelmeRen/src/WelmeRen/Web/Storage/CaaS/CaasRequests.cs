@@ -1638,8 +1638,8 @@ namespace WelmeRen.Web.Storage.CaaS
                 return drawingIds;
             }
 
-            ShardFiles sfs = AwsService.AwsConsumer.ShardDwgFiles(files, shardingVersion);
-            foreach (ShardFile eachResult in sfs.file)
+            ShardFiles shardFiles = AwsService.AwsConsumer.ShardDwgFiles(files, shardingVersion);
+            foreach (ShardFile eachResult in shardFiles.file)
             {
                 var payloadInfo = matchingUrl[eachResult.url];
                 string drawingId = eachResult.drawingId;
