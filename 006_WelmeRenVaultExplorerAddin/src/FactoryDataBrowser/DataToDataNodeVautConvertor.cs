@@ -394,7 +394,7 @@ namespace WelmeRen.VaultExplorer.Addin.FactoryDataBrowser
                 return assetInstance;
             }
             // The evaluator is initialized with no value converter.
-            assetInstance.InitPropertiesEvaluator((IStringValueConverter)null);
+            assetInstance.InitPropertiesEvaluator(null);
             return assetInstance;
         }
     }

@@ -72,7 +72,7 @@ namespace ConsumerHelpers.Storage
             // requests.
             this._tokenManager.ConsumerKey = consumerSettings.ConsumerKey;
             this._tokenManager.ConsumerSecret = consumerSettings.ConsumerSecret;
-            this._consumer = new DesktopConsumer(this.ServiceDescription, (IConsumerTokenManager)this._tokenManager);
+            this._consumer = new DesktopConsumer(this.ServiceDescription, this._tokenManager);
         }
 
         /// <summary>

@@ -63,7 +63,7 @@ namespace ConsumerHelpers.Storage
 
             // The static web consumer is replaced by each construction, and Create constructs only
             // once.
-            _consumer = new WebConsumer(ServiceDescription, (IConsumerTokenManager)_tokenManager);
+            _consumer = new WebConsumer(ServiceDescription, _tokenManager);
             StorageLocation = storageLocation;
             ReferenceServiceLocation = refereceServiceLocation;
             // Requests are always made for the signed-in user's own space; UserId cannot be

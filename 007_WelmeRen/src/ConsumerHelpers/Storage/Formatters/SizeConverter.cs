@@ -22,7 +22,7 @@ namespace ConsumerHelpers.Storage.Formatters
                 // or 1 byte gives an empty string.
                 if (byteCount > scale)
                 {
-                    return String.Format("{0:##.#} {1}", (decimal)((decimal)byteCount / (decimal)scale), unit);
+                    return String.Format("{0:##.#} {1}", (decimal)byteCount / (decimal)scale, unit);
                 }
                 scale /= 1024;
             }
