@@ -173,8 +173,7 @@ namespace WelmeRen.Server.Storage
             {
                 try
                 {
-                    var resultStream = this.OpenRead(fileUri);
-                    return resultStream;
+                    return this.OpenRead(fileUri);
                 }
                 //Catch transient errors                        
                 catch (SocketException)
@@ -206,8 +205,7 @@ namespace WelmeRen.Server.Storage
             {
                 try
                 {
-                    var jsonResult = this.UploadString(url, requestMethod, data);
-                    return jsonResult;
+                    return this.UploadString(url, requestMethod, data);
                 }
                 catch (WebException e)
                 {
