@@ -86,7 +86,7 @@ namespace ConsumerHelpers.Identity
         {
             // Each key must exist in SERVICE_INFO; the values are copied once, so later changes to
             // settings are not seen here.
-            ConsumerSettings _oauthSettings = new ConsumerSettings()
+            return new ConsumerSettings()
             {
                 UseVersion10A = Convert.ToBoolean(settings.SERVICE_INFO["identityOAuthUseVersion10a"]),
                 RequestTokenStr = settings.SERVICE_INFO["identityOAuthRequestTokenURL"],
@@ -95,8 +95,6 @@ namespace ConsumerHelpers.Identity
                 ConsumerKey = settings.SERVICE_INFO["identityOAuthConsumerKey"],
                 ConsumerSecret = settings.SERVICE_INFO["identityOAuthConsumerSecret"],                
             };
-
-            return _oauthSettings;
         }
 
         #endregion        

@@ -14,8 +14,7 @@ namespace ConsumerHelpers.Identity
         {
             // Null names format as empty text, so a user with no names gives a single space, and a
             // missing last name leaves a trailing space.
-            string fullName = string.Format("{0} {1}", userIdentity.FirstName, userIdentity.LastName);
-            return fullName;
+            return string.Format("{0} {1}", userIdentity.FirstName, userIdentity.LastName);
         }
     }
 }

@@ -53,8 +53,7 @@ namespace ConsumerHelpers.Storage
             Stream stream = GetFileStream(consumer, url, accessToken, out headers);
             try
             {
-                byte[] output = RestClientHelper.ReadResponseStream(stream);
-                return output;
+                return RestClientHelper.ReadResponseStream(stream);
             }
             finally
             {
@@ -96,8 +95,7 @@ namespace ConsumerHelpers.Storage
 
             // The live response stream is returned unbuffered, so the caller owns it and must
             // close it to release the connection.
-            Stream FileStream = response.ResponseStream;
-            return FileStream;
+            return response.ResponseStream;
         }
 
         /// <summary>
@@ -157,8 +155,7 @@ namespace ConsumerHelpers.Storage
         {
             using (Stream stream = GetFileStream(requestCreator, storageLocation, serviceId, userId, folderId, fileId, out headers))
             {
-                byte[] output = RestClientHelper.ReadResponseStream(stream);
-                return output;
+                return RestClientHelper.ReadResponseStream(stream);
             }
         }
 

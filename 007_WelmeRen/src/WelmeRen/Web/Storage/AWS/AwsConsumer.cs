@@ -217,8 +217,7 @@ namespace WelmeRen.Web.Storage.AWS
             XmlSerializer xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(ShardFiles));
             using (System.Xml.XmlReader xmlReader = System.Xml.XmlReader.Create(new StringReader(xml.OuterXml)))
             {
-                var result = (ShardFiles)xmlSerializer.Deserialize(xmlReader);
-                return result;
+                return (ShardFiles)xmlSerializer.Deserialize(xmlReader);
             }
         }
     }

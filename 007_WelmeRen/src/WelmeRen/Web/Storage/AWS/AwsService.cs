@@ -87,8 +87,7 @@ namespace WelmeRen.Web.Storage.AWS
 
             var awsSettings = new AwsSettings(EnvironmentSetting.CurrentAWSEnvironment);                        
 
-            var consumer = new AwsConsumer(settings, awsSettings);
-            return consumer;
+            return new AwsConsumer(settings, awsSettings);
             }
 
         }

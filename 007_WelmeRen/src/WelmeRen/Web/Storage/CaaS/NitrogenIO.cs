@@ -336,8 +336,7 @@ namespace WelmeRen.Web.Storage.CaaS
             // When the family folder is missing, the id is ResourceId.Null and the listing runs
             // against that id.
             var payloadFolders = GetPayloadFolders(familyFolderId);
-            Folder payloadFolder = GetNewestPayloadFolder(payloadFolders);
-            return payloadFolder;
+            return GetNewestPayloadFolder(payloadFolders);
         }
 
         /// <summary>

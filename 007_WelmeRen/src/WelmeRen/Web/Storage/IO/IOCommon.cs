@@ -417,9 +417,7 @@ namespace WelmeRen.Web.Storage.IO
 			if (newFolderName.Contains('/') || newFolderName.Contains("\\"))
 				throw new ArgumentException("Cannot contain path separators. Just specify the new folder name", newFolderName);
 
-			ResourceId newFolderId = _NewFolder(parentFolderId, newFolderName, ref folderItem);
-
-			return newFolderId;
+			return _NewFolder(parentFolderId, newFolderName, ref folderItem);
 		}
 
 		public ResourceId NewFolder(string parentFolder, string newFolderName, ref StoredItem folderItem)

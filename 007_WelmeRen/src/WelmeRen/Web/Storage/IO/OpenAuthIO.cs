@@ -40,8 +40,7 @@ namespace WelmeRen.Web.Storage.IO
         // IReader implementation
         protected override ConsumerHelpers.Storage.Response.StorageResponse _ListFolder(ResourceId folderId)
         {
-            var response = _storageConsumer.List(folderId.Value);
-            return response;
+            return _storageConsumer.List(folderId.Value);
         }
 
         protected override Stream _GetFileStream(ResourceId folderId, ResourceId fileId, long startPosition)

@@ -2379,9 +2379,8 @@ namespace WelmeRen.Web.Storage.IO
 
         internal string GetAssetsFolderPath()
         {            
-            string catFilePath = ServerPath.Combine(this.GetRootFolderPath(),
-                                                    this.GetAssetsFolderName());
-            return catFilePath;
+            return ServerPath.Combine(this.GetRootFolderPath(),
+                                      this.GetAssetsFolderName());
         }
 
         /// <summary>
@@ -2391,10 +2390,8 @@ namespace WelmeRen.Web.Storage.IO
         /// </summary>
         private string GetLanguageName(string template, bool useDefaultLanguage)
         {
-            string mlFileName = string.Format(template,
-                                              useDefaultLanguage ? @"en-US" : _hostInfo.LanguageName);
-
-            return mlFileName;
+            return string.Format(template,
+                                 useDefaultLanguage ? @"en-US" : _hostInfo.LanguageName);
         }
 
         /// <summary>        

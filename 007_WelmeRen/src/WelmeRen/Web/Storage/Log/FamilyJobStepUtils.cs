@@ -41,8 +41,7 @@ namespace WelmeRen.Web.Storage.Log
                 new JobParameter(LocalFilePathName, localFilePath)
             };
 
-            var retVal = new JobStep(FamilyJobStepUtils.UploadFileStepName, parameters);
-            return retVal;
+            return new JobStep(FamilyJobStepUtils.UploadFileStepName, parameters);
         }
 
         public static JobStep CreateUpdateFileStep(string fileId, string localFilePath)
@@ -58,8 +57,7 @@ namespace WelmeRen.Web.Storage.Log
                 new JobParameter(LocalFilePathName, localFilePath)
             };
 
-            var retVal = new JobStep(FamilyJobStepUtils.UpdateFileStepName, parameters);
-            return retVal;
+            return new JobStep(FamilyJobStepUtils.UpdateFileStepName, parameters);
         }
 
         /// <summary>
@@ -78,8 +76,7 @@ namespace WelmeRen.Web.Storage.Log
                 new JobParameter(ServerFilePathName, serverFilePath)
             };
 
-            var retVal = new JobStep(FamilyJobStepUtils.DeleteFileStepName, parameters);
-            return retVal;
+            return new JobStep(FamilyJobStepUtils.DeleteFileStepName, parameters);
         }
 
         /// <summary>

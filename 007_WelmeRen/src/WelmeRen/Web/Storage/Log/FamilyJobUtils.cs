@@ -36,8 +36,7 @@ namespace WelmeRen.Web.Storage.Log
                 new JobParameter(_categoryPathName, categoryPath)
             };
 
-            var retVal = new Job(_addFamilyJobName, parameters);
-            return retVal;
+            return new Job(_addFamilyJobName, parameters);
         }
 
         /// <summary>
@@ -52,8 +51,7 @@ namespace WelmeRen.Web.Storage.Log
                 new JobParameter(_localAssetPathName, localAssetPath)
             };
 
-            var retVal = new Job(_updateFamilyJobName,parameters);
-            return retVal;
+            return new Job(_updateFamilyJobName,parameters);
         }
 
         /// <summary>
