@@ -85,8 +85,7 @@ namespace WelmeRen.Web.Storage.CaaS
 
         internal static string GetAppStoreDeleteAssetsUri(string itemId, string assetId)
         {
-            string val = "http://appstore-content.example/files/v1/user/default/service/appstore/content/assets?id=$" + itemId;
-            return val;
+            return "http://appstore-content.example/files/v1/user/default/service/appstore/content/assets?id=$" + itemId;
         }
 
         internal static string GetItemUri(string itemId, bool previewMode = false)
@@ -126,8 +125,7 @@ namespace WelmeRen.Web.Storage.CaaS
             var encodedUri = HttpUtility.UrlPathEncode(uri);
             using (var client = new CaasWebClient())
             {
-                var result = client.DownloadString(uri);
-                return result;
+                return client.DownloadString(uri);
             }
         }
 
@@ -149,8 +147,7 @@ namespace WelmeRen.Web.Storage.CaaS
 
         private static T ExtractCaasResponse<T>(string responseString)
         {
-            T ret = SerializableUtil.DeserializeFromString<T>(responseString);
-            return ret;
+            return SerializableUtil.DeserializeFromString<T>(responseString);
         }
 
         /// <summary>
@@ -537,8 +534,7 @@ namespace WelmeRen.Web.Storage.CaaS
                 searchTerms.Add(Tuple.Create(SearchParam.Language, language));
             }
 
-            var response = DoSearch(searchTerms);
-            return response;
+            return DoSearch(searchTerms);
         }
 
         public static SearchResponse DoSearch(IEnumerable<Tuple<SearchParam, string>> searchTerms, int startAt = 0)
@@ -563,8 +559,7 @@ namespace WelmeRen.Web.Storage.CaaS
             AddSearchStart(startAt, bldr);
 
             // Do the search and return the response
-            var response = GetCaasResponse<SearchResponse>(bldr.ToString());
-            return response;
+            return GetCaasResponse<SearchResponse>(bldr.ToString());
         }
 
         public static IEnumerable<SearchResponse> DoSearchAll(IEnumerable<Tuple<SearchParam, string>> searchTerms)
@@ -676,8 +671,7 @@ namespace WelmeRen.Web.Storage.CaaS
             {
                 return Enumerable.Empty<string>();
             }
-            var returnVal = response.Suggestions;
-            return returnVal;
+            return response.Suggestions;
         }
 
         private static string DefaultVisibilityParameter
@@ -1229,9 +1223,7 @@ namespace WelmeRen.Web.Storage.CaaS
                 request,
                 SerializableUtil.XmlSettings.UseKnownTypesAttribute);
 
-            var caaSObject = response.CaaSObjects[0];
-
-            return caaSObject;
+            return response.CaaSObjects[0];
         }
 
         public static bool DeleteCaasObject(string caasIdentity)
@@ -1249,8 +1241,7 @@ namespace WelmeRen.Web.Storage.CaaS
                 return true;
             };
 
-            bool result = (bool)WebUtils.ExecuteWebMethod(deleteMethod, true);
-            return result;
+            return (bool)WebUtils.ExecuteWebMethod(deleteMethod, true);
         }
 
         public static bool DeleteAppStoreCaasObject(string caasIdentity)
@@ -1268,8 +1259,7 @@ namespace WelmeRen.Web.Storage.CaaS
                 return true;
             };
 
-            bool result = (bool)WebUtils.ExecuteWebMethod(deleteMethod, true);
-            return result;
+            return (bool)WebUtils.ExecuteWebMethod(deleteMethod, true);
         }
 
         public static bool DeleteAppStoreAssets(string caasIdentity)
@@ -1287,8 +1277,7 @@ namespace WelmeRen.Web.Storage.CaaS
                 return true;
             };
 
-            bool result = (bool)WebUtils.ExecuteWebMethod(deleteMethod, true);
-            return result;
+            return (bool)WebUtils.ExecuteWebMethod(deleteMethod, true);
         }
 
         public static Response PostComment(Comment caasComment, string cprPath)
@@ -1296,12 +1285,11 @@ namespace WelmeRen.Web.Storage.CaaS
             Request request = new Request() { path = cprPath, Comment = caasComment };
             string postUrl = CaasRequests.GetPutCommentUri(caasComment.parentIds[0]);
 
-            var response = CaasRequests.SendCommonRequest(
+            return CaasRequests.SendCommonRequest(
                 postUrl,
                 "POST",
                 request,
                 SerializableUtil.XmlSettings.UseKnownTypesAttribute);
-            return response;
         }
 
         public static Response PutComment(string caasIdentity, Comment comment, bool updateToLive = true)
@@ -1312,13 +1300,11 @@ namespace WelmeRen.Web.Storage.CaaS
             }
 
             Request request = new Request() { Comment = comment };
-            var response = CaasRequests.SendCommonRequest(
+            return CaasRequests.SendCommonRequest(
                 CaasRequests.GetItemUri(caasIdentity),
                 "PUT",
                 request,
                 SerializableUtil.XmlSettings.UseKnownTypesAttribute);
-
-            return response;
         }
 
         public static CaaSContent PutTitle(string caasIdentity, string newTitle, bool updateToLive = true)
@@ -1457,8 +1443,7 @@ namespace WelmeRen.Web.Storage.CaaS
                 }
             };
 
-            var result = (T)WebUtils.ExecuteWebMethod(actionMethod, true);
-            return result;
+            return (T)WebUtils.ExecuteWebMethod(actionMethod, true);
         }
 
         private static HttpWebRequest CreateCommonRequest(string url)
@@ -1664,8 +1649,7 @@ namespace WelmeRen.Web.Storage.CaaS
             {
                 if (eachPayload.GetMeasureType() == uom)
                 {
-                    var sharedId = eachPayload.GetTopLevelMetaDataValueById(ShardedDrawingIdName(eachPayload));
-                    return sharedId;
+                    return eachPayload.GetTopLevelMetaDataValueById(ShardedDrawingIdName(eachPayload));
                 }
             }
             
