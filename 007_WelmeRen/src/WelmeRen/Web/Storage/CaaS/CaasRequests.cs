@@ -205,7 +205,7 @@ namespace WelmeRen.Web.Storage.CaaS
             searchTerms.Add(Tuple.Create(SearchParam.Language, String.Empty));
             searchTerms.Add(Tuple.Create(SearchParam.Visibility, String.Empty));
             searchTerms.Add(Tuple.Create(SearchParam.Availability, CaasAvailabilityType.System.ToPropertyString()));
-            searchTerms.Add(Tuple.Create(SearchParam.MaxResults, 100.ToString()));
+            searchTerms.Add(Tuple.Create(SearchParam.MaxResults, CaasConstants.MaxMaxResults.ToString()));
 
             var response = DoSearch(searchTerms, 0);
             return response.CaaSObjects ?? new CaaSContent[0];
@@ -568,7 +568,7 @@ namespace WelmeRen.Web.Storage.CaaS
             var terms = new List<Tuple<SearchParam, string>>(searchTerms);
 
             // Add the max number of results to the mix
-            terms.Add(Tuple.Create(SearchParam.MaxResults, 100.ToString(CultureInfo.InvariantCulture)));
+            terms.Add(Tuple.Create(SearchParam.MaxResults, CaasConstants.MaxMaxResults.ToString(CultureInfo.InvariantCulture)));
 
             var searchResponses = new List<SearchResponse>();
 
@@ -585,9 +585,9 @@ namespace WelmeRen.Web.Storage.CaaS
                 }
 
                 searchResponses.Add(response);
-                startAt += 100;
+                startAt += CaasConstants.MaxMaxResults;
             }
-            while (response.itemsPerPage >= 100);
+            while (response.itemsPerPage >= CaasConstants.MaxMaxResults);
 
             return searchResponses;
         }
