@@ -322,9 +322,9 @@ namespace WelmeRen.VaultExplorer.Addin
             assetLibSearch.PropTyp = PropertySearchType.SingleProperty;
             // Search operator 3, together with the text "1", matches folders whose root flag is
             // true.
-            assetLibSearch.SrchOper = 3; /*	is	*/
+            assetLibSearch.SrchOper = VaultConstMgr.SEARCHOPERATOR_EQUALS; /*	is	*/
             assetLibSearch.SrchRule = SearchRuleType.Must;
-            assetLibSearch.SrchTxt = "1";
+            assetLibSearch.SrchTxt = VaultConstMgr.VAULT_BOOL_TEXT_TRUE;
 
             return assetLibSearch;
         }
