@@ -53,8 +53,7 @@ namespace ConsumerHelpers.Storage
             Stream stream = GetFileStream(consumer, url, accessToken, out headers);
             try
             {
-                byte[] output = RestClientHelper.ReadResponseStream(stream);
-                return output;
+                return RestClientHelper.ReadResponseStream(stream);
             }
             finally
             {
@@ -96,8 +95,7 @@ namespace ConsumerHelpers.Storage
 
             // The live response stream is returned unbuffered, so the caller owns it and must
             // close it to release the connection.
-            Stream FileStream = response.ResponseStream;
-            return FileStream;
+            return response.ResponseStream;
         }
 
         /// <summary>
@@ -157,8 +155,7 @@ namespace ConsumerHelpers.Storage
         {
             using (Stream stream = GetFileStream(requestCreator, storageLocation, serviceId, userId, folderId, fileId, out headers))
             {
-                byte[] output = RestClientHelper.ReadResponseStream(stream);
-                return output;
+                return RestClientHelper.ReadResponseStream(stream);
             }
         }
 
@@ -381,14 +378,13 @@ namespace ConsumerHelpers.Storage
 
             HttpWebRequest req = requestCreator.PrepareAuthorizedRequest(url, "GET", true);
             req.Method = "GET";
-            System.Diagnostics.Stopwatch gradeXWatch = System.Diagnostics.Stopwatch.StartNew();
 
             try
             {
                 using (WebResponse resp = req.GetResponse())
                 {
-                    var gradeXResponse = RestClientHelper.ExtractStorageResponse(resp);
-                    Response.XML.Response response = gradeXResponse.Response;
+                    var storageResponse = RestClientHelper.ExtractStorageResponse(resp);
+                    Response.XML.Response response = storageResponse.Response;
                     // The next page starts where this one ends: startIndex 0 with itemsPerPage 50
                     // and totalResults 120 requests 50, then 100, then stops because 150 is not
                     // below 120.
@@ -411,9 +407,9 @@ namespace ConsumerHelpers.Storage
                         response.Files = files.ToArray();
                     }
 
-                    // The merged arrays were written back into gradeXResponse.Response, so the
+                    // The merged arrays were written back into storageResponse.Response, so the
                     // first page's object carries every page's items.
-                    return gradeXResponse;
+                    return storageResponse;
                 }
             }
             catch (Exception)
