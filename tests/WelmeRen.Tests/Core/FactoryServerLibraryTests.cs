@@ -38,7 +38,7 @@ namespace WelmeRen.Tests.Core
             Assert.Contains(FactoryServerAssetDataAdapter.GetSearchSuggestions("conv"), s => s.StartsWith("Conveyor", StringComparison.OrdinalIgnoreCase));
         }
 
-        [Fact] // C7, then W1/W2 (publishing a new family starts by reading its Family.xml, which Mono can't)
+        [Fact] // Republishing (publishing a new family starts by reading its Family.xml, which Mono can't)
         public void AFamilyRepublishedToTheOwnersLibraryIsFoundDownloadedAndDeleted()
         {
             var library = new FactoryServerPrivateAssetDataAdapter("User One", FactoryServerFixture.UserId);

@@ -36,7 +36,7 @@ namespace WelmeRen.Tests.CoreHost
             base.Dispose();
         }
 
-        [Fact] // C2
+        [Fact]
         public void SettingsNameTheVersionsFoldersAndKeysAndKeepTheUsersPreferences()
         {
             Assert.Equal("2020", FactoryCoreSettings.VersionName);
@@ -73,7 +73,7 @@ namespace WelmeRen.Tests.CoreHost
             }
         }
 
-        [Fact] // C10
+        [Fact]
         public void InstancesGetLocalNamesAnOrderFreeHashAndTheirMatchingVariant()
         {
             Assert.Equal("Author", InstancePropertiesUtils.GetLocalizedPropertyName("Author"));
@@ -101,14 +101,14 @@ namespace WelmeRen.Tests.CoreHost
             Assert.False(AssetInstanceUtils.SameAsDefaultParameters(family, new Dictionary<string, string> { { "Width", "5" } }));
         }
 
-        [Fact] // C13
+        [Fact]
         public void TheWebAssetManagerIsOnTheEnvironmentsAssetManagerHost()
         {
             NitrogenService.AssetManagerHost = "assets.example:8080";
             Assert.Equal(new Uri("http://assets.example:8080/"), FAWUtil.WebManagerUri);
         }
 
-        [Fact] // C6
+        [Fact]
         public void TheTermsOfUseCheckAsksTheAssetManagerForTheUser()
         {
             File.WriteAllLines(Path.Combine(_server.DataFolder, "termsofuse.accepted.txt"), new[] { "agreed" });

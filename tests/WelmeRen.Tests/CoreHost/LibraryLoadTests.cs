@@ -15,7 +15,7 @@ using Xunit;
 
 namespace WelmeRen.Tests.CoreHost
 {
-    /// <summary>C3 (local and host project libraries) and C6 (family download), after the host's start; statics restored.</summary>
+    /// <summary>Local and host project libraries and the family download, after the host's start; statics restored.</summary>
     [Collection("FactoryServerStatics")]
     public class LibraryLoadTests : HostStartedTests
     {
@@ -67,7 +67,7 @@ namespace WelmeRen.Tests.CoreHost
         private static string LibraryPath(string name, string path) =>
             "<ProjectPath pathtype=\"Library\"><PathName>" + name + "</PathName><Path>" + path + "</Path></ProjectPath>";
 
-        [Fact] // C3
+        [Fact]
         public void LocalLibrariesLoadAsCategoryTreesAreFoundByPathAndUnload()
         {
             string tools = Library("Tools", "Conveyors/Belts", "Robots", "2d", "Metric");
@@ -91,7 +91,7 @@ namespace WelmeRen.Tests.CoreHost
             Assert.Empty(service.AssetDataSources.ProjectDataSources);
         }
 
-        [Fact] // C3
+        [Fact]
         public void TheHostsProjectLibrariesLoadAndARefreshPicksUpNewCategories()
         {
             string library = Library("Project Library", "Pumps");
@@ -113,7 +113,7 @@ namespace WelmeRen.Tests.CoreHost
             Assert.Equal(new[] { "Pumps", "Valves" }, Names(service.AssetDataSources.ProjectDataSources.Single().RootCategory));
         }
 
-        [Fact] // C3: the project file read without a running host
+        [Fact] // The project file read without a running host
         public void AProjectFileListsIncludedProjectsFirstThenItsOwnExistingLibraries()
         {
             string included = Library("Shared", "Any");
@@ -146,7 +146,7 @@ namespace WelmeRen.Tests.CoreHost
             return new Guid(id);
         }
 
-        [Fact] // C6
+        [Fact]
         public void AFamilyDownloadsItsFilesIntoTheCloudCacheWithoutAFamilyXml()
         {
             Guid id = PublishOnServer();
@@ -166,7 +166,7 @@ namespace WelmeRen.Tests.CoreHost
             Assert.Empty(new FamiliesDownloader(new ServerFamily[] { family }, false).Families);
         }
 
-        [Fact] // C4: the auto-suggest list of the search box
+        [Fact] // The auto-suggest list of the search box
         public void AutoSuggestionGivesTheServersWordsForTheKeyword()
         {
             PublishOnServer();
@@ -194,7 +194,7 @@ namespace WelmeRen.Tests.CoreHost
             }
         }
 
-        [Fact] // C6: the download's end hands a system family on to the public library, where its files are
+        [Fact] // The download's end hands a system family on to the public library, where its files are
         public void ADownloadedSystemFamilyStaysReadyInThePublicLibrary()
         {
             Guid id = PublishOnServer(FactoryServerConstants.SystemAssetsOwnerId);
@@ -207,7 +207,7 @@ namespace WelmeRen.Tests.CoreHost
             Assert.Equal(new[] { "2d/lift.png", "_.ready", "lift.ipt" }, Files(family.DirectoryPath));
         }
 
-        [Fact] // C6
+        [Fact]
         public void DownloadsKeepToTheChosenRepresentationsAndAFailureLeavesTheFamilyNotReady()
         {
             Guid id = PublishOnServer();

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace WelmeRen.Tests.CoreHost
 {
-    // C5 library management after the host's start, none of it through a Family.xml; user files, folders made and statics are restored.
+    // Library management after the host's start, none of it through a Family.xml; user files, folders made and statics are restored.
     [Collection("FactoryServerStatics")]
     public class LibraryManagementTests : HostStartedTests
     {
@@ -57,7 +57,7 @@ namespace WelmeRen.Tests.CoreHost
             return FactoryCore.AssetDataService.AssetDataSources.ProjectDataSources.Single(s => s.RootPath == Library);
         }
 
-        [Fact] // C5 categories
+        [Fact]
         public void CategoriesAreCreatedRenamedAndDeletedInALoadedLibrary()
         {
             AssetDataSource source = LoadLibrary();
@@ -90,7 +90,7 @@ namespace WelmeRen.Tests.CoreHost
             Assert.All(new[] { "Pumps", "a/b", "", new string('x', 257) }, name => Assert.False(CategoryUtil.IsValidFolderName(Library, name)));
         }
 
-        [Fact] // C5 favorites
+        [Fact]
         public void FavoritesAreKeptInFoldersAcrossReloads()
         {
             var pump = new Family { Id = Guid.NewGuid(), DisplayName = "Pump" };
@@ -132,7 +132,7 @@ namespace WelmeRen.Tests.CoreHost
             Assert.False(FavoriteAssets.Contains(pump) || FavoriteAssets.RootFolders.Any()); // another format: ignored
         }
 
-        [Fact] // C5 active variants
+        [Fact]
         public void TheActiveVariantIsRememberedPerHostAndDroppedWhenItsVariantIsGone()
         {
             var standard = new Variant(Guid.NewGuid(), "Standard") { IsDefault = true };
@@ -165,7 +165,7 @@ namespace WelmeRen.Tests.CoreHost
             FactoryCore.InventorApplication.DesignProjectManager.ActiveDesignProject = new Inventor.DesignProject(project);
         }
 
-        [Fact] // C7 with W2: a user's connector class goes to the server with the family that uses it
+        [Fact] // A user's connector class goes to the server with the family that uses it
         public void RepublishingAFamilyPublishesTheUsersConnectorClassItNames()
         {
             string connectorClass = Path.Combine(Library, "ConnectorClasses", "Chute" + AssetDataService.ConnectorClassExtension);
@@ -204,7 +204,7 @@ namespace WelmeRen.Tests.CoreHost
             }
         }
 
-        [Fact] // C5 connector classes
+        [Fact]
         public void ConnectorClassesAreFoundInTheLibrariesInTheirOrder()
         {
             string cloud = Path.Combine(_root, "Cloud");

@@ -16,7 +16,7 @@ using Xunit;
 namespace WelmeRen.Tests.CoreHost
 {
     /// <summary>
-    /// C7 without a PublishContext (its PublishInput holds a WPF ImageSource) and without a Family.xml
+    /// Without a PublishContext (its PublishInput holds a WPF ImageSource) and without a Family.xml
     /// or an ACADAssetData XML (both reflect FactoryLayer's WPF brush): the publish settings file, the
     /// transcript, the 2D DWG options and a republish into a local library, after the host's start.
     /// </summary>
@@ -43,7 +43,7 @@ namespace WelmeRen.Tests.CoreHost
             return new Family { Id = Guid.NewGuid(), Name = "Pump", Component = "Pump.ipt", DirectoryPath = folder };
         }
 
-        [Fact] // C7: the settings PublishSettingIO.Write saves in the family folder are read back by the 2D DWG options and the block asset data
+        [Fact] // The settings PublishSettingIO.Write saves in the family folder are read back by the 2D DWG options and the block asset data
         public void PublishSettingsSavedWithTheFamilyAreReadBackForItsDrawingAndBlock()
         {
             var settings = new PublishSettings { DesignViewRepresentation = "Master", LevelOfDetailRepresentation = "Simple", Generate2D = Generate2D.FromSketch, Sketch = "Outline", ExtrusionHeight = 3.5, ExtrusionUnit = LengthUnit.Millimeter };
@@ -64,7 +64,7 @@ namespace WelmeRen.Tests.CoreHost
             Assert.Equal(new object[] { "Pump", 3.5, LengthUnit.Millimeter, true, false }, new object[] { block.Name, block.ExtrusionHeight, block.Unit, block.KeepOriginal3D, block.EnableExtrusion });
         }
 
-        [Fact] // C7: the transcript WriteToScript writes is what ReadFromScript reads
+        [Fact] // The transcript WriteToScript writes is what ReadFromScript reads
         public void ThePublishTranscriptRoundTrips()
         {
             var transcript = new PublishTranscript { AssetName = "Pump", AssetType = AssetType.Platform, TargetCategoryPath = "Pumps", DataSourceRootPath = _root };

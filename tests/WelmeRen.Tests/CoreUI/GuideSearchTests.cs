@@ -9,7 +9,7 @@ using Xunit;
 namespace WelmeRen.Tests.CoreUI
 {
     /// <summary>
-    /// The help window's local search (C13) over a small guide folder the test writes.
+    /// The help window's local search over a small guide folder the test writes.
     /// </summary>
     public class GuideSearchTests : IDisposable
     {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace WelmeRen.Tests.ServerStorage
 {
-    /// <summary>W1 and W2: the factory server client against the server stand-in, signed in as the fixture's user.</summary>
+    /// <summary>The factory server client against the server stand-in, signed in as the fixture's user.</summary>
     [Collection("FactoryServerStatics")]
     public class FactoryServerJobsTests : IDisposable
     {

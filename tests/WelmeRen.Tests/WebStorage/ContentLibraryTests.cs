@@ -14,7 +14,7 @@ using static WelmeRen.Web.Storage.Data.StorageEnums;
 
 namespace WelmeRen.Tests.WebStorage
 {
-    /// <summary>W5 a content library published and read back, against the content server stand-in.</summary>
+    /// <summary>A content library published and read back, against the content server stand-in.</summary>
     [Collection("ContentServer")]
     public class ContentLibraryTests
     {

@@ -10,7 +10,7 @@ using static WelmeRen.Web.Storage.Data.StorageEnums;
 namespace WelmeRen.Tests.WebStorage
 {
     /// <summary>
-    /// The web storage jobs set the clients' statics (settings, environments, hosts): they run alone, one after another.
+    /// The web storage tests set the clients' statics (settings, environments, hosts): they run alone, one after another.
     /// </summary>
     [CollectionDefinition("ContentServer", DisableParallelization = true)]
     public class ContentServerCollection : ICollectionFixture<ContentServerFixture>

@@ -11,7 +11,7 @@ using static WelmeRen.Web.Storage.Data.StorageEnums;
 
 namespace WelmeRen.Tests.WebStorage
 {
-    /// <summary>W8 the content service client and W9 the environment's hosts, against the content server stand-in.</summary>
+    /// <summary>The content service client and the environment's hosts, against the content server stand-in.</summary>
     [Collection("ContentServer")]
     public class ContentServiceTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace WelmeRen.Tests.WebStorage
 {
-    /// <summary>W7 a family payload uploaded into its storage folders and synced, against the content server stand-in.</summary>
+    /// <summary>A family payload uploaded into its storage folders and synced, against the content server stand-in.</summary>
     [Collection("ContentServer")]
     public class NitrogenTests
     {

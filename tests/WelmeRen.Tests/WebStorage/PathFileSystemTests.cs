@@ -8,7 +8,7 @@ using Xunit;
 
 namespace WelmeRen.Tests.WebStorage
 {
-    /// <summary>W4: the path-based file system over storage ids (OpenAuthIO with its own path converter).</summary>
+    /// <summary>The path-based file system over storage ids (OpenAuthIO with its own path converter).</summary>
     [Collection("ContentServer")]
     public class PathFileSystemTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace WelmeRen.Tests.WebStorage
 {
-    /// <summary>W3 against the server stand-in's sign-in endpoints.</summary>
+    /// <summary>Signing in against the server stand-in's sign-in endpoints.</summary>
     [Collection("FactoryServerStatics")]
     public class SignInTests
     {

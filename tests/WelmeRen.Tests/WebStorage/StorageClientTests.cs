@@ -15,7 +15,7 @@ using Xunit;
 
 namespace WelmeRen.Tests.WebStorage
 {
-    /// <summary>W3 request signing and W4 the storage file system, against the content server stand-in.</summary>
+    /// <summary>Request signing and the storage file system, against the content server stand-in.</summary>
     [Collection("ContentServer")]
     public class StorageClientTests
     {
