@@ -36,7 +36,7 @@ namespace WelmeRen.Tests.ServerStorage
         }
 
         [Fact]
-        public void W1_TheServerIsReachableOnlyWhileItServes()
+        public void TheServerIsReachableOnlyWhileItServes()
         {
             Assert.True(FactoryServerRequests.TryConnectToFactoryServer());
             _server.Server.Stop();
@@ -51,7 +51,7 @@ namespace WelmeRen.Tests.ServerStorage
         }
 
         [Fact]
-        public void W1_SearchesPageOnPastAFullPageAndKeepToOwnerVersionAndIds()
+        public void SearchesPageOnPastAFullPageAndKeepToOwnerVersionAndIds()
         {
             var pumps = FactoryServerRequests.SearchAssets("pump", "en").ToList();
             Assert.Equal(105, pumps.Select(a => a.ID).Distinct().Count());
@@ -72,7 +72,7 @@ namespace WelmeRen.Tests.ServerStorage
         }
 
         [Fact]
-        public void W1_SuggestionsAreTheNameWordsWithThePrefix()
+        public void SuggestionsAreTheNameWordsWithThePrefix()
         {
             Assert.Equal(new[] { "Pump" }, FactoryServerRequests.GetSearchSuggestions("pu", "en"));
             Assert.Equal(new[] { "Belt" }, FactoryServerRequests.GetSearchSuggestions("BE", "en"));
@@ -80,7 +80,7 @@ namespace WelmeRen.Tests.ServerStorage
         }
 
         [Fact]
-        public void W2_AFamilyDownloadSortsItsFilesByUnitAndKind()
+        public void AFamilyDownloadSortsItsFilesByUnitAndKind()
         {
             FactoryServerRequests.DownloadFamily(ConveyorUrl, _target, CaasAvailabilityType.Private,
                 new List<RepresentationFormat> { RepresentationFormat.Family, RepresentationFormat.Image2d, RepresentationFormat.OverViewVideo },
@@ -93,7 +93,7 @@ namespace WelmeRen.Tests.ServerStorage
         }
 
         [Fact]
-        public void W2_RepresentationFilesComeFromTheCacheUntilTheServerFileChanges()
+        public void RepresentationFilesComeFromTheCacheUntilTheServerFileChanges()
         {
             string model = Path.Combine(_target, "conveyor.ipt");
             string cacheFile = Path.Combine(PathUtilities.GetFactoryTempPath(), "CloudCache",
@@ -123,7 +123,7 @@ namespace WelmeRen.Tests.ServerStorage
         }
 
         [Fact]
-        public void W2_CommentsAndSystemCategories()
+        public void CommentsAndSystemCategories()
         {
             Assert.Equal(new[] { "Runs well", "Too long" }, FactoryServerRequests.DownloadComments(_server.ConveyorId).Select(c => c.Comment));
             Assert.Empty(FactoryServerRequests.DownloadComments(_server.PumpId));
@@ -136,7 +136,7 @@ namespace WelmeRen.Tests.ServerStorage
         }
 
         [Fact]
-        public void W2_AConnectorClassIsPublishedThenUpdatedAndDownloaded()
+        public void AConnectorClassIsPublishedThenUpdatedAndDownloaded()
         {
             string uploaded = Path.Combine(_server.Server.Factory.DataFolder, "uploads", "Pipe.xml");
             ConnectorClass Upload(string text)
@@ -161,7 +161,7 @@ namespace WelmeRen.Tests.ServerStorage
         }
 
         [Fact]
-        public void W2_CollectionsAreCreatedOnceRenamedFilledAndDeleted()
+        public void CollectionsAreCreatedOnceRenamedFilledAndDeleted()
         {
             var created = FactoryServerRequests.PublishCollection(FactoryServerFixture.UserId, "Favourites");
             Assert.Equal(created.ID, FactoryServerRequests.PublishCollection(FactoryServerFixture.UserId, "FAVOURITES").ID);
@@ -180,7 +180,7 @@ namespace WelmeRen.Tests.ServerStorage
         }
 
         [Fact]
-        public void W2_ARequestSignedWithTheWrongSecretIsRefused()
+        public void ARequestSignedWithTheWrongSecretIsRefused()
         {
             _server.SignIn("not-the-consumer-secret");
             var refused = Assert.Throws<WebException>(() => FactoryServerRequests.SearchCollections(FactoryServerFixture.UserId));

@@ -64,7 +64,7 @@ namespace WelmeRen.Tests.WebStorage
         }
 
         [Fact]
-        public void W5_ALibraryIsPublishedIndexedAndReadBackThroughTheCache()
+        public void ALibraryIsPublishedIndexedAndReadBackThroughTheCache()
         {
             var writer = new OpenAuthStorageIO(ContentServerFixture.Env, ClientVersion.FY20);
             Assert.True(writer.Initialize(false, false));

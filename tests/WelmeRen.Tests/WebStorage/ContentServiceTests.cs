@@ -23,7 +23,7 @@ namespace WelmeRen.Tests.WebStorage
         }
 
         [Fact]
-        public void W8_ContentIsSearchedPostedUpdatedCommentedAndDeleted()
+        public void ContentIsSearchedPostedUpdatedCommentedAndDeleted()
         {
             var posted = CaasRequests.PostCaasContent(new CaaSContent
             {
@@ -55,7 +55,7 @@ namespace WelmeRen.Tests.WebStorage
         }
 
         [Fact]
-        public void W8_AFamilyPayloadIsDownloadedCachedAndItsDrawingSharded()
+        public void AFamilyPayloadIsDownloadedCachedAndItsDrawingSharded()
         {
             string name = "layout-" + Guid.NewGuid().ToString("N") + ".dwg", dwg = Path.Combine(_server.NewFolder(), name);
             System.IO.File.WriteAllText(dwg, "drawing " + name);
@@ -91,7 +91,7 @@ namespace WelmeRen.Tests.WebStorage
         }
 
         [Fact]
-        public void W9_SwitchingTheEnvironmentChangesTheHostsUsed()
+        public void SwitchingTheEnvironmentChangesTheHostsUsed()
         {
             try
             {

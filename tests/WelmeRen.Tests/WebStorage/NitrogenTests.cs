@@ -29,7 +29,7 @@ namespace WelmeRen.Tests.WebStorage
         }
 
         [Fact]
-        public void W7_AFamilyPayloadIsUploadedSyncedAndDeleted()
+        public void AFamilyPayloadIsUploadedSyncedAndDeleted()
         {
             NitrogenIO io = NitrogenService.DefaultIO;
             string local = _server.NewFolder();

@@ -33,7 +33,7 @@ namespace WelmeRen.Tests.WebStorage
         }
 
         [Fact]
-        public void W3_SignedRequestsAreAcceptedAndAWrongSecretIsRefused()
+        public void SignedRequestsAreAcceptedAndAWrongSecretIsRefused()
         {
             var settings = new Settings(ContentServerFixture.Env);
             string storage = settings.SERVICE_INFO["storageLocation"];
@@ -72,7 +72,7 @@ namespace WelmeRen.Tests.WebStorage
         }
 
         [Fact]
-        public void W4_FoldersAndFilesAreMadeListedInPagesDownloadedRenamedMovedAndDeleted()
+        public void FoldersAndFilesAreMadeListedInPagesDownloadedRenamedMovedAndDeleted()
         {
             var io = new OpenAuthIO(ContentServerFixture.Env, null);
             string local = _server.NewFolder();
