@@ -23,7 +23,7 @@ namespace WelmeRen.Tests.CoreHost
         private readonly string _cloudDir = ContentSettings.CurrentSettings.CloudContentLibraryDir;
         private readonly bool _cloudEnabled = ContentSettings.CurrentSettings.IsCloudContentEnabled;
         private readonly CloudContentStatus _cloudStatus = CloudAssetDataAdapter.CurrentStatus;
-        private readonly string _temp = Path.Combine(Path.GetTempPath(), "c36-libraries-" + Guid.NewGuid().ToString("N"));
+        private readonly string _temp = Path.Combine(Path.GetTempPath(), "libraries-" + Guid.NewGuid().ToString("N"));
         private string _asset;
 
         public LibraryLoadTests(FactoryServerFixture server)

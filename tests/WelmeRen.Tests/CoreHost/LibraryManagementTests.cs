@@ -20,7 +20,7 @@ namespace WelmeRen.Tests.CoreHost
     {
         private readonly string _appType = ActiveVariants.CurrentAppType;
         private readonly string _cloudDir = ContentSettings.CurrentSettings.CloudContentLibraryDir;
-        private readonly string _root = Path.Combine(Path.GetTempPath(), "c5-" + Guid.NewGuid().ToString("N"));
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "library-management-" + Guid.NewGuid().ToString("N"));
         // Taken before the host's start (field initializers run before the base constructor).
         private readonly Dictionary<string, byte[]> _files = new[] { Path.Combine(FactoryCoreSettings.FactorySuiteAppDataPath, "ActiveVariants.xml"),
             Path.Combine(FactoryCoreSettings.FactorySuiteAppDataPathNoVersion, "FavoriteAssets.xml") }.ToDictionary(f => f, f => File.Exists(f) ? File.ReadAllBytes(f) : null);

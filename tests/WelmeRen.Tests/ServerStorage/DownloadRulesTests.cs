@@ -18,7 +18,7 @@ namespace WelmeRen.Tests.ServerStorage
     [Collection("FactoryServerStatics")]
     public class DownloadRulesTests : IDisposable
     {
-        private readonly string _target = Path.Combine(Path.GetTempPath(), "p004-" + Guid.NewGuid().ToString("N"));
+        private readonly string _target = Path.Combine(Path.GetTempPath(), "download-rules-" + Guid.NewGuid().ToString("N"));
         private string _cacheFile;
 
         public void Dispose()

@@ -28,7 +28,7 @@ namespace WelmeRen.Tests.ServerStorage
 
         public FactoryServerFixture()
         {
-            DataFolder = Path.Combine(Path.GetTempPath(), "p004-server-" + Guid.NewGuid().ToString("N"));
+            DataFolder = Path.Combine(Path.GetTempPath(), "factory-server-" + Guid.NewGuid().ToString("N"));
             Host = FactoryServerRequests.ServerHostUrl;
             string factory = Path.Combine(DataFolder, "factory");
             for (int i = 0; i < 105; i++)

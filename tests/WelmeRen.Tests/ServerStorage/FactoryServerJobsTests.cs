@@ -17,7 +17,7 @@ namespace WelmeRen.Tests.ServerStorage
     public class FactoryServerJobsTests : IDisposable
     {
         private readonly FactoryServerFixture _server;
-        private readonly string _target = Path.Combine(Path.GetTempPath(), "p004-jobs-" + Guid.NewGuid().ToString("N"));
+        private readonly string _target = Path.Combine(Path.GetTempPath(), "factory-server-downloads-" + Guid.NewGuid().ToString("N"));
 
         public FactoryServerJobsTests(FactoryServerFixture server)
         {

@@ -28,7 +28,7 @@ namespace WelmeRen.Tests.WebStorage
 
         public ContentServerFixture()
         {
-            DataFolder = Path.Combine(Path.GetTempPath(), "p007-server-" + Guid.NewGuid().ToString("N"));
+            DataFolder = Path.Combine(Path.GetTempPath(), "content-server-" + Guid.NewGuid().ToString("N"));
             ContentLibraryTests.Seed(DataFolder);
             Server = ContentServer.Server.Start(0, DataFolder, ConsumerSecret);
             Server.TokenSecrets[Token] = TokenSecret;

@@ -31,7 +31,7 @@ namespace WelmeRen.Tests.WebStorage
                 contentType = CaasConstants.AssetContentType,
                 availabilities = new[] { CaasConstants.SharedAvailability },
                 productVersions = new[] { "2020" },
-            }, "/w8/roller", true);
+            }, "/content/roller", true);
             string id = posted.caasIdentity;
 
             Assert.Contains(CaasRequests.SearchAssets("roller", "en-US"), c => c.caasIdentity == id);
@@ -42,7 +42,7 @@ namespace WelmeRen.Tests.WebStorage
             Assert.Equal("Belt Conveyor", CaasRequests.GetItem(id).title);
             Assert.Empty(CaasRequests.SearchAssets("roller", "en-US"));
 
-            CaasRequests.PostComment(new Comment { parentIds = new[] { id }, review = "Runs well", rating = 4, ratingSpecified = true }, "/w8/roller/comment");
+            CaasRequests.PostComment(new Comment { parentIds = new[] { id }, review = "Runs well", rating = 4, ratingSpecified = true }, "/content/roller/comment");
             Comment comment = CaasRequests.GetItem(id).Comment.Single();
             Assert.Equal("Runs well", comment.review);
             CaasRequests.PutComment(comment.caasIdentity, new Comment { review = "Runs very well" });
@@ -66,12 +66,12 @@ namespace WelmeRen.Tests.WebStorage
                 via = _server.Server.BaseUrl + "/shared/" + io.UploadFile(dwg, "/", false, true).hash,
             };
             string family = CaasConstants.GetCaasIdentity("Layout" + Guid.NewGuid().ToString("N"), "en-US");
-            CaasRequests.PostCaasContent(new CaaSContent { caasIdentity = family, title = "Layout", contentType = CaasConstants.AssetContentType }, "/w8/layout", true);
+            CaasRequests.PostCaasContent(new CaaSContent { caasIdentity = family, title = "Layout", contentType = CaasConstants.AssetContentType }, "/content/layout", true);
             CaasRequests.PostCaasContent(new CaaSContent
             {
                 contentType = CaasConstants.PayloadContentType, parentIds = new[] { family }, productVersions = new[] { "2020" },
                 uoms = new[] { CaasMeasureType.Model3D.ToString() }, CaaSAssets = new[] { drawing }, TopLevelMetadatas = new TopLevelMetadata[0],
-            }, "/w8/layout/payload", true);
+            }, "/content/layout/payload", true);
 
             string local = _server.NewFolder();
             CaasRequests.DownloadUserFamily(family, new Binary[0], local, null);

@@ -76,7 +76,7 @@ namespace WelmeRen.Tests.WebStorage
         {
             var io = new OpenAuthIO(ContentServerFixture.Env, null);
             string local = _server.NewFolder();
-            string top = "/w4-" + Guid.NewGuid().ToString("N") + "/";
+            string top = "/folders-" + Guid.NewGuid().ToString("N") + "/";
             StoredItem item = null;
             ResourceId topId = io.NewFolder("/", top.Trim('/'), ref item);
             ResourceId subId = io.NewFolder(top, "Doors", ref item);
