@@ -14,7 +14,7 @@ using static WelmeRen.Web.Storage.Data.StorageEnums;
 
 namespace WelmeRen.Tests.WebStorage
 {
-    /// <summary>W5 a content library published and read back, against the content server stand-in.</summary>
+    /// <summary>A content library published and read back, against the content server stand-in.</summary>
     [Collection("ContentServer")]
     public class ContentLibraryTests
     {
@@ -64,7 +64,7 @@ namespace WelmeRen.Tests.WebStorage
         }
 
         [Fact]
-        public void W5_ALibraryIsPublishedIndexedAndReadBackThroughTheCache()
+        public void ALibraryIsPublishedIndexedAndReadBackThroughTheCache()
         {
             var writer = new OpenAuthStorageIO(ContentServerFixture.Env, ClientVersion.FY20);
             Assert.True(writer.Initialize(false, false));

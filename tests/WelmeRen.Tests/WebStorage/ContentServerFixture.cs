@@ -10,7 +10,7 @@ using static WelmeRen.Web.Storage.Data.StorageEnums;
 namespace WelmeRen.Tests.WebStorage
 {
     /// <summary>
-    /// The web storage jobs set the clients' statics (settings, environments, hosts): they run alone, one after another.
+    /// The web storage tests set the clients' statics (settings, environments, hosts): they run alone, one after another.
     /// </summary>
     [CollectionDefinition("ContentServer", DisableParallelization = true)]
     public class ContentServerCollection : ICollectionFixture<ContentServerFixture>
@@ -28,7 +28,7 @@ namespace WelmeRen.Tests.WebStorage
 
         public ContentServerFixture()
         {
-            DataFolder = Path.Combine(Path.GetTempPath(), "p007-server-" + Guid.NewGuid().ToString("N"));
+            DataFolder = Path.Combine(Path.GetTempPath(), "content-server-" + Guid.NewGuid().ToString("N"));
             ContentLibraryTests.Seed(DataFolder);
             Server = ContentServer.Server.Start(0, DataFolder, ConsumerSecret);
             Server.TokenSecrets[Token] = TokenSecret;

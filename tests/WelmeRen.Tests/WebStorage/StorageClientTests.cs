@@ -15,7 +15,7 @@ using Xunit;
 
 namespace WelmeRen.Tests.WebStorage
 {
-    /// <summary>W3 request signing and W4 the storage file system, against the content server stand-in.</summary>
+    /// <summary>Request signing and the storage file system, against the content server stand-in.</summary>
     [Collection("ContentServer")]
     public class StorageClientTests
     {
@@ -33,7 +33,7 @@ namespace WelmeRen.Tests.WebStorage
         }
 
         [Fact]
-        public void W3_SignedRequestsAreAcceptedAndAWrongSecretIsRefused()
+        public void SignedRequestsAreAcceptedAndAWrongSecretIsRefused()
         {
             var settings = new Settings(ContentServerFixture.Env);
             string storage = settings.SERVICE_INFO["storageLocation"];
@@ -72,11 +72,11 @@ namespace WelmeRen.Tests.WebStorage
         }
 
         [Fact]
-        public void W4_FoldersAndFilesAreMadeListedInPagesDownloadedRenamedMovedAndDeleted()
+        public void FoldersAndFilesAreMadeListedInPagesDownloadedRenamedMovedAndDeleted()
         {
             var io = new OpenAuthIO(ContentServerFixture.Env, null);
             string local = _server.NewFolder();
-            string top = "/w4-" + Guid.NewGuid().ToString("N") + "/";
+            string top = "/folders-" + Guid.NewGuid().ToString("N") + "/";
             StoredItem item = null;
             ResourceId topId = io.NewFolder("/", top.Trim('/'), ref item);
             ResourceId subId = io.NewFolder(top, "Doors", ref item);
