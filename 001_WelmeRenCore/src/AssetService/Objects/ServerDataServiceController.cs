@@ -308,9 +308,6 @@ namespace WelmeRen.Core.AssetService.Objects
 					{
 						InitializeCloudAssetChains( cloudDataSource );
 					}
-
-					if( hasCloudDataSoruce( succeededDataSources ) )
-						CloudAssetDataAdapter.ClearStatusFlag( CloudContentStatus.CloudContentInitializing );
 				}
 
 				if( hasCloudDataSource )
