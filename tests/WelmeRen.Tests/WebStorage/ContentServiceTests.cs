@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using WelmeRen.Core.Misc;
 using WelmeRen.Web.Storage;
 using WelmeRen.Web.Storage.AWS;
@@ -52,6 +56,34 @@ namespace WelmeRen.Tests.WebStorage
 
             Assert.True(CaasRequests.DeleteCaasObject(id));
             Assert.Null(CaasRequests.GetItem(id));
+        }
+
+        [Fact]
+        public void FamiliesAreSearchedByIdInEveryBlockAndASearchThatFailsStillEnds()
+        {
+            var ids = Enumerable.Range(0, 60).Select(i => Guid.NewGuid()).ToArray();
+            foreach (Guid family in ids)
+            {
+                CaasRequests.PostCaasContent(new CaaSContent { caasIdentity = CaasConstants.GetFamilyCaasIdentity(family, "DEFAULT"), title = "Family", contentType = CaasConstants.AssetContentType, availabilities = new[] { CaasConstants.SharedAvailability } }, "/content/family", true);
+            }
+            Assert.Equal(60, CaasRequests.SearchByFamilyIds(ids, "en-US").Count());
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string closedHost = "localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            try
+            {
+                CaasConstants.CaasDevelopmentHost = closedHost;
+                var search = Task.Run(() => CaasRequests.SearchAllAssets(
+                    new List<Tuple<SearchParam, string>> { Tuple.Create(SearchParam.Query, "roller") }));
+                Assert.True(search.Wait(TimeSpan.FromSeconds(30)));
+                Assert.Empty(search.Result);
+            }
+            finally
+            {
+                CaasConstants.CaasDevelopmentHost = _server.Host;
+            }
         }
 
         [Fact]

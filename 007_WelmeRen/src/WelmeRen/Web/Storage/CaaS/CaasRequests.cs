@@ -708,7 +708,8 @@ namespace WelmeRen.Web.Storage.CaaS
 
                 var builder = new StringBuilder();
                 int numberProcessed = 0;
-                for (int i = startAt; i < familyIds.Length; i++)
+                int i = startAt;
+                for (; i < familyIds.Length; i++)
                 {
                     if (numberProcessed >= binSize)
                     {
@@ -748,7 +749,9 @@ namespace WelmeRen.Web.Storage.CaaS
                     break;
                 }
 
-                startAt = startAt + binSize;
+                // The next bin starts at the first family not sent; with a language each family
+                // takes two ids, so a bin holds fewer families.
+                startAt = i;
             }
 
             return results;
@@ -1767,7 +1770,15 @@ namespace WelmeRen.Web.Storage.CaaS
             private void SearchTask(object block)
             {
                 int startAt = (int)block * MaxResults;
-                var response = CaasRequests.DoSearch(searchTerms, startAt);
+                SearchResponse response = null;
+                try
+                {
+                    response = CaasRequests.DoSearch(searchTerms, startAt);
+                }
+                catch (WebException)
+                {
+                    // A failed block ends like an empty one, so the search still completes.
+                }
 
                 lock (_sync)
                 {
@@ -1779,10 +1790,10 @@ namespace WelmeRen.Web.Storage.CaaS
             {
                 numActiveSearchTasks--;
 
-                var results = response.CaaSObjects ?? new CaaSContent[0];
+                var results = response?.CaaSObjects ?? new CaaSContent[0];
                 resultHandlerTasks.Add(Task.Factory.StartNew(resultHandler, results, CancellationToken.None, TaskCreationOptions.None, resultHandlerScheduler));
 
-                if (response.itemsPerPage >= MaxResults)
+                if (response != null && response.itemsPerPage >= MaxResults)
                 {
                     // There may be more results, so search the next block
                     StartSearchTask(blockIndex++);
