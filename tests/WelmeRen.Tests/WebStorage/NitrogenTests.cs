@@ -64,5 +64,19 @@ namespace WelmeRen.Tests.WebStorage
             io.DeleteFamilyFiles("ann", familyId, arg);
             Assert.True(io.GetFamilyFolderId("ann", familyId).IsNull);
         }
+
+        [Fact]
+        public void ASystemFamilyIsDeletedFromItsOwnCategoryOnly()
+        {
+            NitrogenIO io = NitrogenService.DefaultIO;
+            string name = "Pump-" + Guid.NewGuid().ToString("N");
+            io.CreateSystemCategoryFolder(new[] { "Assets", name });
+
+            io.DeleteSystemFamilyFiles(name, "/Valves/", null);
+            Assert.False(io.GetFolderId(io.GetSystemAssetsFolderId(), name).IsNull);
+
+            io.DeleteSystemFamilyFiles(name, "/", null);
+            Assert.True(io.GetFolderId(io.GetSystemAssetsFolderId(), name).IsNull);
+        }
     }
 }

@@ -153,8 +153,7 @@ namespace WelmeRen.Web.Storage.CaaS
 
         public void DeleteSystemFamilyFiles(string familyName, string categoryPath, PublishProcessArg processArgs)
         {
-            // The category lookup stops at the deepest folder that exists. A partly missing path
-            // can therefore match a family folder in an ancestor category.
+            // A category without a folder has no family folder to delete.
             var folderId = GetSystemCategoryFolderId(categoryPath);
             if (folderId.IsNull)
             {
@@ -422,8 +421,8 @@ namespace WelmeRen.Web.Storage.CaaS
             ResourceId userRootFolderId = this.CreateSystemCategoryFolder(
                 serverFolders.Take(serverFolders.Length - 1));
 
-            // A null recorder is passed through to CreateFolder and UpdateFolder, which call
-            // recorder methods without null checks.
+            // A null recorder is passed through to CreateFolder and UpdateFolder. The recorder
+            // helpers (UploadAssetLogUtils) take null as "nothing is recorded".
             ResourceId currentFolderId = this.CreateFolder(userRootFolderId, serverFolders.Last(),
                     null);
             // A total of 0 makes NotifyUploadProgress divide by zero. In double arithmetic that
@@ -989,18 +988,18 @@ namespace WelmeRen.Web.Storage.CaaS
         public ResourceId GetSystemCategoryFolderId(string categoryPath)
         {
             // The category path uses "/" separators, and outer slashes are trimmed. For example,
-            // "/A/B/" gives A and B.
-            string[] folderNames = categoryPath.Trim(new char[]{ '/' }).Split('/');
+            // "/A/B/" gives A and B, and "/" gives none, which is the Assets folder itself.
+            string[] folderNames = categoryPath.Trim(new char[]{ '/' }).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
             ResourceId currentFolderId = this.GetSystemAssetsFolderId();
 
             foreach (var folderName in folderNames)
             {
                 var folderId = GetFolderId(currentFolderId, folderName);
-                // The walk stops at the first missing segment and returns the deepest folder
-                // found. When no segment exists it returns the Assets folder itself.
+                // A missing segment means the category has no folder, so ResourceId.Null is
+                // returned rather than an ancestor's folder.
                 if (folderId.IsNull)
                 {
-                    break;
+                    return folderId;
                 }
 
                 currentFolderId = folderId;
