@@ -203,7 +203,7 @@ namespace ContentServer
                 }
                 else
                 {
-                    HandleFile(request, fileId, details);
+                    HandleFile(request, folderId, fileId, details);
                 }
             }
         }
@@ -346,9 +346,14 @@ namespace ContentServer
             file.Modified = DateTime.UtcNow;
         }
 
-        private void HandleFile(Request request, string fileId, bool details)
+        /// <summary>A file is found only under the folder that holds it.</summary>
+        private void HandleFile(Request request, string folderId, string fileId, bool details)
         {
             Item file = Find(fileId, false);
+            if (file.ParentId != folderId)
+            {
+                throw new HttpError(HttpStatusCode.NotFound, "File " + fileId + " not found in folder " + folderId);
+            }
             switch (request.Method)
             {
                 case "GET" when details:

@@ -243,7 +243,9 @@ namespace WelmeRen.Web.Storage.IO
 
 		public bool DownloadFolder(ResourceId folderId, string serverFolderPath, string localFolder)
 		{
-			IDictionary<string, StoredItem> _itemMap = List(serverFolderPath, true);
+			// Only this folder's own items are listed; each subfolder is downloaded by the
+			// recursive call below, with its files requested under their own folder.
+			IDictionary<string, StoredItem> _itemMap = List(serverFolderPath, false);
 
 			// An empty server folder returns false and creates nothing locally.
 			if (_itemMap.Count <= 0) return false;
@@ -264,8 +266,6 @@ namespace WelmeRen.Web.Storage.IO
 					DirectoryInfo itemDir = new DirectoryInfo(itemLocalPath);
 					PathUtilities.EnsureDirectoryExists(itemDir);
 
-					// The listing is already recursive, so this call downloads nested content
-					// again beneath the subfolder.
 					DownloadFolder(new ResourceId(keyVal.Value.id), keyVal.Key, itemDir.FullName);
 				}
 				else
