@@ -84,6 +84,10 @@ namespace WelmeRen.Tests.CoreData
             var other = (ProcessorCategoryProperty)processor.Clone();
             ProcessorCategoryProperty.AddNewTask(other.DefaultTasks);
             Assert.False(other.Equals(processor));
+
+            var clone = (ProcessorCategoryProperty)processor.Clone();
+            clone.CurrentTask.TaskName = "Edited";
+            Assert.Equal(first.TaskName, processor.CurrentTask.TaskName);
         }
     }
 }

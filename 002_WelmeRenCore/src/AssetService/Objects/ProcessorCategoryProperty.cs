@@ -59,11 +59,10 @@ namespace WelmeRen.Core.AssetService.Objects
             : base(other)
         {
             Description = other.Description;
-            // The task objects are shared rather than cloned, so editing a task through the clone
-            // also changes it in the source.
+            // Each task is copied, so editing a task through the clone leaves the source as it is.
             foreach (var task in other.DefaultTasks)
             {
-                DefaultTasks.Add(task);
+                DefaultTasks.Add(new ProcessorCategoryTaskProperty(task));
             }
 
             // The current task is matched by name. If no task shares its name, the backing field
@@ -78,8 +77,7 @@ namespace WelmeRen.Core.AssetService.Objects
 
                     if ( defautTask != null)
                     { 
-                        // The CurrentTask setter rewrites IsDefault on the shared tasks, so it
-                        // also affects the tasks held by the source.
+                        // The CurrentTask setter rewrites IsDefault on the copied tasks.
                         CurrentTask = defautTask;
                     }
                 }
