@@ -1135,13 +1135,15 @@ namespace WelmeRen.Core.Wpf.Controls
             var newKeyParameterList = new List<AssetKeyParameter>();
 
 
-            foreach (var category in ModelCategories)
+            // The variant property is visited first, so that every other parameter is read after
+            // a variant change has been applied.
+            foreach (var category in ModelCategories.OrderBy(c => !c.Properties.Any(p => p.PropertyName == Core.Properties.Resource.AssetProperty_Variant)))
 
 
             {
 
 
-                foreach (var property in category.Properties)
+                foreach (var property in category.Properties.OrderBy(p => p.PropertyName != Core.Properties.Resource.AssetProperty_Variant))
 
 
                 {
@@ -1173,10 +1175,9 @@ namespace WelmeRen.Core.Wpf.Controls
 
 
                             // Once a variant is applied, this instance is passed to
-                            // CreateParameter as savedModel. Later unchanged parameters are then
-                            // copied from the instance after the variant update, not from its
-                            // earlier values. The order of categories and properties decides which
-                            // parameters see this.
+                            // CreateParameter as savedModel. The unchanged parameters, all visited
+                            // after this one, are then copied from the instance after the variant
+                            // update, not from its earlier values.
                             notNeedToUpdateInstance = inst;
                             // inst is passed by ref but the method never reassigns it, so this
                             // call changes the same instance object the caller holds.
@@ -3460,7 +3461,7 @@ namespace WelmeRen.Core.Wpf.Controls
                                 assetKeyParam1.Value = Core.Properties.Resource.Resource_Property_Varies;
                                 if (assetKeyParam1.Values != null && assetKeyParam1.Values.Count > 0)
                                 {
-                                    if (!assetKeyParam1.Values.SequenceEqual(paramValues))
+                                    if (assetKeyParam.Values == null || !assetKeyParam1.Values.SequenceEqual(assetKeyParam.Values))
                                     {
                                         assetKeyParam1.Values.Clear();
                                     }
