@@ -74,9 +74,14 @@ namespace WelmeRen.Tests.WebStorage
             Assert.True(writer.AddFamily("Pump", WriteFamily(PumpId, "Pump", "Steel"), "/Pumps", new PublishProcessArg()));
             Assert.True(writer.AddFamily("Belt", WriteFamily(BeltId, "Belt", "Rubber"), "/Conveyors", new PublishProcessArg()));
 
+            Guid valveId = Guid.NewGuid();
+            Assert.True(writer.AddFamily("Valve", WriteFamily(valveId, "Valve", "Brass"), "/Fluids/Valves/Small", new PublishProcessArg()));
+
             var reader = new WebClientStorageReader(ContentServerFixture.Env, ClientVersion.FY20);
             Assert.True(reader.Initialize(false, false));
             reader.StorageIOImpl.SetCacheDirectory(_server.NewFolder());
+            Assert.True(reader.Exists("/Lib/Assets/Fluids/Valves/"));
+            Assert.False(reader.Exists("/Lib/Assets/Valves/"));
             Assert.True(reader.Exists("/Lib/Assets/Conveyors/Belt/Belt.ipt"));
             string local = _server.NewFolder();
             Assert.True(reader.DownloadFamily(PumpId, local, null, true));

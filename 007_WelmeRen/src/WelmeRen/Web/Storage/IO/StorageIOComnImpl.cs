@@ -1267,6 +1267,9 @@ namespace WelmeRen.Web.Storage.IO
                     return ResourceId.Null;
                 }
 
+                // _AddTempCategory names the folder under newCatName, so a folder created under
+                // another new one is given the path of its own category here.
+                newCatItem.Path = GetCategoryFolderPath(categoryPath.Substring(0, pos + 1));
                 uploadItems.Add(newCatItem.Path, newCatItem);
                 // Each created folder becomes the parent of the next segment, so the ID returned
                 // at the end is the deepest category folder.
