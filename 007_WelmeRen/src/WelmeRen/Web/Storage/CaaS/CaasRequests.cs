@@ -36,7 +36,7 @@ namespace WelmeRen.Web.Storage.CaaS
 
         private static StorageCache CaasFileCache = new StorageCache(GetCacheRelativePath);
 
-        private static Regex urlRegex = new Regex(@"(?<protocol>http|ftp|https):\/\/(?<host>[\w\-_]+(\.[\w\-_]+)+(:\d+)?)/shared/(?<hash>[\w\-\.,@?^=%&amp;:/~\+#]*[\w\-\@?^=%&amp;/~\+#])?", RegexOptions.Singleline);
+        private static Regex urlRegex = new Regex(@"(?<protocol>http|ftp|https):\/\/(?<host>[\w\-_]+(\.[\w\-_]+)+)(:\d+)?/shared/(?<hash>[\w\-\.,@?^=%&amp;:/~\+#]*[\w\-\@?^=%&amp;/~\+#])?", RegexOptions.Singleline);
 
         public static Dictionary<SearchParam, string> SearchParamStrings = new Dictionary<SearchParam, string>()
             {
