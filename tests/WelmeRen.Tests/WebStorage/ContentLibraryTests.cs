@@ -79,7 +79,8 @@ namespace WelmeRen.Tests.WebStorage
 
             var reader = new WebClientStorageReader(ContentServerFixture.Env, ClientVersion.FY20);
             Assert.True(reader.Initialize(false, false));
-            reader.StorageIOImpl.SetCacheDirectory(_server.NewFolder());
+            string cache = _server.NewFolder();
+            reader.StorageIOImpl.SetCacheDirectory(cache);
             Assert.True(reader.Exists("/Lib/Assets/Fluids/Valves/"));
             Assert.False(reader.Exists("/Lib/Assets/Valves/"));
             Assert.True(reader.Exists("/Lib/Assets/Conveyors/Belt/Belt.ipt"));
@@ -108,6 +109,18 @@ namespace WelmeRen.Tests.WebStorage
             string again = _server.NewFolder();
             Assert.True(reader.DownloadFamily(PumpId, again, null, true));
             Assert.Equal("Pump model", File.ReadAllText(Path.Combine(again, "Pump.ipt")));
+
+            // A file replaced by an update is downloaded anew, not taken from the cache.
+            Assert.True(reader.DownloadFamily(BeltId, _server.NewFolder(), null, true));
+            string beltFolder = WriteFamily(BeltId, "Belt", "Rubber");
+            File.WriteAllText(Path.Combine(beltFolder, "Belt.ipt"), "Belt model 2");
+            Assert.True(writer.UpdateFamily(beltFolder, BeltId, new PublishProcessArg()));
+            var later = new WebClientStorageReader(ContentServerFixture.Env, ClientVersion.FY20);
+            Assert.True(later.Initialize(false, false));
+            later.StorageIOImpl.SetCacheDirectory(cache);
+            string updated = _server.NewFolder();
+            Assert.True(later.DownloadFamily(BeltId, updated, null, true));
+            Assert.Equal("Belt model 2", File.ReadAllText(Path.Combine(updated, "Belt.ipt")));
         }
     }
 }

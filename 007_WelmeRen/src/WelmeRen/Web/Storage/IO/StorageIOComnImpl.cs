@@ -1567,7 +1567,8 @@ namespace WelmeRen.Web.Storage.IO
                 {
                     ConsumerHelpers.Storage.Response.XML.File uploadedFile = null;
                     // A file that already exists is replaced in place, and its list entry keeps
-                    // its path. Only new files and folders go into addedItems.
+                    // its path. It goes into addedItems as well, so its TOC entry is rebuilt with
+                    // the new CRC, size and date.
                     if (unupdatedFamilyItems.ContainsKey(serverFilePath))
                     {
                         // server file exists, file contents should be replaced with local file.
@@ -1586,6 +1587,7 @@ namespace WelmeRen.Web.Storage.IO
 
                         // Update toc entry, list entry and index need to remove from unupdatedFamilyItems
                         unupdatedFamilyItems.Remove(serverFilePath);
+                        addedItems.Add(serverFilePath, uploadedFile);
                     }
                     else
                     {
@@ -2019,7 +2021,10 @@ namespace WelmeRen.Web.Storage.IO
                 {
                     if (addTocFiles != null)
                     {
+                        // A replaced file's old entry gives way to its new one.
+                        updateFamily.Files.RemoveAll(it => addTocFiles.Any(added => PathUtilities.PathsAreEqual(it.FullPath, added.FullPath)));
                         updateFamily.Files.AddRange(addTocFiles);
+                        updateTocFile = updateTocFile || addTocFiles.Any();
                     }
 
                     if (deleteTocFiles != null)
