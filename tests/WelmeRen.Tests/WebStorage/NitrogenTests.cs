@@ -63,6 +63,7 @@ namespace WelmeRen.Tests.WebStorage
 
             io.DeleteFamilyFiles("ann", familyId, arg);
             Assert.True(io.GetFamilyFolderId("ann", familyId).IsNull);
+            Assert.True(io.GetPayloadFolderId("ann", familyId).IsNull);
         }
 
         [Fact]

@@ -332,8 +332,12 @@ namespace WelmeRen.Web.Storage.CaaS
         public Folder GetPayloadFolder(string userId, Guid familyId)
         {
             ResourceId familyFolderId = this.GetFamilyFolderId(userId, familyId);
-            // When the family folder is missing, the id is ResourceId.Null and the listing runs
-            // against that id.
+            // A missing family folder has no payload. ResourceId.Null would list the storage root.
+            if (familyFolderId.IsNull)
+            {
+                return null;
+            }
+
             var payloadFolders = GetPayloadFolders(familyFolderId);
             return GetNewestPayloadFolder(payloadFolders);
         }
