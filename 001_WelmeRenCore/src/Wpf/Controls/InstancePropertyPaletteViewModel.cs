@@ -851,9 +851,9 @@ namespace WelmeRen.Core.Wpf.Controls
 
 
             // Each parameter the variant defines is removed and re-added with the variant's value.
-            // Its display name, group and tip are kept when the instance already had the
-            // parameter, and are null otherwise. The order of KeyParameterList changes, because
-            // the new entries go to the end.
+            // Its display name, group, tip and comment (which holds the hide tag) are kept when
+            // the instance already had the parameter, and are null otherwise. The order of
+            // KeyParameterList changes, because the new entries go to the end.
             foreach (var paramName in newVariant.Parameters.Keys)
 
 
@@ -891,6 +891,7 @@ namespace WelmeRen.Core.Wpf.Controls
 
 
                     ParameterTips = parameters?.ParameterTips,
+                    Comment = parameters?.Comment,
 
 
                     Value = fromVariant.Value,
@@ -1333,7 +1334,9 @@ namespace WelmeRen.Core.Wpf.Controls
                 // A custom property left at "varies" keeps each instance's own stored value, so an
                 // edit to a different field does not overwrite all instances with the word
                 // "varies".
-                if (member.Value == Core.Properties.Resource.Resource_Property_Varies)
+                // The palette's own text is checked: converting "varies" to a number, date or
+                // yes/no value gives null.
+                if (propertyViewModel.DataValue == Core.Properties.Resource.Resource_Property_Varies)
 
 
                 {
