@@ -87,7 +87,9 @@ namespace WelmeRen.Tests.CoreData
 
             var clone = (ProcessorCategoryProperty)processor.Clone();
             clone.CurrentTask.TaskName = "Edited";
+            clone.CurrentTask.ProcessingTime.Value = 99;
             Assert.Equal(first.TaskName, processor.CurrentTask.TaskName);
+            Assert.Equal(first.ProcessingTime, processor.CurrentTask.ProcessingTime);
         }
     }
 }

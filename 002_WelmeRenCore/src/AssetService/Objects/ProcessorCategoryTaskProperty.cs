@@ -103,11 +103,12 @@ namespace WelmeRen.Core.AssetService.Objects
         /// <param name="other"></param>
         public ProcessorCategoryTaskProperty(ProcessorCategoryTaskProperty other)
         {
-            // Every property is assigned directly from other, which must not be null. A property
-            // added to this class must also be added here, or copies start without it.
+            // Every property is copied from other, which must not be null; the times are new
+            // objects, so editing a copy's times leaves other as it is. A property added to this
+            // class must also be added here, or copies start without it.
             TaskName = other.TaskName;
-            ProcessingTime = other.ProcessingTime;
-            SetupTime = other.SetupTime;
+            ProcessingTime = other.ProcessingTime == null ? null : new Time(other.ProcessingTime.Value, other.ProcessingTime.Unit);
+            SetupTime = other.SetupTime == null ? null : new Time(other.SetupTime.Value, other.SetupTime.Unit);
             IsDefault = other.IsDefault;
             ProcessingTimeVaribility = other.ProcessingTimeVaribility;
             SetupTimeVaribility = other.SetupTimeVaribility;
