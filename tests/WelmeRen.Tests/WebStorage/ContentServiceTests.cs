@@ -59,7 +59,7 @@ namespace WelmeRen.Tests.WebStorage
         }
 
         [Fact]
-        public void FamiliesAreSearchedByIdInEveryBlockAndASearchThatFailsStillEnds()
+        public async Task FamiliesAreSearchedByIdInEveryBlockAndASearchThatFailsStillEnds()
         {
             var ids = Enumerable.Range(0, 60).Select(i => Guid.NewGuid()).ToArray();
             foreach (Guid family in ids)
@@ -77,8 +77,8 @@ namespace WelmeRen.Tests.WebStorage
                 CaasConstants.CaasDevelopmentHost = closedHost;
                 var search = Task.Run(() => CaasRequests.SearchAllAssets(
                     new List<Tuple<SearchParam, string>> { Tuple.Create(SearchParam.Query, "roller") }));
-                Assert.True(search.Wait(TimeSpan.FromSeconds(30)));
-                Assert.Empty(search.Result);
+                Assert.Same(search, await Task.WhenAny(search, Task.Delay(TimeSpan.FromSeconds(30))));
+                Assert.Empty(await search);
             }
             finally
             {
