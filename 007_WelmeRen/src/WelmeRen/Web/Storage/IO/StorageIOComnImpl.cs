@@ -2024,7 +2024,10 @@ namespace WelmeRen.Web.Storage.IO
                         // A replaced file's old entry gives way to its new one.
                         updateFamily.Files.RemoveAll(it => addTocFiles.Any(added => PathUtilities.PathsAreEqual(it.FullPath, added.FullPath)));
                         updateFamily.Files.AddRange(addTocFiles);
-                        updateTocFile = updateTocFile || addTocFiles.Any();
+                        if (addTocFiles.Any())
+                        {
+                            updateTocFile = true;
+                        }
                     }
 
                     if (deleteTocFiles != null)
